@@ -1,0 +1,50 @@
+using System;
+using System.Reactive.Linq;
+using System.Windows;
+using System.Windows.Controls.Primitives;
+using System.Windows.Interactivity;
+
+namespace BELSATEC.Components
+{
+  /// <summary>
+  /// Rewrites each click so the box cycles checked, then unchecked, then indeterminate (three-state
+  /// only), then checked again.
+  /// </summary>
+  public class GeneroClickOrder : Behavior<ToggleButton>
+  {
+    protected override void OnAttached()
+    {
+      base.OnAttached();
+
+      var isChecked = AssociatedObject.IsChecked;
+      var d = Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Click")
+		              .Do(e => {
+          						// A constant lets the bool? switch use true as a case label.
+          						const bool on = true;
+									  switch (isChecked)
+									  {
+										  case on:
+											  AssociatedObject.IsChecked = false;
+											  break;
+											
+										  case false:
+                                              if (AssociatedObject.IsThreeState)
+											    AssociatedObject.IsChecked = null;
+											  break;
+
+										  default: // null => check
+											  AssociatedObject.IsChecked = true;
+											  break;
+									  }
+									  // Recorded so the next click starts from the state just set.
+									  isChecked = AssociatedObject.IsChecked;
+		              });
+      var d2 = Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Checked")
+        .Merge(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Unchecked"))
+        .Merge(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Indeterminate"))
+		      .Do(e => { AssociatedObject.Dispatcher.BeginInvoke(() => { isChecked = AssociatedObject.IsChecked; }); });
+
+      d.Merge(d2).TakeUntil(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Unloaded")).Subscribe();
+    }
+  }
+}

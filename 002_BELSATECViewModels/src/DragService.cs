@@ -84,32 +84,32 @@ namespace BELSATEC.ViewModels
         public void Start(string dragID)
         {
             // Format: phase;dragID.
-            DragValueProvider.Value(string.Format("{0:d};{1}", (int)DragDropPhase.Start, dragID));
+            DragValueProvider.Value(string.Format("{0:d};{1}", (int)DragDropEvent.Start, dragID));
         }
         public void Enter(string dragID, DragDropOperation operation)
         {
             // The operation is sent as one less than its enum value.
-            DragValueProvider.Value(string.Format("{0:d};{1};{2:d}", (int)DragDropPhase.Enter, dragID, operation - 1));
+            DragValueProvider.Value(string.Format("{0:d};{1};{2:d}", (int)DragDropEvent.Enter, dragID, operation - 1));
         }
         public void Leave(string dragID)
         {
             // Only the phase is sent; dragID is not part of the message.
-            DragValueProvider.Value(string.Format("{0:d}", (int)DragDropPhase.Leave));
+            DragValueProvider.Value(string.Format("{0:d}", (int)DragDropEvent.Leave));
         }
         public void Over(int targetIndex, DragDropOperation operation, DragDropInsertion insert)
         {
             // Format: phase;targetIndex;operation-1, followed by ;insert-1 unless insert is After,
             // in which case that field is omitted.
-            DragValueProvider.Value(string.Format("{0:d};{1};{2:d}{3}", (int)DragDropPhase.Over, targetIndex, operation - 1, insert != DragDropInsertion.After ? string.Format(";{0:d}", insert - 1) : string.Empty));
+            DragValueProvider.Value(string.Format("{0:d};{1};{2:d}{3}", (int)DragDropEvent.Over, targetIndex, operation - 1, insert != DragDropInsertion.After ? string.Format(";{0:d}", insert - 1) : string.Empty));
         }
         public void Drop(int targetIndex, DragDropOperation operation, DragDropInsertion insert)
         {
-            DragValueProvider.Value(string.Format("{0:d};{1};{2:d}{3}", (int)DragDropPhase.Drop, targetIndex, operation - 1, insert != DragDropInsertion.After ? string.Format(";{0:d}", insert - 1) : string.Empty));
+            DragValueProvider.Value(string.Format("{0:d};{1};{2:d}{3}", (int)DragDropEvent.Drop, targetIndex, operation - 1, insert != DragDropInsertion.After ? string.Format(";{0:d}", insert - 1) : string.Empty));
         }
         public void Finished()
         {
             // Only the phase is sent.
-            DragValueProvider.Value(string.Format("{0:d}", (int)DragDropPhase.Finished));
+            DragValueProvider.Value(string.Format("{0:d}", (int)DragDropEvent.Finished));
         }
     }
 }

@@ -106,7 +106,7 @@ namespace BELSATEC.ViewModels
                 if (isFocusChangedByUser && !String.IsNullOrEmpty(FocusOwner.ServerID))
                 {
                     FocusServiceLocator.Current.Service.FocusValueProvider.Value(FocusOwner.ServerID,
-                        focusSourceOld != null ? delegate () { focusSourceOld.HasServerFocus = true; } : (Action)null);
+                        focusSourceOld != null ? delegate () { focusSourceOld.HasServerFocus = true; } : (System.Action)null);
                 }
             }
             else if (FocusOwner == focusSource)

@@ -128,8 +128,8 @@ namespace BELSATEC.ViewModels
         private void SetUpSelection ()
         {
             Selection = IsSelectable ? FocusSource != null && FocusSource.HasServerFocus ?
-                FieldSelection.ServerSelected : IsSelected ?
-                FieldSelection.ClientSelected : FieldSelection.Selectable : FieldSelection.Unselectable;
+                FieldSelection.Focused : IsSelected ?
+                FieldSelection.Selected : FieldSelection.Selectable : FieldSelection.Unselectable;
 
             // Recomputes on every change of the three properties, including the nested FocusSource
             // path, until Unloaded fires.
@@ -137,8 +137,8 @@ namespace BELSATEC.ViewModels
                     new String[] { IsSelectablePropertyName, IsSelectedPropertyName, "FocusSource.HasServerFocus" })
                 .TakeUntil(Unloaded)
                 .Subscribe(_ => Selection = IsSelectable ? FocusSource != null && FocusSource.HasServerFocus ?
-                    FieldSelection.ServerSelected : IsSelected ?
-                    FieldSelection.ClientSelected : FieldSelection.Selectable : FieldSelection.Unselectable);
+                    FieldSelection.Focused : IsSelected ?
+                    FieldSelection.Selected : FieldSelection.Selectable : FieldSelection.Unselectable);
         }
     }
 }

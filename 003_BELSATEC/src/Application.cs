@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -371,8 +372,8 @@ namespace BELSATEC
 
 		/// <summary>
 		/// Module and function names are matched without regard to case, and the lowered names are
-		/// written back into fc. Unknown functions return Failure and unknown modules
-		/// InvalidHandle.
+		/// written back into fc. Unknown functions return UnknownFunction and unknown modules
+		/// UnknownModule.
 		/// </summary>
 		public FrontCallResult Execute(FrontCall fc, out object[] returnValues)
 		{
@@ -400,7 +401,7 @@ namespace BELSATEC
 						Navigate(uri, target);
 						return FrontCallResult.Success;
 					}
-					return FrontCallResult.WrongParameter;
+					return FrontCallResult.BadArguments;
 				}
 				else if (fc.Function == "feinfo")
 				{
@@ -451,7 +452,7 @@ namespace BELSATEC
 
 						return FrontCallResult.Success;
 					}
-					return FrontCallResult.WrongParameter;
+					return FrontCallResult.BadArguments;
 				}
 				else if (fc.Function == "execute")
 				{
@@ -571,7 +572,7 @@ namespace BELSATEC
 							return FrontCallResult.NotAvailable;
 
 				// if function is not found, return failure
-				return FrontCallResult.Failure;
+				return FrontCallResult.UnknownFunction;
 			}
 			// --------------------
 			// *** UNSOLICITED ***
@@ -601,11 +602,11 @@ namespace BELSATEC
 				}
 
 				// if function is not found, return failure
-				return FrontCallResult.Failure;
+				return FrontCallResult.UnknownFunction;
 			}
 
 			// if module is not found, return failure
-			return FrontCallResult.InvalidHandle;
+			return FrontCallResult.UnknownModule;
 		}
 		#endregion
 	}

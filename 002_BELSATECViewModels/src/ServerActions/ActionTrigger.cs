@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Controls.Primitives;
-using nRoute;
-using nRoute.Navigation;
 using BELSATEC.Core;
 using BELSATEC.ViewModels;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using BELSATEC.Core;
-using nRoute.Toolkit;
 
 namespace BELSATEC.ViewModels.ServerActions
 {

@@ -7,7 +7,7 @@ namespace BELSATEC.ViewModels.ServerActions
     /// </summary>
     public class ValueProvider : IValueProvider
     {
-        public void Value(string value, Action undoAction = null)
+        public void Value(string value, System.Action undoAction = null)
         {
             // Copying the handler to a local first avoids a race in which the last subscriber
             // leaves between the null check and the call.

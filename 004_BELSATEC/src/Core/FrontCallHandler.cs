@@ -1,7 +1,8 @@
 namespace BELSATEC.Core
 {
 	/// <summary>
-	/// Success is zero and every failure is negative, so callers can test for result &lt; 0.
+	/// Success is zero and every failure is negative, so callers can test for result &lt; 0;
+	/// Deferred (the call ends later) is positive.
 	/// </summary>
 	public enum FrontCallResult
 	{
@@ -9,7 +10,9 @@ namespace BELSATEC.Core
 		UnknownFunction = -1,
 		UnknownModule = -2,
 		BadArguments = -3,
-        FunctionCallFailed = -4
+        FunctionCallFailed = -4,
+		NotAvailable = -5,
+		Deferred = 1
 	}
 
 	public interface FrontCallHandler

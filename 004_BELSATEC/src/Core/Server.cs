@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Markup;
-using BELSATEC.Extensions;
 
 namespace BELSATEC.Core
 {

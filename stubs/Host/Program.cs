@@ -1,0 +1,483 @@
+// Stand-in for the Silverlight browser plug-in: runs BELSATEC.Application, prints the visual tree as text and takes user commands from standard input.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows;
+using System.Windows.Browser;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media;
+using System.Windows.Threading;
+using BELSATEC.Core;
+
+namespace Host
+{
+    /// <summary>
+    /// Usage: Host [--out-of-browser] start-address. The main thread is the UI thread; a reader
+    /// thread queues each line of standard input as a command. After each batch of UI work the
+    /// tree is printed when its text changed.
+    /// </summary>
+    static class Program
+    {
+        static Dispatcher _dispatcher;
+        static string _lastTree;
+
+        static int Main(string[] args)
+        {
+            bool outOfBrowser = args.Contains("--out-of-browser");
+            string[] addresses = args.Where(a => a != "--out-of-browser").ToArray();
+            Uri start = null;
+
+            if (addresses.Length > 1 || (addresses.Length == 0 && !outOfBrowser) || (addresses.Length == 1 && !Uri.TryCreate(addresses[0], UriKind.Absolute, out start)))
+            {
+                Console.Error.WriteLine("usage: Host [--out-of-browser] <start-address>");
+                return 2;
+            }
+
+            _dispatcher = Dispatcher.Install();
+            Application.RunningOutOfBrowser = outOfBrowser;
+            HtmlPage.Document.DocumentUri = start;
+            Window.HostClose = () => Exit("window closed");
+            _dispatcher.BeginInvoke(Start);
+            new Thread(ReadCommands) { IsBackground = true, Name = "stdin" }.Start();
+
+            while (true)
+            {
+                try
+                {
+                    _dispatcher.RunOne(-1);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("unhandled: {0}: {1}", e.GetType().FullName, MessageBox.OneLine(e.Message));
+                }
+
+                if (_dispatcher.Pending == 0)
+                {
+                    PrintTree(false);
+                }
+            }
+        }
+
+        static void Start()
+        {
+            try
+            {
+                new BELSATEC.Application().RaiseStartup();
+            }
+            finally
+            {
+                Console.WriteLine("ready");
+            }
+        }
+
+        // At the end of input the program keeps running; "quit" ends it.
+        static void ReadCommands()
+        {
+            string line;
+
+            while ((line = Console.In.ReadLine()) != null)
+            {
+                string command = line;
+                _dispatcher.BeginInvoke(() => Execute(command));
+            }
+        }
+
+        static void Execute(string line)
+        {
+            string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            Application application = Application.Current;
+
+            if (words.Length == 0)
+            {
+                return;
+            }
+
+            switch (words[0])
+            {
+                case "set":
+                    Set(line);
+                    break;
+                case "click":
+                    Click(words.Length == 2 ? words[1] : null);
+                    break;
+                case "key":
+                    Key(words.Skip(1).ToArray());
+                    break;
+                case "answer":
+                    MessageBoxResult answer;
+
+                    if (words.Length != 2 || !Enum.TryParse(words[1], true, out answer) || answer == MessageBoxResult.None || !Enum.IsDefined(typeof(MessageBoxResult), answer))
+                    {
+                        Error("usage: answer OK|Cancel|Yes|No");
+                    }
+                    else
+                    {
+                        MessageBox.Answers.Enqueue(answer);
+                    }
+
+                    break;
+                case "close":
+                    if (application != null && application.IsRunningOutOfBrowser && !application.MainWindow.RaiseClosing())
+                    {
+                        Console.WriteLine("close cancelled");
+                    }
+                    else
+                    {
+                        Exit("window closed");
+                    }
+
+                    break;
+                case "install":
+                case "uninstall":
+                    if (application != null)
+                    {
+                        application.SetInstallState(words[0] == "install" ? InstallState.Installed : InstallState.NotInstalled);
+                    }
+
+                    break;
+                case "tree":
+                    PrintTree(true);
+                    break;
+                case "quit":
+                    Exit(null);
+                    break;
+                default:
+                    Error("unknown command '{0}'", words[0]);
+                    break;
+            }
+        }
+
+        static void Error(string format, params object[] args)
+        {
+            Console.WriteLine("error: " + string.Format(format, args));
+        }
+
+        static void Exit(string message)
+        {
+            try
+            {
+                if (Application.Current != null)
+                {
+                    Application.Current.RaiseExit();
+                }
+            }
+            finally
+            {
+                if (message != null)
+                {
+                    Console.WriteLine(message);
+                }
+
+                Console.Out.Flush();
+                Environment.Exit(0);
+            }
+        }
+
+        #region Commands
+
+        // set ID Property Value: the value is the rest of the line, converted to the property's type.
+        static void Set(string line)
+        {
+            Match match = Regex.Match(line, @"^\s*set\s+(\S+)\s+(\S+)(?:\s(.*))?$");
+
+            if (!match.Success)
+            {
+                Error("usage: set ID Property Value");
+                return;
+            }
+
+            string id = match.Groups[1].Value;
+            string name = match.Groups[2].Value;
+            string text = match.Groups[3].Value;
+            DependencyObject target = Find(id);
+            PropertyInfo property = target != null ? XamlReader.FindProperty(target.GetType(), name) : null;
+
+            if (target == null)
+            {
+                Error("no element '{0}'", id);
+                return;
+            }
+
+            if (property == null || property.GetSetMethod() == null)
+            {
+                Error("{0} has no settable property '{1}'", target.GetType().Name, name);
+                return;
+            }
+
+            object value;
+
+            try
+            {
+                value = text == "{x:Null}" ? null : XamlReader.ConvertText(text, property.PropertyType, property, null, null);
+            }
+            catch (Exception e)
+            {
+                Error("'{0}' is not a {1} value: {2}", text, property.PropertyType.Name, e.Message);
+                return;
+            }
+
+            // What the setter's handlers throw goes on to the application, as a user's input would.
+            XamlReader.Invoke(() =>
+            {
+                property.SetValue(target, value);
+                return null;
+            });
+        }
+
+        // click ID: a button clicks when enabled; other elements get the mouse button down and up.
+        static void Click(string id)
+        {
+            UIElement element = id != null ? Find(id) as UIElement : null;
+
+            if (element == null)
+            {
+                Error(id == null ? "usage: click ID" : "no element '{0}'", id);
+                return;
+            }
+
+            if (!element.IsLive || Ancestors(element).Any(e => e.Visibility != Visibility.Visible))
+            {
+                Error("'{0}' is not visible", id);
+                return;
+            }
+
+            if (Ancestors(element).OfType<Control>().Any(c => !c.IsEnabled))
+            {
+                Error("'{0}' is disabled", id);
+                return;
+            }
+
+            Control control = element as Control;
+
+            if (control != null)
+            {
+                control.Focus();
+            }
+
+            ButtonBase button = element as ButtonBase;
+
+            if (button != null)
+            {
+                button.PerformClick();
+            }
+            else
+            {
+                element.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs());
+                element.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs());
+            }
+        }
+
+        // key KEY [Ctrl] [Shift] [Alt]: key down then up on the focused element (else the page).
+        static void Key(string[] words)
+        {
+            Key key;
+            ModifierKeys modifiers = ModifierKeys.None;
+
+            if (words.Length == 0 || !TryParseKey(words[0], out key))
+            {
+                Error("usage: key KEY [Ctrl] [Shift] [Alt]");
+                return;
+            }
+
+            foreach (string word in words.Skip(1))
+            {
+                switch (word.ToLowerInvariant())
+                {
+                    case "ctrl":
+                    case "control":
+                        modifiers |= ModifierKeys.Control;
+                        break;
+                    case "shift":
+                        modifiers |= ModifierKeys.Shift;
+                        break;
+                    case "alt":
+                        modifiers |= ModifierKeys.Alt;
+                        break;
+                    default:
+                        Error("unknown modifier '{0}'", word);
+                        return;
+                }
+            }
+
+            UIElement target = FocusManager.GetFocusedElement() as UIElement ?? (Application.Current != null ? Application.Current.RootVisual : null);
+
+            if (target == null)
+            {
+                Error("nothing to send the key to");
+                return;
+            }
+
+            Keyboard.Modifiers = modifiers;
+
+            try
+            {
+                target.RaiseRoutedEvent(UIElement.KeyDownEvent, new KeyEventArgs(key));
+                target.RaiseRoutedEvent(UIElement.KeyUpEvent, new KeyEventArgs(key));
+            }
+            finally
+            {
+                Keyboard.Modifiers = ModifierKeys.None;
+            }
+        }
+
+        // Key names ignore case; "5" is D5, and Esc, Return, Backspace and Control are accepted.
+        static bool TryParseKey(string text, out Key key)
+        {
+            string name = text.Length == 1 && char.IsDigit(text[0]) ? "D" + text : text;
+            string[] aliases = { "Esc", "Escape", "Return", "Enter", "Backspace", "Back", "Control", "Ctrl" };
+            int alias = Array.FindIndex(aliases, a => string.Equals(a, name, StringComparison.OrdinalIgnoreCase));
+
+            if (alias >= 0 && alias % 2 == 0)
+            {
+                name = aliases[alias + 1];
+            }
+
+            return Enum.TryParse(name, true, out key) && !name.All(char.IsDigit) && Enum.IsDefined(typeof(Key), key);
+        }
+
+        #endregion
+
+        #region Tree
+
+        static IEnumerable<UIElement> Roots()
+        {
+            if (Application.Current != null && Application.Current.RootVisual != null)
+            {
+                yield return Application.Current.RootVisual;
+            }
+
+            foreach (UIElement root in Popup.OpenRoots.ToList())
+            {
+                yield return root;
+            }
+        }
+
+        static IEnumerable<DependencyObject> Descendants(DependencyObject d)
+        {
+            yield return d;
+
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(d); i++)
+            {
+                foreach (DependencyObject descendant in Descendants(VisualTreeHelper.GetChild(d, i)))
+                {
+                    yield return descendant;
+                }
+            }
+        }
+
+        // The element and its parents up to the root (visual parent, else logical).
+        static IEnumerable<UIElement> Ancestors(UIElement element)
+        {
+            for (UIElement e = element; e != null; e = VisualTreeHelper.GetParent(e) as UIElement ?? (e is FrameworkElement ? ((FrameworkElement)e).Parent as UIElement : null))
+            {
+                yield return e;
+            }
+        }
+
+        // By Frame.Id, then by x:Name, across the page and the open windows.
+        static DependencyObject Find(string id)
+        {
+            List<DependencyObject> all = Roots().SelectMany(Descendants).ToList();
+
+            return all.FirstOrDefault(d => Frame.GetId(d) == id)
+                ?? all.FirstOrDefault(d => d is FrameworkElement && ((FrameworkElement)d).Name == id)
+                ?? ServerContentLoader.Current.GetVisualObjectById(id);
+        }
+
+        static void PrintTree(bool always)
+        {
+            StringBuilder text = new StringBuilder();
+
+            foreach (UIElement root in Roots())
+            {
+                Print(text, root, 0);
+            }
+
+            string tree = text.ToString();
+
+            if (always || tree != _lastTree)
+            {
+                _lastTree = tree;
+                Console.Write("--- page ---\n" + tree + "--- end ---\n");
+            }
+        }
+
+        /// <summary>
+        /// One line per element: type, #Frame.Id, name=, then what a user reads; a collapsed
+        /// element is marked and its children left out.
+        /// </summary>
+        static void Print(StringBuilder text, DependencyObject d, int depth)
+        {
+            FrameworkElement element = d as FrameworkElement;
+            string id = Frame.GetId(d);
+            string name = element != null ? element.Name : d is Inline ? ((Inline)d).Name : null;
+            text.Append(' ', depth * 2).Append(d.GetType().Name);
+
+            if (!string.IsNullOrEmpty(id))
+            {
+                text.Append(" #").Append(id);
+            }
+
+            if (!string.IsNullOrEmpty(name))
+            {
+                text.Append(" name=").Append(name);
+            }
+
+            string shown = d is TextBlock ? ((TextBlock)d).Text : d is TextBox ? ((TextBox)d).Text : d is Run ? ((Run)d).Text : null;
+            Value(text, "Text", shown);
+            Value(text, "Content", d is ContentControl ? ((ContentControl)d).Content as string : null);
+
+            if (d is Control && !((Control)d).IsEnabled)
+            {
+                text.Append(" IsEnabled=False");
+            }
+
+            if (d is ChildWindow && ((ChildWindow)d).Title != null)
+            {
+                Value(text, "Title", ((ChildWindow)d).Title.ToString());
+            }
+
+            List<object> items = d is ItemsControl ? ((ItemsControl)d).ShownItems.ToList() : new List<object>();
+            Value(text, "Items", items.Count > 0 && items.All(i => i is string) ? string.Join("|", items) : null);
+
+            if (d is UIElement && ((UIElement)d).Visibility == Visibility.Collapsed)
+            {
+                text.Append(" [collapsed]\n");
+                return;
+            }
+
+            text.Append('\n');
+
+            if (d is TextBlock)
+            {
+                foreach (Inline inline in ((TextBlock)d).Inlines)
+                {
+                    Print(text, inline, depth + 1);
+                }
+            }
+
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(d); i++)
+            {
+                Print(text, VisualTreeHelper.GetChild(d, i), depth + 1);
+            }
+        }
+
+        static void Value(StringBuilder text, string name, string value)
+        {
+            if (value != null)
+            {
+                text.Append(' ').Append(name).Append("=\"").Append(MessageBox.OneLine(value)).Append('"');
+            }
+        }
+
+        #endregion
+    }
+}

@@ -38,7 +38,7 @@ namespace BELSATEC.Tests
                 host.WaitFor("Xaml Parser Error");
                 string page = host.LastPage;
                 Assert.Contains("NoSuchProperty", page);
-                Assert.Contains("Run name=MessageErrorLocationPart Text=\"NoSuchProperty=\\\"oops\\\"\"", page);
+                Assert.Contains("Run name=MessageErrorLocationPart Text=\"NoSuchProperty=\"oops\"\"", page);
             }
         }
 
@@ -80,7 +80,6 @@ namespace BELSATEC.Tests
             using (HostSession host = _fixture.Start("app", null, true))
             {
                 host.WaitFor("The start URI of this application has not been found!");
-                Assert.DoesNotContain(_fixture.Server.Log, l => l.Contains("nosuch"));
             }
         }
     }

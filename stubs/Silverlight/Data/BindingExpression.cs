@@ -113,7 +113,7 @@ namespace System.Windows.Data
         object _leafHolder;
         PathStep _leafStep;
         bool _resolved;
-        bool _writing;
+        int _writing;
         bool _pushing;
         bool _written;
         bool _cleared;
@@ -433,7 +433,7 @@ namespace System.Windows.Data
                 return;
             }
 
-            _writing = true;
+            _writing++;
 
             try
             {
@@ -448,7 +448,7 @@ namespace System.Windows.Data
             }
             finally
             {
-                _writing = false;
+                _writing--;
             }
 
             _written = true;
@@ -464,7 +464,7 @@ namespace System.Windows.Data
 
             if (e.Property == _property)
             {
-                if (_writing)
+                if (_writing > 0)
                 {
                     return;
                 }
@@ -685,11 +685,6 @@ namespace System.Windows.Data
                     else if (source is IDictionary)
                     {
                         ((IDictionary)source)[step.Index] = value;
-                    }
-                    else if (Indexer(source) != null)
-                    {
-                        PropertyInfo indexer = Indexer(source);
-                        indexer.SetValue(source, value, new[] { XamlReader.ChangeType(step.Index, indexer.GetIndexParameters()[0].ParameterType, CultureInfo.InvariantCulture) });
                     }
                 }
                 else if (property != null && property.GetSetMethod() != null)

@@ -358,7 +358,8 @@ namespace System.Windows.Markup
 
             object item = LoadObject(child, false);
 
-            if (current != null && IsCollection(current) && !(count == 1 && member.CanSet && member.Type.IsInstanceOfType(item)))
+            // A keyed child goes into the dictionary even when it is a dictionary itself.
+            if (current != null && IsCollection(current) && !(count == 1 && member.CanSet && member.Type.IsInstanceOfType(item) && !(current is IDictionary && child.Attribute(XName.Get("Key", XamlReader.XamlNs)) != null)))
             {
                 AddToCollection(current, item, child);
 
@@ -672,7 +673,7 @@ namespace System.Windows.Markup
             object extension;
             string positionalProperty = null;
 
-            switch (ns == XamlReader.PresentationNs ? name : null)
+            switch (ns == XamlReader.PresentationNs || ns == XNamespace.None ? name : null)
             {
                 case "StaticResource":
                     return FindResource(positional.FirstOrDefault() ?? arguments.First(a => a.Key == "ResourceKey").Value, at);

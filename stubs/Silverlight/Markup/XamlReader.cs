@@ -600,16 +600,11 @@ namespace System.Windows.Markup
             {
                 return call();
             }
-            catch (TargetInvocationException e)
+            catch (TargetInvocationException e) when (e.InnerException != null)
             {
-                ExceptionDispatchInfoThrow(e.InnerException ?? e);
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
                 throw;
             }
-        }
-
-        static void ExceptionDispatchInfoThrow(Exception e)
-        {
-            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e).Throw();
         }
 
         #endregion

@@ -124,6 +124,9 @@ namespace Host
                     }
 
                     break;
+                case "choose":
+                    OpenFileDialog.Choices.Enqueue(line.Substring(line.IndexOf(' ') + 1).Trim());
+                    break;
                 case "close":
                     if (application != null && application.IsRunningOutOfBrowser && !application.MainWindow.RaiseClosing())
                     {

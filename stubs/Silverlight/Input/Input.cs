@@ -105,4 +105,20 @@ namespace System.Windows.Input
             set { IsHandled = value; }
         }
     }
+
+    public sealed class MouseWheelEventArgs : MouseEventArgs
+    {
+        internal MouseWheelEventArgs(int delta)
+        {
+            Delta = delta;
+        }
+
+        public int Delta { get; private set; }
+
+        public bool Handled
+        {
+            get { return IsHandled; }
+            set { IsHandled = value; }
+        }
+    }
 }

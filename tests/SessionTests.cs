@@ -1,0 +1,153 @@
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace BELSATEC.Tests
+{
+    /// <summary>The server's replies and the session jobs (issues 3 and 4).</summary>
+    public class SessionTests : IClassFixture<ServerFixture>
+    {
+        readonly ServerFixture _fixture;
+
+        public SessionTests(ServerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Fact]
+        public void IncrementalRepliesAppendInsertRemoveAndChangeByFrameId()
+        {
+            using (HostSession host = _fixture.Start("script"))
+            {
+                host.WaitFor("Script done");
+                string page = host.LastPage;
+                Assert.Contains("#line0 Text=\"Line 0\"\n              TextBlock #line1 Text=\"Line 1\"\n              TextBlock #line3", page);
+                Assert.DoesNotContain("#line2", page);
+                Assert.Contains("TextBlock #note Text=\"\"", page);
+                // The development bar shows how many posted actions the last reply validated.
+                Assert.Contains("TextBlock Text=\"t\"\n        TextBlock Text=\"1\"", page);
+            }
+        }
+
+        [Fact]
+        public void FrontCallsAnswerEachKindUnderTheirXdid()
+        {
+            TcpListener receiver = new TcpListener(IPAddress.Loopback, 9090);
+            receiver.Start();
+            Task<string> received = Task.Run(() =>
+            {
+                using (TcpClient client = receiver.AcceptTcpClient())
+                using (StreamReader reader = new StreamReader(client.GetStream()))
+                {
+                    string text = string.Empty;
+                    while (!text.Contains("event1"))
+                        text += reader.ReadLine() + "\n";
+                    StreamWriter writer = new StreamWriter(client.GetStream());
+                    writer.Write("HTTP/1.1 204 No Content\r\nContent-Length: 0\r\n\r\n");
+                    writer.Flush();
+                    return text;
+                }
+            });
+            try
+            {
+                using (HostSession host = _fixture.Start("frontcalls"))
+                {
+                    host.WaitFor("Front calls done");
+                    Assert.Contains("navigate: /app _self", host.Output);
+                    Assert.True(received.Wait(10000));
+                    Assert.Contains("<TARGET:", received.Result);
+                }
+            }
+            finally
+            {
+                receiver.Stop();
+            }
+            string[] results = _fixture.Server.FrontCallResults.Select(r => r.Key + "=" + r.Value).ToArray();
+            Assert.Equal(new[]
+            {
+                "standard.launchurl=-3", "standard.launchurl=0", "standard.feinfo=0;1920x1080", "standard.feinfo=0;Host",
+                "standard.feinfo=0;Not Implemented", "standard.execute=0;0", "standard.cbset=0;0", "standard.mdclose=1",
+                "standard.hardcopy=-5", "standard.nosuch=-1", "nosuch.call=-2", "ucq.sendevents=0"
+            }, results);
+        }
+
+        [Fact]
+        public void ProcessingWithALaunchUrlOpensTheChildThatStartsFromTheFragment()
+        {
+            using (HostSession host = _fixture.Start("launch"))
+            {
+                host.WaitFor("Launched");
+                Assert.Contains("navigate: " + _fixture.Server.StartUri("launch").AbsoluteUri + "#/app _blank", host.Output);
+            }
+            using (HostSession child = new HostSession(_fixture.Server.StartUri("launch").AbsoluteUri + "#/app"))
+            {
+                child.WaitFor("#line2");
+                Assert.Contains(_fixture.Server.Log, l => l.StartsWith("GET /app -> 200"));
+            }
+        }
+
+        [Fact]
+        public void EndOfSessionClosesTheHostWindow()
+        {
+            using (HostSession host = _fixture.Start("end"))
+            {
+                host.WaitFor("invoke: closeHostWindow");
+            }
+        }
+
+        [Fact]
+        public void KeepAliveIsSentBeforeTheTimeoutAndArmedAgainBy204()
+        {
+            using (HostSession host = _fixture.Start("ka"))
+            {
+                host.WaitFor("#frame");
+                int before = _fixture.Server.KeepAliveCount;
+                // UATimeout 4: a keep-alive every 3 s while the UI stays idle.
+                Thread.Sleep(7500);
+                Assert.True(_fixture.Server.KeepAliveCount - before >= 2, "keep-alives: " + (_fixture.Server.KeepAliveCount - before));
+            }
+        }
+
+        [Fact]
+        public void DevelopmentBarOpensItsAddressesRefreshesAndRestarts()
+        {
+            using (HostSession host = _fixture.Start("app"))
+            {
+                host.WaitFor("#line2");
+                host.Send("click AUITree");
+                host.Send("click LogFile");
+                host.Send("click GWCXAMLTree");
+                host.WaitFor("navigate: " + _fixture.Server.StartUri("app").AbsoluteUri + "/ua _blank");
+                Assert.Contains("navigate: " + _fixture.Server.StartUri("app").AbsoluteUri + "/aui _blank", host.Output);
+                Assert.Contains("navigate: " + _fixture.Server.StartUri("app").AbsoluteUri + "/log _blank", host.Output);
+                int starts = _fixture.Server.Log.Count(l => l.StartsWith("GET /app?Bootstrap=done"));
+                host.Send("click Refresh");
+                host.Send("click Restart");
+                host.WaitFor("#line2", host.LineCount);
+                Thread.Sleep(500);
+                Assert.Contains(_fixture.Server.Log, l => l.StartsWith("GET /app/ua -> 200"));
+                Assert.Equal(starts + 1, _fixture.Server.Log.Count(l => l.StartsWith("GET /app?Bootstrap=done")));
+            }
+        }
+
+        [Fact]
+        public void PersistentCookiesComeBackAfterARestartAndA5xxIsRetried()
+        {
+            string store;
+            using (HostSession first = _fixture.Start("flaky"))
+            {
+                first.WaitFor("#line2");
+                store = first.Store;
+            }
+            using (HostSession second = _fixture.Start("app", store))
+            {
+                second.WaitFor("#line2");
+                Assert.Contains(_fixture.Server.Log, l => l.StartsWith("GET /app?Bootstrap=done") && l.Contains("remember="));
+            }
+        }
+    }
+}

@@ -34,7 +34,7 @@ namespace BELSATEC.Tests
         }
 
         [Fact]
-        public void FrontCallsAnswerEachKindUnderTheirXdid()
+        public async Task FrontCallsAnswerEachKindUnderTheirXdid()
         {
             TcpListener receiver = new TcpListener(IPAddress.Loopback, 9090);
             receiver.Start();
@@ -58,8 +58,7 @@ namespace BELSATEC.Tests
                 {
                     host.WaitFor("Front calls done");
                     Assert.Contains("navigate: /app _self", host.Output);
-                    Assert.True(received.Wait(10000));
-                    Assert.Contains("<TARGET:", received.Result);
+                    Assert.Contains("<TARGET:", await received.WaitAsync(System.TimeSpan.FromSeconds(10)));
                 }
             }
             finally

@@ -14,6 +14,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using BELSATEC.Core;
 
@@ -106,7 +107,7 @@ namespace Host
                     Set(line);
                     break;
                 case "click":
-                    Click(words.Length == 2 ? words[1] : null);
+                    Click(words.Skip(1).ToArray());
                     break;
                 case "key":
                     Key(words.Skip(1).ToArray());
@@ -235,14 +236,23 @@ namespace Host
             });
         }
 
-        // click ID: a button clicks when enabled; other elements get the mouse button down and up.
-        static void Click(string id)
+        // click ID [Ctrl] [Shift] [Alt]: a button clicks when enabled; other elements get the mouse button down and up.
+        static void Click(string[] words)
         {
-            UIElement element = id != null ? Find(id) as UIElement : null;
+            string id = words.Length > 0 ? words[0] : null;
+            ModifierKeys modifiers;
+
+            if (id == null || !TryParseModifiers(words.Skip(1), out modifiers))
+            {
+                Error("usage: click ID [Ctrl] [Shift] [Alt]");
+                return;
+            }
+
+            UIElement element = Find(id) as UIElement;
 
             if (element == null)
             {
-                Error(id == null ? "usage: click ID" : "no element '{0}'", id);
+                Error("no element '{0}'", id);
                 return;
             }
 
@@ -266,15 +276,23 @@ namespace Host
             }
 
             ButtonBase button = element as ButtonBase;
+            Keyboard.Modifiers = modifiers;
 
-            if (button != null)
+            try
             {
-                button.PerformClick();
+                if (button != null)
+                {
+                    button.PerformClick();
+                }
+                else
+                {
+                    element.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs());
+                    element.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs());
+                }
             }
-            else
+            finally
             {
-                element.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs());
-                element.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs());
+                Keyboard.Modifiers = ModifierKeys.None;
             }
         }
 
@@ -282,32 +300,12 @@ namespace Host
         static void Key(string[] words)
         {
             Key key;
-            ModifierKeys modifiers = ModifierKeys.None;
+            ModifierKeys modifiers;
 
-            if (words.Length == 0 || !TryParseKey(words[0], out key))
+            if (words.Length == 0 || !TryParseKey(words[0], out key) || !TryParseModifiers(words.Skip(1), out modifiers))
             {
                 Error("usage: key KEY [Ctrl] [Shift] [Alt]");
                 return;
-            }
-
-            foreach (string word in words.Skip(1))
-            {
-                switch (word.ToLowerInvariant())
-                {
-                    case "ctrl":
-                    case "control":
-                        modifiers |= ModifierKeys.Control;
-                        break;
-                    case "shift":
-                        modifiers |= ModifierKeys.Shift;
-                        break;
-                    case "alt":
-                        modifiers |= ModifierKeys.Alt;
-                        break;
-                    default:
-                        Error("unknown modifier '{0}'", word);
-                        return;
-                }
             }
 
             UIElement target = FocusManager.GetFocusedElement() as UIElement ?? (Application.Current != null ? Application.Current.RootVisual : null);
@@ -329,6 +327,33 @@ namespace Host
             {
                 Keyboard.Modifiers = ModifierKeys.None;
             }
+        }
+
+        // Ctrl (or Control), Shift and Alt, in any case and order.
+        static bool TryParseModifiers(IEnumerable<string> words, out ModifierKeys modifiers)
+        {
+            modifiers = ModifierKeys.None;
+
+            foreach (string word in words)
+            {
+                switch (word.ToLowerInvariant())
+                {
+                    case "ctrl":
+                    case "control":
+                        modifiers |= ModifierKeys.Control;
+                        break;
+                    case "shift":
+                        modifiers |= ModifierKeys.Shift;
+                        break;
+                    case "alt":
+                        modifiers |= ModifierKeys.Alt;
+                        break;
+                    default:
+                        return false;
+                }
+            }
+
+            return true;
         }
 
         // Key names ignore case; "5" is D5, and Esc, Return, Backspace and Control are accepted.
@@ -436,7 +461,7 @@ namespace Host
 
             string shown = d is TextBlock ? ((TextBlock)d).Text : d is TextBox ? ((TextBox)d).Text : d is Run ? ((Run)d).Text : null;
             Value(text, "Text", shown);
-            Value(text, "Content", d is ContentControl ? ((ContentControl)d).Content as string : null);
+            Value(text, "Content", d is ContentControl && ((ContentControl)d).Content is IConvertible ? Convert.ToString(((ContentControl)d).Content) : null);
 
             if (d is Control && !((Control)d).IsEnabled)
             {
@@ -448,8 +473,29 @@ namespace Host
                 Value(text, "Title", ((ChildWindow)d).Title.ToString());
             }
 
-            List<object> items = d is ItemsControl ? ((ItemsControl)d).ShownItems.ToList() : new List<object>();
+            if (d is ToggleButton)
+            {
+                Value(text, "IsChecked", Convert.ToString(((ToggleButton)d).IsChecked) ?? "null");
+            }
+
+            ItemsControl itemsControl = d as ItemsControl;
+            List<object> items = itemsControl != null ? itemsControl.ShownItems.Select(i => Member(i, itemsControl.DisplayMemberPath)).ToList() : new List<object>();
             Value(text, "Items", items.Count > 0 && items.All(i => i is string) ? string.Join("|", items) : null);
+
+            if (d is Selector)
+            {
+                Value(text, "Selected", Convert.ToString(Member(((Selector)d).SelectedItem, itemsControl.DisplayMemberPath) ?? ((Selector)d).SelectedValue));
+            }
+
+            if (d is RangeBase)
+            {
+                Value(text, "Value", Convert.ToString(((RangeBase)d).Value, System.Globalization.CultureInfo.InvariantCulture));
+            }
+
+            if (d is Image && ((Image)d).Source is BitmapImage)
+            {
+                Value(text, "Source", Convert.ToString(((BitmapImage)((Image)d).Source).UriSource));
+            }
 
             if (d is UIElement && ((UIElement)d).Visibility == Visibility.Collapsed)
             {
@@ -471,6 +517,14 @@ namespace Host
             {
                 Print(text, VisualTreeHelper.GetChild(d, i), depth + 1);
             }
+        }
+
+        // The item's member of that name (DisplayMemberPath), else the item.
+        static object Member(object item, string name)
+        {
+            PropertyInfo property = item != null && !string.IsNullOrEmpty(name) ? item.GetType().GetProperty(name) : null;
+
+            return property != null ? property.GetValue(item) : item;
         }
 
         static void Value(StringBuilder text, string name, string value)

@@ -122,8 +122,10 @@ namespace System.Json
                 writer.WriteStringValue((string)Value);
             else if (Value is bool)
                 writer.WriteBooleanValue((bool)Value);
-            else
+            else if (double.IsFinite((double)Value))
                 writer.WriteNumberValue((double)Value);
+            else
+                writer.WriteStringValue(((double)Value).ToString(CultureInfo.InvariantCulture));
         }
     }
 

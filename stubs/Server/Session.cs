@@ -3,11 +3,13 @@
 // A post is form data: "t" (the processing ping), "<XDID>=<result>" (a front call's result) and
 // "l=<orders>" (orders joined with '|', "ID/value" or "ID"; '/', '\' and '|' escaped by '\').
 // The reply is computed from them, in order:
-//   - each order of "l" is looked up by its ID: the action is Documents/<name>.json "actions"[ID],
-//     else the Tag attribute of the element whose core:Frame.Id is ID. A value order stores the
-//     value (AppServer.Values; a TextBox's Text in the live document too) and runs the action if
-//     there is one. An action order runs its action; one with no action is refused, except on a
-//     TextBox (an emptied value). Orders stop at the first refused one: "validated" is the number
+//   - each order of "l" is looked up by its ID: the actions are Documents/<name>.json
+//     "actions"[ID] (one or a list, run in order), else the Tag attribute of the element whose
+//     core:Frame.Id is ID. A value order stores the value (AppServer.Values; a TextBox's Text and
+//     the ServerValue of the sa:Value elements with that ServerID in the live document too) and
+//     runs the actions if there are any. An action order runs its actions; one with none is
+//     refused, except on a TextBox (an emptied value) or when an element has that ServerID (a
+//     view model's order). Orders stop at the first refused one: "validated" is the number
 //     accepted before it.
 //   - a front-call result is kept (AppServer.FrontCallResults), the core:FrontCall with that XDID
 //     is removed by its Frame.Id and IsProcessing set False on "data".
@@ -24,7 +26,8 @@
 //   replace:<document>  (text/xml reply: that document becomes the session's)
 //   badmarkup[:<parent id>]  (appends an unknown element; not applied to the live document)
 //   error500, status:<code>  (a plain status reply)    reject  (the order is refused)
-// Script: Documents/<name>.json is either a list of entries or {"actions": {ID: action},
+//   delay:<ms>  (the reply waits that long)
+// Script: Documents/<name>.json is either a list of entries or {"actions": {ID: action(s)},
 // "script": [entries]} (comments allowed). An entry is {"status": 500}, {"document": "<name>"}, or
 // {"updates": [update...], "actions": [action...], "validated": N} (all optional; updates come
 // first, then actions; validated overrides the count). An update is {"op": "append"|"insert",
@@ -52,7 +55,7 @@ namespace ServerStandIn
         private static readonly JsonDocumentOptions ScriptOptions = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
 
         private readonly AppServer _server;
-        private readonly Dictionary<string, string> _actions = new Dictionary<string, string>();
+        private readonly Dictionary<string, List<string>> _actions = new Dictionary<string, List<string>>();
         private readonly List<JsonNode> _script = new List<JsonNode>();
         private int _scriptIndex;
         private int _frontCalls;
@@ -102,7 +105,7 @@ namespace ServerStandIn
                 {
                     foreach (KeyValuePair<string, JsonNode> action in root["actions"].AsObject())
                     {
-                        _actions[action.Key] = Str(action.Value);
+                        _actions[action.Key] = action.Value is JsonArray ? action.Value.AsArray().Select(Str).ToList() : new List<string> { Str(action.Value) };
                     }
                 }
                 _script.AddRange(script ?? new JsonArray());
@@ -171,12 +174,13 @@ namespace ServerStandIn
                 string id = Unescape(parts[0]);
                 string value = parts.Count > 1 ? Unescape(parts[1]) : null;
                 XElement element = Find(id);
-                string action;
-                if (!_actions.TryGetValue(id, out action) && element != null)
+                XElement named = Live.Root.Descendants().FirstOrDefault(e => (string)e.Attribute("ServerID") == id);
+                List<string> actions;
+                if (!_actions.TryGetValue(id, out actions) && element != null && element.Attribute("Tag") != null)
                 {
-                    action = (string)element.Attribute("Tag");
+                    actions = new List<string> { (string)element.Attribute("Tag") };
                 }
-                if (value == null && action == null && element != null && element.Name.LocalName == "TextBox")
+                if (value == null && actions == null && element != null && element.Name.LocalName == "TextBox")
                 {
                     value = "";
                 }
@@ -187,8 +191,12 @@ namespace ServerStandIn
                     {
                         element.SetAttributeValue("Text", value);
                     }
+                    foreach (XElement held in Live.Root.Descendants().Where(e => e.Name.LocalName == "Value" && (string)e.Attribute("ServerID") == id))
+                    {
+                        held.SetAttributeValue("ServerValue", value);
+                    }
                 }
-                if (action != null ? !Act(action, value) : value == null)
+                if (actions != null ? !actions.All(a => Act(a, value)) : value == null && named == null)
                 {
                     break;
                 }
@@ -285,6 +293,9 @@ namespace ServerStandIn
                     return arg != null && FrontCall(arg, rest);
                 case "badmarkup":
                     _updates.Add(Op("append", arg ?? "form", "<UnknownElement core:Frame.Id=\"bad" + _updates.Count + "\" Text=\"bad\"/>"));
+                    return true;
+                case "delay":
+                    System.Threading.Thread.Sleep(int.Parse(arg));
                     return true;
                 case "error500":
                     _status = 500;

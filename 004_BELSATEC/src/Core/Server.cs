@@ -657,10 +657,10 @@ namespace BELSATEC.Core
 		{
 			Action<Int32> begin = null;
 			// Each step re-queues itself on the dispatcher until the count runs out. Example:
-			// times 3 runs the action on the third dispatcher pass; 1 or less runs it at once.
+			// times 3 runs the action on the third dispatcher pass; 0 or less runs it at once.
 			begin = (c) =>
 			{
-				if (--c > 0)
+				if (c-- > 0)
 					Dispatcher.BeginInvoke((Action)(() => begin(c)));
 				else
 					action();

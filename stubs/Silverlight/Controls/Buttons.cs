@@ -1,21 +1,43 @@
-// Stand-in for Silverlight's ButtonBase, Button, ScrollViewer, Popup and the Toolkit's ChildWindow.
+// Stand-in for Silverlight's ButtonBase (Click, Command), Button, ScrollViewer, Popup and the Toolkit's ChildWindow.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 using System.Windows.Markup;
 
 namespace System.Windows.Controls.Primitives
 {
     public abstract class ButtonBase : ContentControl
     {
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(ButtonBase), null);
+        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(ButtonBase), null);
+
         public event RoutedEventHandler Click;
 
+        public ICommand Command
+        {
+            get { return (ICommand)GetValue(CommandProperty); }
+            set { SetValue(CommandProperty, value); }
+        }
+
+        public object CommandParameter
+        {
+            get { return GetValue(CommandParameterProperty); }
+            set { SetValue(CommandParameterProperty, value); }
+        }
+
+        // Click first, then the command when it can execute.
         protected virtual void OnClick()
         {
             if (Click != null)
             {
                 Click(this, new RoutedEventArgs { OriginalSource = this });
+            }
+
+            if (Command != null && Command.CanExecute(CommandParameter))
+            {
+                Command.Execute(CommandParameter);
             }
         }
 

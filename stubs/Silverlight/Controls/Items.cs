@@ -18,6 +18,7 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(ItemsControl), new PropertyMetadata(OnItemsSourceChanged));
         public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(ItemsControl), new PropertyMetadata(OnItemTemplateChanged));
+        public static readonly DependencyProperty DisplayMemberPathProperty = DependencyProperty.Register("DisplayMemberPath", typeof(string), typeof(ItemsControl), null);
 
         internal readonly List<UIElement> Generated = new List<UIElement>();
         ItemsPresenter _presenter;
@@ -39,6 +40,13 @@ namespace System.Windows.Controls
         {
             get { return (DataTemplate)GetValue(ItemTemplateProperty); }
             set { SetValue(ItemTemplateProperty, value); }
+        }
+
+        // Only read by the host, which shows each item's member of that name.
+        public string DisplayMemberPath
+        {
+            get { return (string)GetValue(DisplayMemberPathProperty); }
+            set { SetValue(DisplayMemberPathProperty, value); }
         }
 
         // ItemsSource's items when set, else Items.
@@ -105,6 +113,7 @@ namespace System.Windows.Controls
         internal void Regenerate()
         {
             ClearGenerated();
+            OnItemsChanged();
             UIElement host = Host;
 
             if (host == null)
@@ -122,6 +131,10 @@ namespace System.Windows.Controls
                     host.AddVisual(element);
                 }
             }
+        }
+
+        internal virtual void OnItemsChanged()
+        {
         }
 
         static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -38,13 +38,13 @@ namespace BELSATEC.Components
             }
             if ((valueField != null) && (checkBox != null))
             {
-                property.ConvertedValue = ConvertToIsChecked(valueField.Value, checkBox);
+                property.ConvertedValue = ConvertToIsChecked((string)valueField.Value, checkBox);
                 // Any change to the field value or to either mapping string recomputes the state;
                 // the returned subscription ends this.
                 return Observable.Merge(
                     NotifyPropertyChangedObservable.FromNotifyPropertyChanged(valueField, new string[] { "Value" }),
                     NotifyPropertyChangedObservable.FromNotifyPropertyChanged(checkBox, new string[] { "ValueChecked", "ValueUnchecked" }))
-                .Subscribe(_ => property.ConvertedValue = ConvertToIsChecked(valueField.Value, checkBox));
+                .Subscribe(_ => property.ConvertedValue = ConvertToIsChecked((string)valueField.Value, checkBox));
             }
 
             // Null means nothing was subscribed, as the model has no checkbox.

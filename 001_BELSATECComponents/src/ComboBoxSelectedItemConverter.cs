@@ -32,13 +32,13 @@ namespace BELSATEC.Components
             }
             if ((valueField != null) && (comboBox != null))
             {
-                property.ConvertedValue = ConvertToSelectedItem(valueField.Value, comboBox);
+                property.ConvertedValue = ConvertToSelectedItem((string)valueField.Value, comboBox);
                 // Recomputes when the value changes or the item list changes, so an item added
                 // later can become selected.
                 return Observable.Merge(
                     NotifyPropertyChangedObservable.FromNotifyPropertyChanged(valueField, new string[] { "Value" }),
-                    Observable.FromEventPattern(comboBox.Items, "CollectionChanged"))
-                .Subscribe(_ => property.ConvertedValue = ConvertToSelectedItem(valueField.Value, comboBox));
+                    Observable.FromEventPattern<EventArgs>(comboBox.Items, "CollectionChanged"))
+                .Subscribe(_ => property.ConvertedValue = ConvertToSelectedItem((string)valueField.Value, comboBox));
             }
 
             return null;

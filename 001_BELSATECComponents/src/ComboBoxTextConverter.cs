@@ -34,11 +34,11 @@ namespace BELSATEC.Components
             // A cell whose column has a combobox reaches here with valueField taken from the cell.
             if (comboBox != null)
             {
-                property.ConvertedValue = ConvertToText(valueField.Value, comboBox);
+                property.ConvertedValue = ConvertToText((string)valueField.Value, comboBox);
                 return Observable.Merge(
                     NotifyPropertyChangedObservable.FromNotifyPropertyChanged(valueField, new string[] { "Value" }),
-                    Observable.FromEventPattern(comboBox.Items, "CollectionChanged"))
-                .Subscribe(_ => property.ConvertedValue = ConvertToText(valueField.Value, comboBox));
+                    Observable.FromEventPattern<EventArgs>(comboBox.Items, "CollectionChanged"))
+                .Subscribe(_ => property.ConvertedValue = ConvertToText((string)valueField.Value, comboBox));
             }
 
             return null;

@@ -80,7 +80,7 @@ namespace BELSATEC.Components
             // numbers align right and text aligns left.
             if (valueField.FocusSource == null || !valueField.FocusSource.HasServerFocus)
             {
-                if (edit.Justify == Justification.Default)
+                if (edit.Justify == Justification.None)
                 {
                     if (!edit.IsNumeric)
                         return TextAlignment.Left;
@@ -107,7 +107,7 @@ namespace BELSATEC.Components
                 case Justification.Right:
                     return TextAlignment.Right;
                 default:
-                    // Default never reaches here, because the caller handles it first.
+                    // None never reaches here, because the caller handles it first.
                     throw new ArgumentException("Justify");
             }
         }

@@ -5,6 +5,7 @@ namespace BELSATEC.Components
     using System.Windows.Controls;
     using System.Windows.Interactivity;
     using BELSATEC.Core;
+    using System.Reactive.Linq;
     using Observable = System.Reactive.Linq.Observable;
 
     public partial class FocusService : Behavior<Control>

@@ -6,7 +6,6 @@ namespace BELSATEC.Components
     using System.Windows.Data;
     using System.Windows.Markup;
     using System.Windows.Media;
-    using System.Windows.Media.Effects;
 
 	/// <summary>
 	/// Lets font entries be declared directly inside the converter in XAML.

@@ -23,8 +23,8 @@ namespace BELSATEC.Components
                 // Re-evaluates when IdleService changes, when a request is sent, and when the UI
                 // becomes interactive again.
                 return NotifyPropertyChangedObservable.FromNotifyPropertyChanged(window, new[] { "IdleService" })
-                    .Merge(Observable.FromEventPattern(Server.Current, "RequestSent"))
-                    .Merge(Observable.FromEventPattern(Server.Current, "UIInteractive"))
+                    .Merge(Observable.FromEventPattern<EventArgs>(Server.Current, "RequestSent"))
+                    .Merge(Observable.FromEventPattern<EventArgs>(Server.Current, "UIInteractive"))
                     .Subscribe(_ => property.ConvertedValue = ConvertToIsEnabled(window));
             }
 

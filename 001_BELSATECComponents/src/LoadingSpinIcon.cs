@@ -1,10 +1,8 @@
 using System;
 using System.Windows;
-using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 
 #if SILVERLIGHT
-using System.Windows.Automation;
 #else
 #endif
 

@@ -30,15 +30,11 @@ namespace BELSATEC.Components
     }
     public const string AcceleratorServicePropertyName = "AcceleratorService";
 
-    /// <summary>
-    /// It is registered under the name "EnableLocalAccelerators", so bindings must use that name
-    /// and not the field name.
-    /// </summary>
-    public static readonly DependencyProperty LocalAcceleratorPrecedenceProperty = DependencyProperty.Register("EnableLocalAccelerators", typeof (Boolean), typeof (LocalAcceleratorManager), null);
+    public static readonly DependencyProperty EnableLocalAcceleratorsProperty = DependencyProperty.Register("EnableLocalAccelerators", typeof (Boolean), typeof (LocalAcceleratorManager), null);
     public bool EnableLocalAccelerators
     {
-      get { return (bool) GetValue(LocalAcceleratorPrecedenceProperty); }
-      set { SetValue(LocalAcceleratorPrecedenceProperty, value); }
+      get { return (bool) GetValue(EnableLocalAcceleratorsProperty); }
+      set { SetValue(EnableLocalAcceleratorsProperty, value); }
     }
     public const string LocalAcceleratorPrecedencePropertyName = "EnableLocalAccelerators";
 

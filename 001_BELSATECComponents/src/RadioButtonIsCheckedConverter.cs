@@ -37,7 +37,7 @@ namespace BELSATEC.Components
                     var obs =
                         Observable.Merge(
                             ValueField.FromNotifyPropertyChanged("Value"),
-                            Observable.FromEventPattern(
+                            Observable.FromEventPattern<EventArgs>(
                                 radioGroup.Items, "CollectionChanged"))
                         .Merge(
                             item.FromNotifyPropertyChanged("Value"));

@@ -92,7 +92,7 @@ namespace BELSATEC.Components
         /// Registered under the name "Text", so bindings to Text reach this property and its change
         /// handler.
         /// </summary>
-        public static readonly DependencyProperty InnerHtmlProperty =
+        public static readonly DependencyProperty TextProperty =
             DependencyProperty.Register("Text",
                                         typeof(string),
                                         typeof(RichTextBox),
@@ -125,7 +125,7 @@ namespace BELSATEC.Components
             }
             set
             {
-                SetValue(InnerHtmlProperty, value);
+                SetValue(TextProperty, value);
             }
         }
 

@@ -280,9 +280,9 @@ namespace BELSATEC.Components
         {
             switch (shift)
             {
-                case CharacterShift.LowerCase:
+                case CharacterShift.Down:
                     return Char.ToLower(c);
-                case CharacterShift.UpperCase:
+                case CharacterShift.Up:
                     return Char.ToUpper(c);
                 default:
                     return c;

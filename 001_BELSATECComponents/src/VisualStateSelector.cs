@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interactivity;
 using Microsoft.Expression.Interactivity;
-using nRoute.Toolkit;
 
 namespace BELSATEC.Components
 {

@@ -1464,7 +1464,16 @@ namespace BELSATEC.ViewModels
 		CanShrinkInitial = 0x0C,
 		CanGrow = 0x10,
 		CanGrowInitial = 0x30,
-		Fixed = 0x40
+		Fixed = 0x40,
+		// The layout's names: at least the hint (Min), the content's own size (PreferedMin), the
+		// size fixed from the first measure (Content), and the flags it strips (Initial: every
+		// Initial bit above).
+		Min = CanGrow,
+		PreferedMin = All,
+		Content = 0x80,
+		Initial = 0x2A,
+		Hint = 0x100,
+		Disabled = 0x200
 	}
 
 	#region SortOrder

@@ -37,7 +37,7 @@ namespace BELSATEC.Components.DragDrop
             // turns back on.
             Func<IDisposable> Subscribe = () => dragEvents
                 .TakeUntil(unloaded)
-                .Subscribe(e => DragDrop.DragOperation(this,
+                .Subscribe(e => DragSurface.BeginDrag(this,
                     e.MouseDown.GetPosition(AssociatedObject),
                     e.MouseMove));
 

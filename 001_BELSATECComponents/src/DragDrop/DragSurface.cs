@@ -21,7 +21,7 @@ namespace BELSATEC.Components.DragDrop
         public static readonly DependencyProperty DragSourceProperty = DependencyProperty.Register(
             DragSourcePropertyName, typeof (DragSource), typeof (DragSurface), null);
 
-        public static readonly DependencyProperty HandlerProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty DragHandlerProperty = DependencyProperty.Register(
             HandlerPropertyName, typeof (DragHandler), typeof (DragSurface), null);
 
         public static readonly DependencyProperty DragContentPopupProperty = DependencyProperty.Register(
@@ -153,8 +153,8 @@ namespace BELSATEC.Components.DragDrop
 
         public DragHandler DragHandler
         {
-            get { return (DragHandler) GetValue(HandlerProperty); }
-            set { SetValue(HandlerProperty, value); }
+            get { return (DragHandler) GetValue(DragHandlerProperty); }
+            set { SetValue(DragHandlerProperty, value); }
         }
 
         public Popup DragContentPopup

@@ -112,7 +112,7 @@ namespace BELSATEC.Components.Table
                     }
 
                     // Dropping on the dragged column's own position is shown as no drop.
-                    args.DragOperation.DragIndicator = _targetColumnIndex == (_dragSource.DragItem as TableColumn).OrderedVisibleIndex ? DragIndicator.NoDrop : DragIndicator.Accept;
+                    args.DragOperation.DragIndicator = _targetColumnIndex == (_dragSource.DragItem as TableColumn).OrderedVisibleIndex ? DragIndicator.None : DragIndicator.Insert;
                     // The insertion bounds are a zero-width vertical line at x, as tall as the
                     // drag surface.
                     args.DragOperation.InsertionBounds = new Rect(new Point(x, 0), new Point(x, args.SurfaceElement.ActualHeight));

@@ -30,7 +30,7 @@ namespace BELSATEC.Components.Table
                 var isEditableChanged = NotifyPropertyChangedObservable.FromNotifyPropertyChanged(column, new[] { "IsEditable" });
                 // Focus moves are a static event, so every live column rechecks whenever any cell
                 // gains or loses server focus.
-                var focusSourceChanged = Observable.FromEventPattern(typeof(FocusSource), "FocusChanged");
+                var focusSourceChanged = Observable.FromEventPattern<EventArgs>(typeof(FocusSource), "FocusChanged");
                 return isVisibleOrFrozenChanged.Merge(isEditableChanged).Merge(focusSourceChanged).Subscribe(_ => property.ConvertedValue = ConvertToValue(column));
             }
             // A view model that is not a column gets no subscription; the converted value is left

@@ -2,7 +2,6 @@ namespace BELSATEC.Components.Table
 {
     using System;
     using System.Reactive;
-    using nRoute.Toolkit;
     using BELSATEC.Core;
     using BELSATEC.ViewModels;
     using System.Reactive.Linq;

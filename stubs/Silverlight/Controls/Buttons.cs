@@ -38,7 +38,7 @@ namespace System.Windows.Controls.Primitives
     /// and no visual parent.
     /// </summary>
     [ContentProperty("Child")]
-    public sealed class Popup : FrameworkElement
+    public sealed partial class Popup : FrameworkElement
     {
         public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Popup), new PropertyMetadata(OnChildChanged));
         public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register("IsOpen", typeof(bool), typeof(Popup), new PropertyMetadata(OnIsOpenChanged));
@@ -123,7 +123,7 @@ namespace System.Windows.Controls
     {
     }
 
-    public sealed class ScrollViewer : ContentControl
+    public sealed partial class ScrollViewer : ContentControl
     {
         public static readonly DependencyProperty VerticalScrollBarVisibilityProperty = DependencyProperty.Register("VerticalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Visible));
         public static readonly DependencyProperty HorizontalScrollBarVisibilityProperty = DependencyProperty.Register("HorizontalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Disabled));
@@ -144,7 +144,7 @@ namespace System.Windows.Controls
     /// <summary>
     /// A window shown over the page from Show until Close (or a DialogResult is set).
     /// </summary>
-    public class ChildWindow : ContentControl
+    public partial class ChildWindow : ContentControl
     {
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(ChildWindow), null);
 
@@ -182,7 +182,7 @@ namespace System.Windows.Controls
 
         public void Close()
         {
-            if (IsOpen)
+            if (IsOpen && !CloseCanceled())
             {
                 Popup.Close(this);
 

@@ -10,7 +10,7 @@ using System.Windows.Media;
 
 namespace System.Windows.Controls
 {
-    public class Control : FrameworkElement
+    public partial class Control : FrameworkElement
     {
         public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true));
         public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register("Foreground", typeof(Brush), typeof(Control), null);

@@ -83,7 +83,7 @@ namespace System.Windows.Controls
         }
     }
 
-    public class TextBox : Control
+    public partial class TextBox : Control
     {
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextBox), new PropertyMetadata(string.Empty, OnTextChanged));
 
@@ -111,7 +111,7 @@ namespace System.Windows.Documents
 {
     // Text in markup becomes a Run.
     [TypeConverter(typeof(TextConverter<Run>))]
-    public abstract class Inline : DependencyObject
+    public abstract partial class Inline : DependencyObject
     {
         public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register("Foreground", typeof(Brush), typeof(Inline), null);
 

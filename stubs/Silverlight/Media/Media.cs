@@ -135,7 +135,7 @@ namespace System.Windows.Media
     /// Visual children: a panel's children, a control's template root, a content control's
     /// (or presenter's) content, a border's child, generated items; a popup has none.
     /// </summary>
-    public static class VisualTreeHelper
+    public static partial class VisualTreeHelper
     {
         public static DependencyObject GetParent(DependencyObject reference)
         {

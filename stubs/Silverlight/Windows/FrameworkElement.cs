@@ -9,7 +9,7 @@ using System.Windows.Markup;
 
 namespace System.Windows
 {
-    public class FrameworkElement : UIElement
+    public partial class FrameworkElement : UIElement
     {
         public static readonly DependencyProperty DataContextProperty = Inheriting(DependencyProperty.Register("DataContext", typeof(object), typeof(FrameworkElement), null));
         public static readonly DependencyProperty NameProperty = DependencyProperty.Register("Name", typeof(string), typeof(FrameworkElement), new PropertyMetadata(string.Empty));

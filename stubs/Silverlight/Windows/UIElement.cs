@@ -38,7 +38,7 @@ namespace System.Windows
         internal bool IsHandled { get; set; }
     }
 
-    public class UIElement : DependencyObject
+    public partial class UIElement : DependencyObject
     {
         public static readonly DependencyProperty VisibilityProperty = DependencyProperty.Register("Visibility", typeof(Visibility), typeof(UIElement), null);
         public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement), new PropertyMetadata(1.0));
@@ -163,6 +163,8 @@ namespace System.Windows
 
             for (UIElement element = this; element != null; element = element.VisualParent ?? ((element as FrameworkElement) != null ? ((FrameworkElement)element).Parent as UIElement : null))
             {
+                element.OnClassHandler(routedEvent, e);
+
                 if (element._handlers == null)
                 {
                     continue;

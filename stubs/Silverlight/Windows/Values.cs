@@ -244,7 +244,7 @@ namespace System.Windows
         public double Y { get; set; }
     }
 
-    public struct Size
+    public partial struct Size
     {
         public Size(double width, double height) : this()
         {
@@ -257,7 +257,7 @@ namespace System.Windows
         public double Height { get; set; }
     }
 
-    public struct Rect
+    public partial struct Rect
     {
         public Rect(double x, double y, double width, double height) : this()
         {

@@ -12,6 +12,12 @@ namespace System.Windows.Interactivity
     {
         public DependencyObject AssociatedObject { get; private set; }
 
+        // Its bindings read the DataContext of the element it is attached to.
+        internal override DependencyObject InheritanceParent
+        {
+            get { return AssociatedObject; }
+        }
+
         public void Attach(DependencyObject dependencyObject)
         {
             if (AssociatedObject == dependencyObject)
@@ -24,7 +30,10 @@ namespace System.Windows.Interactivity
                 throw new InvalidOperationException("The object is already attached to another element.");
             }
 
+            object old = DataContext;
             AssociatedObject = dependencyObject;
+            dependencyObject.ValueChanged += OnAssociatedObjectChanged;
+            DataContextMoved(old);
             OnAttached();
         }
 
@@ -33,7 +42,31 @@ namespace System.Windows.Interactivity
             if (AssociatedObject != null)
             {
                 OnDetaching();
+                object old = DataContext;
+                AssociatedObject.ValueChanged -= OnAssociatedObjectChanged;
                 AssociatedObject = null;
+                DataContextMoved(old);
+            }
+        }
+
+        object DataContext
+        {
+            get { return GetValue(FrameworkElement.DataContextProperty); }
+        }
+
+        void OnAssociatedObjectChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.Property == FrameworkElement.DataContextProperty)
+            {
+                DataContextMoved(e.OldValue);
+            }
+        }
+
+        void DataContextMoved(object old)
+        {
+            if (!HasOwnValue(FrameworkElement.DataContextProperty) && !Equals(old, DataContext))
+            {
+                RaiseChanged(FrameworkElement.DataContextProperty, old, DataContext);
             }
         }
 

@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Input;
 
 [assembly: InternalsVisibleTo("nRoute")]
+[assembly: InternalsVisibleTo("System.Windows.Interactivity")]
 
 namespace System.Windows.Input
 {

@@ -182,8 +182,8 @@ namespace System.Windows.Controls
     }
 
     /// <summary>
-    /// The caret and selection: typing (SelectedText) replaces the selection and raises
-    /// TextChanged, then SelectionChanged with the caret after the typed text.
+    /// The caret and selection: typing (SelectedText) replaces the selection, puts the caret after
+    /// the typed text, then raises TextChanged and SelectionChanged.
     /// </summary>
     public partial class TextBox
     {
@@ -216,9 +216,11 @@ namespace System.Windows.Controls
             set
             {
                 int start = SelectionStart;
-                value = value ?? string.Empty;
-                Text = Text.Remove(start, SelectionLength).Insert(start, value);
-                Select(start + value.Length, 0);
+                string text = Text.Remove(start, SelectionLength).Insert(start, value ?? string.Empty);
+                _selectionStart = start + (value ?? string.Empty).Length;
+                _selectionLength = 0;
+                Text = text;
+                RaiseSelectionChanged();
             }
         }
 
@@ -238,11 +240,15 @@ namespace System.Windows.Controls
             {
                 _selectionStart = start;
                 _selectionLength = length;
+                RaiseSelectionChanged();
+            }
+        }
 
-                if (SelectionChanged != null)
-                {
-                    SelectionChanged(this, new RoutedEventArgs { OriginalSource = this });
-                }
+        void RaiseSelectionChanged()
+        {
+            if (SelectionChanged != null)
+            {
+                SelectionChanged(this, new RoutedEventArgs { OriginalSource = this });
             }
         }
     }

@@ -19,7 +19,7 @@ namespace BELSATEC.Tests
     /// them: computed properties, converters, input filters, HTML converters, triggers and
     /// actions, and a GIF image through ImageConverter.
     /// </summary>
-    public class ComponentTests
+    public class ComponentTests : IClassFixture<ServerFixture>
     {
         const string Namespaces = "xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml'"
             + " xmlns:i='clr-namespace:System.Windows.Interactivity;assembly=System.Windows.Interactivity'"
@@ -27,6 +27,12 @@ namespace BELSATEC.Tests
             + " xmlns:vm='clr-namespace:BELSATEC.ViewModels;assembly=BELSATEC.ViewModels'";
 
         readonly Dispatcher _dispatcher = Dispatcher.Install();
+        readonly ServerFixture _fixture;
+
+        public ComponentTests(ServerFixture fixture)
+        {
+            _fixture = fixture;
+        }
 
         /// <summary>Loads a StackPanel holding the markup, puts it in the live tree and runs what it queued.</summary>
         FrameworkElement Load(string markup)
@@ -131,6 +137,22 @@ namespace BELSATEC.Tests
             Assert.Equal(2.0, picture.Width);
             Assert.Equal(1.0, picture.Height);
             Assert.Equal(new[] { unchecked((int)0xFFFF0000), unchecked((int)0xFF0000FF) }, bitmap.Pixels);
+        }
+
+        [Fact]
+        public void ServedFormWithComponentsFiltersClicksAndShowsTheServedGif()
+        {
+            using (HostSession host = _fixture.Start("components"))
+            {
+                host.WaitFor("Source=\"bitmap 2x1\"");
+                foreach (string key in new[] { "1", "2", "a", "b" })
+                    host.Send("set code SelectedText " + key);
+                host.Send("click area");
+                host.WaitFor("#status name=status Text=\"clicked\"");
+                Assert.Contains("TextBox #code name=code Text=\"12-AB\"", host.LastPage);
+                Assert.Contains("TextBlock #kind Text=\"complete\"", host.LastPage);
+                Assert.Contains(_fixture.Server.Log, l => l.StartsWith("GET /files/dot.gif"));
+            }
         }
     }
 }

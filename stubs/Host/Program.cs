@@ -437,6 +437,7 @@ namespace Host
             string shown = d is TextBlock ? ((TextBlock)d).Text : d is TextBox ? ((TextBox)d).Text : d is Run ? ((Run)d).Text : null;
             Value(text, "Text", shown);
             Value(text, "Content", d is ContentControl ? ((ContentControl)d).Content as string : null);
+            Value(text, "Source", d is Image && ((Image)d).Source != null ? ((Image)d).Source.ToString() : null);
 
             if (d is Control && !((Control)d).IsEnabled)
             {

@@ -96,6 +96,16 @@ namespace System.Windows.Interactivity
             }
         }
 
+        public void Detach()
+        {
+            foreach (T item in this)
+            {
+                item.Detach();
+            }
+
+            AssociatedObject = null;
+        }
+
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
@@ -180,7 +190,7 @@ namespace System.Windows.Interactivity
 
         protected override void OnDetaching()
         {
-            Actions.Clear();
+            Actions.Detach();
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for the Silverlight SDK and Toolkit controls the components use: ToggleButton, RadioButton, ComboBox, DatePicker, TimeUpDown, MediaElement, Canvas, Line.
+// Stand-in for the Silverlight SDK and Toolkit controls the components use: ToggleButton, RadioButton, ComboBox, DatePicker, TimeUpDown, MediaElement, Canvas, Line, and ChildWindow's closing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -117,27 +117,12 @@ namespace System.Windows.Controls
         }
     }
 
-    public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
-
-    public sealed class SelectionChangedEventArgs : RoutedEventArgs
-    {
-        public SelectionChangedEventArgs(Collections.IList removedItems, Collections.IList addedItems)
-        {
-            RemovedItems = removedItems;
-            AddedItems = addedItems;
-        }
-
-        public Collections.IList AddedItems { get; private set; }
-
-        public Collections.IList RemovedItems { get; private set; }
-    }
-
     /// <summary>
-    /// Chooses one of its items (SelectedItem, SelectedIndex); the host sets SelectedItem by its text.
+    /// Chooses one of its items (SelectedItem).
     /// </summary>
     public class ComboBox : ItemsControl
     {
-        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(ComboBox), new PropertyMetadata(OnSelectedItemChanged));
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(ComboBox), null);
         public static readonly DependencyProperty IsDropDownOpenProperty = DependencyProperty.Register("IsDropDownOpen", typeof(bool), typeof(ComboBox), null);
 
         public object SelectedItem
@@ -146,33 +131,15 @@ namespace System.Windows.Controls
             set { SetValue(SelectedItemProperty, value); }
         }
 
-        public int SelectedIndex
-        {
-            get { return ShownItems.ToList().IndexOf(SelectedItem); }
-            set { SelectedItem = value >= 0 ? ShownItems.ElementAt(value) : null; }
-        }
-
         public bool IsDropDownOpen
         {
             get { return (bool)GetValue(IsDropDownOpenProperty); }
             set { SetValue(IsDropDownOpenProperty, value); }
         }
-
-        public event SelectionChangedEventHandler SelectionChanged;
-
-        static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ComboBox box = (ComboBox)d;
-
-            if (box.SelectionChanged != null)
-            {
-                box.SelectionChanged(box, new SelectionChangedEventArgs(e.OldValue == null ? new object[0] : new[] { e.OldValue }, e.NewValue == null ? new object[0] : new[] { e.NewValue }) { OriginalSource = box });
-            }
-        }
     }
 
     /// <summary>
-    /// A date chosen in a calendar: setting SelectedDate from the host closes the calendar.
+    /// A date chosen in a calendar (Choose), which then closes.
     /// </summary>
     public class DatePicker : Control
     {

@@ -38,10 +38,11 @@ namespace Silverlight.GIFDecoder
         public static GifImage Decode(Stream stream)
         {
             Image<Rgba32> image;
+            SixLabors.ImageSharp.Formats.IImageFormat format;
 
             try
             {
-                image = SixLabors.ImageSharp.Image.Load<Rgba32>(stream);
+                image = SixLabors.ImageSharp.Image.Load<Rgba32>(stream, out format);
             }
             catch (UnknownImageFormatException)
             {
@@ -54,6 +55,11 @@ namespace Silverlight.GIFDecoder
 
             using (image)
             {
+                if (format.Name != "GIF")
+                {
+                    return null;
+                }
+
                 GifImage gif = new GifImage { Width = image.Width, Height = image.Height };
 
                 foreach (ImageFrame<Rgba32> frame in image.Frames)

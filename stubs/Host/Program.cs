@@ -462,6 +462,7 @@ namespace Host
             string shown = d is TextBlock ? ((TextBlock)d).Text : d is TextBox ? ((TextBox)d).Text : d is Run ? ((Run)d).Text : null;
             Value(text, "Text", shown);
             Value(text, "Content", d is ContentControl && ((ContentControl)d).Content is IConvertible ? Convert.ToString(((ContentControl)d).Content) : null);
+            Value(text, "Source", d is Image && ((Image)d).Source != null ? ((Image)d).Source.ToString() : null);
 
             if (d is Control && !((Control)d).IsEnabled)
             {
@@ -490,11 +491,6 @@ namespace Host
             if (d is RangeBase)
             {
                 Value(text, "Value", Convert.ToString(((RangeBase)d).Value, System.Globalization.CultureInfo.InvariantCulture));
-            }
-
-            if (d is Image && ((Image)d).Source is BitmapImage)
-            {
-                Value(text, "Source", Convert.ToString(((BitmapImage)((Image)d).Source).UriSource));
             }
 
             if (d is UIElement && ((UIElement)d).Visibility == Visibility.Collapsed)

@@ -98,6 +98,13 @@ namespace System.Windows.Controls
 {
     public class ComboBox : Selector
     {
+        public static readonly DependencyProperty IsDropDownOpenProperty = DependencyProperty.Register("IsDropDownOpen", typeof(bool), typeof(ComboBox), null);
+
+        public bool IsDropDownOpen
+        {
+            get { return (bool)GetValue(IsDropDownOpenProperty); }
+            set { SetValue(IsDropDownOpenProperty, value); }
+        }
     }
 
     public class ListBox : Selector

@@ -147,6 +147,20 @@ namespace Host
                     }
 
                     break;
+                case "script":
+                    // What the page's script reads of a registered scriptable object: "script Bridge.IsAlive".
+                    string[] member = words.Length == 2 ? words[1].Split('.') : new string[0];
+                    object scriptable;
+                    if (member.Length != 2 || !HtmlPage.ScriptableObjects.TryGetValue(member[0], out scriptable))
+                    {
+                        Error("usage: script OBJECT.MEMBER (a registered scriptable object)");
+                    }
+                    else
+                    {
+                        Console.WriteLine("script: {0} = {1}", words[1], scriptable.GetType().GetProperty(member[1]).GetValue(scriptable));
+                    }
+
+                    break;
                 case "tree":
                     PrintTree(true);
                     break;
@@ -410,13 +424,15 @@ namespace Host
             }
         }
 
-        // By Frame.Id, then by x:Name, across the page and the open windows.
+        // By Frame.Id, then by x:Name (the topmost window's first), then by caption, across the page
+        // and the open windows.
         static DependencyObject Find(string id)
         {
             List<DependencyObject> all = Roots().SelectMany(Descendants).ToList();
 
             return all.FirstOrDefault(d => Frame.GetId(d) == id)
-                ?? all.FirstOrDefault(d => d is FrameworkElement && ((FrameworkElement)d).Name == id)
+                ?? all.LastOrDefault(d => d is FrameworkElement && ((FrameworkElement)d).Name == id)
+                ?? all.LastOrDefault(d => d is ContentControl && Equals(((ContentControl)d).Content, id))
                 ?? ServerContentLoader.Current.GetVisualObjectById(id);
         }
 

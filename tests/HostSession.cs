@@ -89,12 +89,21 @@ namespace BELSATEC.Tests
             get
             {
                 lock (_lines)
-                {
-                    int start = _lines.FindLastIndex(l => l == "--- page ---");
-                    int end = _lines.FindIndex(Math.Max(start, 0), l => l == "--- end ---");
-                    return start < 0 || end < 0 ? string.Empty : string.Join("\n", _lines.Skip(start).Take(end - start + 1));
-                }
+                    return PageFrom(_lines.FindLastIndex(l => l == "--- page ---"));
             }
+        }
+
+        /// <summary>The first page printed after the first <paramref name="from"/> lines.</summary>
+        public string PageAfter(int from)
+        {
+            lock (_lines)
+                return PageFrom(_lines.FindIndex(from, l => l == "--- page ---"));
+        }
+
+        string PageFrom(int start)
+        {
+            int end = _lines.FindIndex(Math.Max(start, 0), l => l == "--- end ---");
+            return start < 0 || end < 0 ? string.Empty : string.Join("\n", _lines.Skip(start).Take(end - start + 1));
         }
 
         public bool HasExited(int milliseconds)

@@ -89,14 +89,6 @@ namespace BELSATEC.Tests
             }
         }
 
-        [Fact]
-        public void EndOfSessionClosesTheHostWindow()
-        {
-            using (HostSession host = _fixture.Start("end"))
-            {
-                host.WaitFor("invoke: closeHostWindow");
-            }
-        }
 
         [Fact]
         public void KeepAliveIsSentBeforeTheTimeoutAndArmedAgainBy204()
@@ -146,6 +138,88 @@ namespace BELSATEC.Tests
             {
                 second.WaitFor("#line2");
                 Assert.Contains(_fixture.Server.Log, l => l.StartsWith("GET /app?Bootstrap=done") && l.Contains("remember="));
+            }
+        }
+
+        [Fact]
+        public void AWholeDocumentInReplyReplacesTheForm()
+        {
+            using (HostSession host = _fixture.Start("sessionreplace"))
+            {
+                host.WaitFor("#add");
+                Assert.DoesNotContain("Script", host.LastPage);
+                host.Send("script Bridge.IsAlive");
+                host.WaitFor("script: Bridge.IsAlive = True");
+            }
+        }
+
+        [Theory]
+        [InlineData("sessionmarkup", "Xaml Parser Error", "<UnknownElement")]
+        [InlineData("sessionstatus", "Network Error", "404 - Not Found")]
+        [InlineData("sessionfault", "System.Collections.Generic.KeyNotFoundException", "nosuchline")]
+        public void AFaultyReplyShowsItsErrorAndEndsTheSession(string document, string errorType, string detail)
+        {
+            using (HostSession host = _fixture.Start(document))
+            {
+                host.WaitFor("ErrorType Text=\"" + errorType + "\"");
+                Assert.Contains(detail, host.LastPage);
+                host.Send("script Bridge.IsAlive");
+                host.WaitFor("script: Bridge.IsAlive = False");
+            }
+        }
+
+        [Fact]
+        public void ErrorWindowCopiesItsTextAndTheNextRequestClearsIt()
+        {
+            using (HostSession host = _fixture.Start("broken"))
+            {
+                host.WaitFor("Xaml Parser Error");
+                host.Send("click Copy");
+                host.WaitFor("clipboard: \\nBELSATEC for Silverlight - ");
+                Assert.Contains("Error type: Xaml Parser Error", host.Output);
+                Assert.Contains("NoSuchProperty=\"oops\"", host.Output.Split('\n').Last(l => l.StartsWith("clipboard: ")));
+                int from = host.LineCount;
+                host.Send("click Restart");
+                host.WaitFor("--- end ---", from);
+                Assert.DoesNotContain("ErrorWindow", host.PageAfter(from));
+            }
+        }
+
+        [Fact]
+        public void AnUnhandledExceptionShowsTheGenericErrorAndKeepsRunning()
+        {
+            using (HostSession host = _fixture.Start("nosuchdocument"))
+            {
+                host.WaitFor("404 - Not Found");
+                // Refresh with no frame loaded throws out of the button's handler.
+                host.Send("click Refresh");
+                host.WaitFor("No BELSATEC.Core.Frame instance has been created.");
+                Assert.Contains("ErrorType Text=\"System.Exception\"", host.LastPage);
+                host.Send("tree");
+                host.WaitFor("--- page ---", host.LineCount);
+            }
+        }
+
+        [Fact]
+        public void EndOfSessionClosesTheHostWindowButNotAfterAnError()
+        {
+            using (HostSession host = _fixture.Start("end"))
+            {
+                host.WaitFor("invoke: closeHostWindow");
+                host.Send("install");
+                host.Send("quit");
+                Assert.True(host.HasExited(10000));
+                using (HostSession installed = _fixture.Start("nosuchdocument", host.Store, true))
+                {
+                    installed.WaitFor("window closed");
+                }
+            }
+            using (HostSession host = _fixture.Start("sessionerrorend"))
+            {
+                host.WaitFor("#line2");
+                host.Send("script Bridge.IsAlive");
+                host.WaitFor("script: Bridge.IsAlive = False");
+                Assert.DoesNotContain("invoke: closeHostWindow", host.Output);
             }
         }
     }

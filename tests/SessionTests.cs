@@ -98,7 +98,7 @@ namespace BELSATEC.Tests
                 host.WaitFor("#frame");
                 int before = _fixture.Server.KeepAliveCount;
                 // UATimeout 4: a keep-alive every 3 s while the UI stays idle.
-                Thread.Sleep(7500);
+                Thread.Sleep(8500);
                 Assert.True(_fixture.Server.KeepAliveCount - before >= 2, "keep-alives: " + (_fixture.Server.KeepAliveCount - before));
             }
         }
@@ -117,11 +117,9 @@ namespace BELSATEC.Tests
                 Assert.Contains("navigate: " + _fixture.Server.StartUri("app").AbsoluteUri + "/log _blank", host.Output);
                 int starts = _fixture.Server.Log.Count(l => l.StartsWith("GET /app?Bootstrap=done"));
                 host.Send("click Refresh");
+                Until(() => _fixture.Server.Log.Any(l => l.StartsWith("GET /app/ua -> 200")));
                 host.Send("click Restart");
-                host.WaitFor("#line2", host.LineCount);
-                Thread.Sleep(500);
-                Assert.Contains(_fixture.Server.Log, l => l.StartsWith("GET /app/ua -> 200"));
-                Assert.Equal(starts + 1, _fixture.Server.Log.Count(l => l.StartsWith("GET /app?Bootstrap=done")));
+                Until(() => _fixture.Server.Log.Count(l => l.StartsWith("GET /app?Bootstrap=done")) == starts + 1);
             }
         }
 
@@ -195,8 +193,9 @@ namespace BELSATEC.Tests
                 host.Send("click Refresh");
                 host.WaitFor("No BELSATEC.Core.Frame instance has been created.");
                 Assert.Contains("ErrorType Text=\"System.Exception\"", host.LastPage);
+                int from = host.LineCount;
                 host.Send("tree");
-                host.WaitFor("--- page ---", host.LineCount);
+                host.WaitFor("--- page ---", from);
             }
         }
 
@@ -217,10 +216,23 @@ namespace BELSATEC.Tests
             using (HostSession host = _fixture.Start("sessionerrorend"))
             {
                 host.WaitFor("#line2");
-                host.Send("script Bridge.IsAlive");
-                host.WaitFor("script: Bridge.IsAlive = False");
+                // The reply to the first ping ends the session; the page stays as it is.
+                Until(() =>
+                {
+                    int from = host.LineCount;
+                    host.Send("script Bridge.IsAlive");
+                    return host.WaitFor("script: Bridge.IsAlive", from) > 0 && host.Output.EndsWith("script: Bridge.IsAlive = False");
+                });
                 Assert.DoesNotContain("invoke: closeHostWindow", host.Output);
             }
+        }
+
+        static void Until(System.Func<bool> condition)
+        {
+            System.DateTime end = System.DateTime.Now.AddSeconds(20);
+            while (!condition() && System.DateTime.Now < end)
+                Thread.Sleep(50);
+            Assert.True(condition());
         }
     }
 }

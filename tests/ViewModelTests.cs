@@ -21,27 +21,29 @@ namespace BELSATEC.Tests
             _logStart = fixture.Server.Log.Count;
         }
 
-        /// <summary>Waits for the server to log a post whose form data is exactly "l=orders".</summary>
-        void Posted(string orders)
+        /// <summary>Waits for the server to log (that many times) a post whose form data is exactly "l=orders".</summary>
+        void Posted(string orders, int times = 1)
         {
             DateTime end = DateTime.Now.AddSeconds(20);
-            string line;
-            while ((line = _fixture.Server.Log.Skip(_logStart).FirstOrDefault(l => l.StartsWith("POST ") && l.Contains("/ua/r l=" + orders + " -> "))) == null && DateTime.Now < end)
+            int count;
+            while ((count = _fixture.Server.Log.Skip(_logStart).Count(l => l.StartsWith("POST ") && l.Contains("/ua/r l=" + orders + " -> "))) < times && DateTime.Now < end)
                 Thread.Sleep(50);
-            Assert.True(line != null, "not posted: l=" + orders + "\n" + string.Join("\n", _fixture.Server.Log));
+            Assert.True(count >= times, "not posted: l=" + orders + "\n" + string.Join("\n", _fixture.Server.Log));
         }
 
         /// <summary>
         /// Waits for the page the host printed once the reply to "l=orders" was applied: the
-        /// development bar shows the orders and how many the reply validated.
+        /// development bar shows the orders and how many the reply validated, and the page shows
+        /// what is expected (a bar that already showed that count is no proof the reply came).
         /// </summary>
-        static string Replied(HostSession host, string orders, int validated)
+        static string Replied(HostSession host, string orders, int validated, params string[] expected)
         {
             string bar = "TextBlock Text=\"l=" + orders + "\"\n        TextBlock Text=\"" + validated + "\"";
             DateTime end = DateTime.Now.AddSeconds(20);
-            while (!host.LastPage.Contains(bar) && DateTime.Now < end)
+            Func<bool> shown = () => host.LastPage.Contains(bar) && expected.All(e => host.LastPage.Contains(e));
+            while (!shown() && DateTime.Now < end)
                 Thread.Sleep(50);
-            Assert.True(host.LastPage.Contains(bar), "no reply to l=" + orders + " validating " + validated + ":\n" + host.LastPage);
+            Assert.True(shown(), "no reply to l=" + orders + " validating " + validated + " and showing " + string.Join(", ", expected) + ":\n" + host.LastPage);
             return host.LastPage;
         }
 
@@ -72,12 +74,10 @@ namespace BELSATEC.Tests
                 host.Send("set notes Text xy");
                 host.Send("set name Text p");
                 host.Send("set name Text pq");
-                string page = Replied(host, "notes/xy|name/p|name/pq", 3);
-                Assert.Contains("TextBlock #title Text=\"Slow done\"", page);
-                Assert.Contains("TextBox #name Text=\"pq\"", page);
+                Replied(host, "notes/xy|name/p|name/pq", 3, "TextBlock #title Text=\"Slow done\"", "TextBox #name Text=\"pq\"");
                 // Without an edit, the same push shows.
                 host.Send("click slow");
-                Assert.Contains("TextBox #name Text=\"from server\"", Replied(host, "slow", 1));
+                Replied(host, "slow", 1, "TextBox #name Text=\"from server\"");
             }
         }
 
@@ -103,13 +103,9 @@ namespace BELSATEC.Tests
                 host.WaitFor("TextBlock Text=\"l=slow\"");
                 host.Send("click fc");
                 host.Send("click fb");
-                string page = Replied(host, "fc|fb", 0);
-                Assert.Contains("Button #fa Content=\"Focused\"", page);
-                Assert.Contains("Button #fc Content=\"Selectable\"", page);
+                Replied(host, "fc|fb", 0, "Button #fa Content=\"Focused\"", "Button #fc Content=\"Selectable\"");
                 host.Send("set count Text 5");
-                page = Replied(host, "count/5", 0);
-                Assert.Contains("TextBlock #countError Text=\"Not accepted\"", page);
-                Assert.Contains("TextBox #count Text=\"1\"", page);
+                Replied(host, "count/5", 0, "TextBlock #countError Text=\"Not accepted\"", "TextBox #count Text=\"1\"");
             }
         }
 
@@ -155,16 +151,14 @@ namespace BELSATEC.Tests
             {
                 Assert.Contains("Button #fa Content=\"Focused\"", host.LastPage);
                 host.Send("click fb");
-                Assert.Contains("Button #fb Content=\"Focused\"", Replied(host, "fb", 1));
+                Replied(host, "fb", 1, "Button #fb Content=\"Focused\"");
                 // nextfield moves to fc at once; the server refuses the check of fc, so it returns.
                 host.Send("click next");
-                Assert.Contains("Button #fb Content=\"Focused\"", Replied(host, "next|fc", 1));
+                Replied(host, "next|fc", 1, "Button #fb Content=\"Focused\"");
                 host.Send("click prev");
-                Assert.Contains("Button #fa Content=\"Focused\"", Replied(host, "prev|fa", 2));
+                Replied(host, "prev|fa", 2, "Button #fa Content=\"Focused\"");
                 host.Send("click jump");
-                string page = Replied(host, "jump", 1);
-                Assert.Contains("Button #fc Content=\"Focused\"", page);
-                Assert.Contains("Button #fa Content=\"Selectable\"", page);
+                Replied(host, "jump", 1, "Button #fc Content=\"Focused\"", "Button #fa Content=\"Selectable\"");
             }
         }
 
@@ -248,6 +242,167 @@ namespace BELSATEC.Tests
                 Assert.DoesNotContain("#modalTitle", host.LastPage);
             }
             File.Delete(file);
+        }
+
+        HostSession StartKeys()
+        {
+            HostSession host = _fixture.Start("keys");
+            host.WaitFor("Button #list");
+            return host;
+        }
+
+        [Fact]
+        public void AcceleratorsSendTheirActionOrRunTheLocalOneWithControlOrApple()
+        {
+            int interrupts = _fixture.Server.InterruptCount;
+            using (HostSession host = StartKeys())
+            {
+                host.Send("click first");
+                host.Send("key S Ctrl");
+                Posted("save");
+                host.Send("key S Apple");
+                Posted("save", 2);
+                // F2 moves the focus to the next field at once, flipping the keyboard focus to
+                // the window, then sends its action and the check of the new field.
+                host.Send("key F2");
+                Replied(host, "next|second", 2, "TextBlock #secondFocus Text=\"True\"");
+                host.Send("focus");
+                host.WaitFor("focus: ContentControl #window");
+                // Ctrl-C is the window's local interrupt: a signal, no post.
+                host.Send("key C Ctrl");
+                for (int i = 0; i < 100 && _fixture.Server.InterruptCount == interrupts; i++)
+                    Thread.Sleep(100);
+                Assert.Equal(interrupts + 1, _fixture.Server.InterruptCount);
+            }
+        }
+
+        [Fact]
+        public void ActionViewItemsAnswerArrowsHomeEndAndTypedLetters()
+        {
+            using (HostSession host = StartKeys())
+            {
+                // Each item given the focus takes the keyboard focus, so the next key comes from it.
+                host.Send("focus menu");
+                foreach (string[] step in new[] { new[] { "Down", "Open" }, new[] { "Down", "Print" }, new[] { "End", "Paste" }, new[] { "Home", "Open" } })
+                {
+                    int from = host.LineCount;
+                    host.Send("key " + step[0]);
+                    host.WaitFor("Button #menu" + step[1] + " Content=\"True\"", from);
+                }
+                // Two items start with "p": the first, then the next; one with "o" is clicked.
+                int line = host.LineCount;
+                host.Send("type p");
+                line = host.WaitFor("Button #menuPrint Content=\"True\"", line);
+                host.Send("type p");
+                host.WaitFor("Button #menuPaste Content=\"True\"", line);
+                host.Send("type o");
+                Replied(host, "open", 1, "TextBlock #title Text=\"Opened\"");
+            }
+        }
+
+        [Fact]
+        public void FastSeekSendsTheTextTypedInTheUserInterface()
+        {
+            using (HostSession host = StartKeys())
+            {
+                host.Send("focus list");
+                host.Send("type x");
+                Replied(host, "seek/x", 1, "TextBlock #title Text=\"Seek x\"");
+            }
+        }
+
+        [Fact]
+        public void EditsFilledToTheirLengthMoveToTheNextField()
+        {
+            using (HostSession host = StartKeys())
+            {
+                // The user's focus on "code" is sent; its picture, then a TextEdit's and a
+                // ButtonEdit's maximum length, once filled, move to the next field (the last wraps).
+                host.Send("focus code");
+                Posted("code");
+                host.Send("type 12");
+                Posted("codeNext|memo");
+                host.Send("type abc");
+                Posted("memoNext|city");
+                host.Send("type ly");
+                Replied(host, "cityNext|first", 2, "TextBox #memo Text=\"abc\"", "TextBlock #firstFocus Text=\"True\"");
+            }
+        }
+
+        [Fact]
+        public void IdleServicePostsOnceTheWindowIsLeftIdleForItsTimeout()
+        {
+            using (HostSession host = _fixture.Start("idle"))
+            {
+                Replied(host, "idle", 1, "TextBlock #idleCount Text=\"idle\"");
+            }
+        }
+
+        [Fact]
+        public void TableMovesRowsAndPagesLocallyAndTheWheelScrollsIt()
+        {
+            using (HostSession host = _fixture.Start("table"))
+            {
+                // Ten rows, three a page: the keys are the table's local actions; a row index is
+                // sent relative to the page, after the new offset.
+                host.WaitFor("TextBlock #row3Selected");
+                foreach (string[] step in new[] { new[] { "Down", "rows/1" }, new[] { "Down Shift", "rows/2;1" }, new[] { "PageDown", "offset/2|rows/2" },
+                    new[] { "PageUp", "rows/0" }, new[] { "Up", "offset/1|rows/0" }, new[] { "End Ctrl", "offset/7|rows/2" }, new[] { "Home Ctrl", "offset/0|rows/0" } })
+                {
+                    host.Send("key " + step[0]);
+                    Posted(step[1]);
+                }
+                // A notch of the wheel towards the user scrolls three rows.
+                host.Send("wheel tableControl -120");
+                Replied(host, "offset/3", 1, "TextBlock #offset Text=\"3\"", "TextBlock #current Text=\"0\"");
+            }
+        }
+
+        [Fact]
+        public void DraggingAColumnHeaderOntoTheTableMovesTheColumn()
+        {
+            using (HostSession host = _fixture.Start("table"))
+            {
+                // Nothing is drawn, so the pointer is at the table's left edge: before the first column.
+                host.WaitFor("TextBlock #cityIndex Text=\"1\"");
+                host.Send("drag cityHeader tablePanel");
+                Replied(host, "columns/1;0", 1, "TextBlock #cityIndex Text=\"0\"");
+            }
+        }
+
+        [Fact]
+        public void QueryableRadioGroupHoldsTheCheckedValuesJoined()
+        {
+            using (HostSession host = StartKeys())
+            {
+                host.Send("click kindA");
+                Posted("kind/a");
+                host.Send("click kindB");
+                Posted(@"kind/a\|b");
+                // A checked button clicked again is unchecked.
+                host.Send("click kindA");
+                Replied(host, "kind/b", 1, "RadioButton #kindA name=kindA Content=\"Alpha\" IsChecked=\"False\"", "RadioButton #kindB name=kindB Content=\"Beta\" IsChecked=\"True\"");
+            }
+        }
+
+        [Fact]
+        public void TextBoxFocusReachesItsSourceAndTheFocusFlipsToTheWindowThenToTheServersField()
+        {
+            using (HostSession host = StartKeys())
+            {
+                host.Send("click second");
+                Posted("second");
+                host.WaitFor("TextBlock #secondFocus Text=\"True\"");
+                // An action flips the keyboard focus to the window before it is sent; the reply
+                // gives the focus to "code", whose TextBox takes the keyboard focus.
+                host.Send("key F3");
+                host.Send("focus");
+                int line = host.WaitFor("focus: ContentControl #window");
+                Posted("jump");
+                host.WaitFor("TextBlock #secondFocus Text=\"False\"", line);
+                host.Send("focus");
+                host.WaitFor("focus: TextBox #code");
+            }
         }
     }
 }

@@ -112,6 +112,18 @@ namespace Host
                 case "key":
                     Key(words.Skip(1).ToArray());
                     break;
+                case "type":
+                    TypeText(Regex.Match(line, @"^\s*type\s?(.*)$").Groups[1].Value);
+                    break;
+                case "wheel":
+                    Wheel(words.Skip(1).ToArray());
+                    break;
+                case "drag":
+                    Drag(words.Skip(1).ToArray());
+                    break;
+                case "focus":
+                    FocusCommand(words.Skip(1).ToArray());
+                    break;
                 case "answer":
                     MessageBoxResult answer;
 
@@ -258,7 +270,7 @@ namespace Host
 
             if (id == null || !TryParseModifiers(words.Skip(1), out modifiers))
             {
-                Error("usage: click ID [Ctrl] [Shift] [Alt]");
+                Error("usage: click ID [Ctrl] [Shift] [Alt] [Apple]");
                 return;
             }
 
@@ -318,7 +330,7 @@ namespace Host
 
             if (words.Length == 0 || !TryParseKey(words[0], out key) || !TryParseModifiers(words.Skip(1), out modifiers))
             {
-                Error("usage: key KEY [Ctrl] [Shift] [Alt]");
+                Error("usage: key KEY [Ctrl] [Shift] [Alt] [Apple]");
                 return;
             }
 
@@ -343,7 +355,72 @@ namespace Host
             }
         }
 
-        // Ctrl (or Control), Shift and Alt, in any case and order.
+        // type TEXT: each character is typed in the focused element (else the page), as text input.
+        static void TypeText(string text)
+        {
+            UIElement target = FocusManager.GetFocusedElement() as UIElement ?? (Application.Current != null ? Application.Current.RootVisual : null);
+
+            if (text.Length == 0 || target == null)
+            {
+                Error(text.Length == 0 ? "usage: type TEXT" : "nothing to type in");
+                return;
+            }
+
+            foreach (char c in text)
+            {
+                target.RaiseRoutedEvent(UIElement.TextInputEvent, new TextCompositionEventArgs(c.ToString()));
+            }
+        }
+
+        // wheel ID DELTA: the mouse wheel turned over the element (120 a notch, positive away from the user).
+        static void Wheel(string[] words)
+        {
+            int delta = 0;
+            UIElement element = words.Length == 2 && int.TryParse(words[1], out delta) ? Find(words[0]) as UIElement : null;
+
+            if (element == null)
+            {
+                Error("usage: wheel ID DELTA (an element's id)");
+                return;
+            }
+
+            element.RaiseRoutedEvent(UIElement.MouseWheelEvent, new MouseWheelEventArgs(delta));
+        }
+
+        // drag ID TARGET: the mouse button pressed on the element, moved on it and then on the target, released there.
+        static void Drag(string[] words)
+        {
+            UIElement source = words.Length == 2 ? Find(words[0]) as UIElement : null;
+            UIElement target = words.Length == 2 ? Find(words[1]) as UIElement : null;
+
+            if (source == null || target == null)
+            {
+                Error("usage: drag ID TARGET (elements' ids)");
+                return;
+            }
+
+            source.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs());
+            source.RaiseRoutedEvent(UIElement.MouseMoveEvent, new MouseEventArgs());
+            target.RaiseRoutedEvent(UIElement.MouseMoveEvent, new MouseEventArgs());
+            target.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs());
+        }
+
+        // focus [ID]: moves the keyboard focus to the element, then prints which element has it.
+        static void FocusCommand(string[] words)
+        {
+            Control control = words.Length == 1 ? Find(words[0]) as Control : null;
+
+            if (words.Length > 1 || (words.Length == 1 && (control == null || !control.Focus())))
+            {
+                Error("usage: focus [ID] (a visible, enabled control)");
+                return;
+            }
+
+            FrameworkElement focused = FocusManager.GetFocusedElement() as FrameworkElement;
+            Console.WriteLine("focus: {0}", focused == null ? "none" : focused.GetType().Name + (Frame.GetId(focused) != null ? " #" + Frame.GetId(focused) : "") + (string.IsNullOrEmpty(focused.Name) ? "" : " name=" + focused.Name));
+        }
+
+        // Ctrl (or Control), Shift, Alt and Apple (Command), in any case and order.
         static bool TryParseModifiers(IEnumerable<string> words, out ModifierKeys modifiers)
         {
             modifiers = ModifierKeys.None;
@@ -361,6 +438,9 @@ namespace Host
                         break;
                     case "alt":
                         modifiers |= ModifierKeys.Alt;
+                        break;
+                    case "apple":
+                        modifiers |= ModifierKeys.Apple;
                         break;
                     default:
                         return false;

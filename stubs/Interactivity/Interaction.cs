@@ -244,29 +244,101 @@ namespace System.Windows.Interactivity
     }
 
     /// <summary>
-    /// Invokes its actions when the associated element raises the named event (Loaded by default).
+    /// Invokes its actions when the source object (by default the associated element) raises the
+    /// named event (Loaded by default), with the event's arguments; a source without that event is
+    /// not listened to.
     /// </summary>
     public class EventTrigger : TriggerBase<DependencyObject>
     {
+        public static readonly DependencyProperty SourceObjectProperty = DependencyProperty.Register("SourceObject", typeof(object), typeof(EventTrigger), new PropertyMetadata(OnSourceObjectChanged));
+
         Delegate _handler;
+        object _source;
 
         public string EventName { get; set; }
+
+        public object SourceObject
+        {
+            get { return GetValue(SourceObjectProperty); }
+            set { SetValue(SourceObjectProperty, value); }
+        }
 
         protected override void OnAttached()
         {
             base.OnAttached();
-            Reflection.EventInfo info = AssociatedObject.GetType().GetEvent(EventName ?? "Loaded");
-            Reflection.ParameterInfo[] parameters = info.EventHandlerType.GetMethod("Invoke").GetParameters();
-            Linq.Expressions.ParameterExpression[] args = Array.ConvertAll(parameters, p => Linq.Expressions.Expression.Parameter(p.ParameterType));
-            Action<object> invoke = InvokeActions;
-            _handler = Linq.Expressions.Expression.Lambda(info.EventHandlerType, Linq.Expressions.Expression.Invoke(Linq.Expressions.Expression.Constant(invoke), args[1]), args).Compile();
-            info.AddEventHandler(AssociatedObject, _handler);
+            Hook();
         }
 
         protected override void OnDetaching()
         {
-            AssociatedObject.GetType().GetEvent(EventName ?? "Loaded").RemoveEventHandler(AssociatedObject, _handler);
+            Unhook();
             base.OnDetaching();
+        }
+
+        void Hook()
+        {
+            _source = SourceObject ?? AssociatedObject;
+            Reflection.EventInfo info = _source.GetType().GetEvent(EventName ?? "Loaded");
+            if (info == null)
+            {
+                return;
+            }
+            Reflection.ParameterInfo[] parameters = info.EventHandlerType.GetMethod("Invoke").GetParameters();
+            Linq.Expressions.ParameterExpression[] args = Array.ConvertAll(parameters, p => Linq.Expressions.Expression.Parameter(p.ParameterType));
+            Action<object> invoke = InvokeActions;
+            _handler = Linq.Expressions.Expression.Lambda(info.EventHandlerType, Linq.Expressions.Expression.Invoke(Linq.Expressions.Expression.Constant(invoke), args[1]), args).Compile();
+            info.AddEventHandler(_source, _handler);
+        }
+
+        void Unhook()
+        {
+            if (_handler != null)
+            {
+                _source.GetType().GetEvent(EventName ?? "Loaded").RemoveEventHandler(_source, _handler);
+                _handler = null;
+            }
+        }
+
+        static void OnSourceObjectChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            EventTrigger trigger = (EventTrigger)d;
+            if (trigger.AssociatedObject != null)
+            {
+                trigger.Unhook();
+                trigger.Hook();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Executes its command with CommandParameter, or when that is unset with the trigger's
+    /// parameter (the event's arguments).
+    /// </summary>
+    public sealed class InvokeCommandAction : TriggerAction<DependencyObject>
+    {
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(Input.ICommand), typeof(InvokeCommandAction), null);
+        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(InvokeCommandAction), null);
+
+        public Input.ICommand Command
+        {
+            get { return (Input.ICommand)GetValue(CommandProperty); }
+            set { SetValue(CommandProperty, value); }
+        }
+
+        public object CommandParameter
+        {
+            get { return GetValue(CommandParameterProperty); }
+            set { SetValue(CommandParameterProperty, value); }
+        }
+
+        protected override void Invoke(object parameter)
+        {
+            object argument = CommandParameter ?? parameter;
+
+            if (Command != null && Command.CanExecute(argument))
+            {
+                Command.Execute(argument);
+            }
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for Blend's Microsoft.Expression.Interactivity.VisualStateUtilities.
+// Stand-in for Blend's Microsoft.Expression.Interactivity.VisualStateUtilities and Microsoft.Expression.Interactivity.Core.CallMethodAction.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -14,6 +14,22 @@ namespace Microsoft.Expression.Interactivity
             Control control = element as Control;
 
             return control != null && !string.IsNullOrEmpty(stateName) && VisualStateManager.GoToState(control, stateName, useTransitions);
+        }
+    }
+}
+
+namespace Microsoft.Expression.Interactivity.Core
+{
+    /// <summary>
+    /// Calls the named method, one without parameters, of the associated element.
+    /// </summary>
+    public class CallMethodAction : System.Windows.Interactivity.TriggerAction<DependencyObject>
+    {
+        public string MethodName { get; set; }
+
+        protected override void Invoke(object parameter)
+        {
+            AssociatedObject.GetType().GetMethod(MethodName, System.Type.EmptyTypes).Invoke(AssociatedObject, null);
         }
     }
 }

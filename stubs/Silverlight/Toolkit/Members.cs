@@ -226,6 +226,13 @@ namespace System.Windows.Controls
 
         public event RoutedEventHandler SelectionChanged;
 
+        // Typed text goes in at the caret, over the selection.
+        protected override void OnTextInput(System.Windows.Input.TextCompositionEventArgs e)
+        {
+            SelectedText = e.Text;
+            e.Handled = true;
+        }
+
         public void Select(int start, int length)
         {
             if (start < 0 || length < 0)

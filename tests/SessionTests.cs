@@ -151,6 +151,23 @@ namespace BELSATEC.Tests
             }
         }
 
+        [Fact]
+        public void RemovedElementsAreDetached()
+        {
+            using (HostSession host = _fixture.Start("sessiondetach"))
+            {
+                host.WaitFor("#close");
+                host.Send("focus close");
+                host.Send("key S Ctrl");
+                host.WaitFor("Text=\"Inner saved\"");
+                host.Send("click close");
+                Until(() => !host.LastPage.Contains("#inner"));
+                // The inner accelerator service was detached with its part, so the outer one answers.
+                host.Send("key S Ctrl");
+                host.WaitFor("Text=\"Saved\"");
+            }
+        }
+
         [Theory]
         [InlineData("sessionmarkup", "Xaml Parser Error", "<UnknownElement")]
         [InlineData("sessionstatus", "Network Error", "404 - Not Found")]

@@ -29,6 +29,10 @@ namespace Host
     {
         static Dispatcher _dispatcher;
         static string _lastTree;
+        static object _lastFocus;
+        static Size _window = new Size(800, 600);
+        static Point _mouse;
+        static List<UIElement> _hovered = new List<UIElement>();
 
         static int Main(string[] args)
         {
@@ -62,6 +66,15 @@ namespace Host
 
                 if (_dispatcher.Pending == 0)
                 {
+                    try
+                    {
+                        Layout();
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("unhandled: {0}: {1}", e.GetType().FullName, MessageBox.OneLine(e.Message));
+                    }
+
                     PrintTree(false);
                 }
             }
@@ -158,6 +171,54 @@ namespace Host
                     else
                     {
                         Console.WriteLine("script: {0} = {1}", words[1], scriptable.GetType().GetProperty(member[1]).GetValue(scriptable));
+                    }
+
+                    break;
+                case "window":
+                    double width, height;
+
+                    if (words.Length != 3 || !double.TryParse(words[1], out width) || !double.TryParse(words[2], out height))
+                    {
+                        Error("usage: window WIDTH HEIGHT");
+                    }
+                    else
+                    {
+                        _window = new Size(width, height);
+                    }
+
+                    break;
+                case "layout":
+                    UIElement placed = words.Length == 2 ? Find(words[1]) as UIElement : null;
+
+                    if (placed == null)
+                    {
+                        Error("usage: layout ID (an element on the page)");
+                    }
+                    else
+                    {
+                        Point p = placed.RootPosition;
+                        Console.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "layout: {0} {1},{2} {3}x{4}", words[1], p.X, p.Y, placed.RenderSize.Width, placed.RenderSize.Height));
+                    }
+
+                    break;
+                case "press":
+                case "move":
+                case "release":
+                case "hover":
+                case "dblclick":
+                case "wheel":
+                    Mouse(words);
+                    break;
+                case "text":
+                    UIElement typed = FocusManager.GetFocusedElement() as UIElement;
+
+                    if (typed == null || words.Length < 2)
+                    {
+                        Error(typed == null ? "nothing has the focus" : "usage: text TEXT");
+                    }
+                    else
+                    {
+                        typed.RaiseRoutedEvent(UIElement.TextInputEvent, new TextCompositionEventArgs(line.Substring(line.IndexOf(' ') + 1)));
                     }
 
                     break;
@@ -289,6 +350,7 @@ namespace Host
                 control.Focus();
             }
 
+            _mouse = Centre(element);
             ButtonBase button = element as ButtonBase;
             Keyboard.Modifiers = modifiers;
 
@@ -300,14 +362,102 @@ namespace Host
                 }
                 else
                 {
-                    element.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs());
-                    element.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs());
+                    element.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs { Position = _mouse });
+                    ButtonUp(element);
                 }
             }
             finally
             {
                 Keyboard.Modifiers = ModifierKeys.None;
             }
+        }
+
+        /// <summary>
+        /// press ID [X Y], move ID X Y, release [ID [X Y]], hover ID (the mouse on the element,
+        /// without moving it), dblclick ID, wheel ID DELTA. X Y are from the element's top left
+        /// corner (its centre when left out). Events go to the element that captured the mouse,
+        /// else to the element; MouseEnter and MouseLeave follow the element pointed at.
+        /// </summary>
+        static void Mouse(string[] words)
+        {
+            UIElement element = words.Length > 1 ? Find(words[1]) as UIElement : null;
+            double x = 0, y = 0;
+            bool at = words.Length == 4 && double.TryParse(words[2], out x) && double.TryParse(words[3], out y);
+
+            if ((element == null && !(words[0] == "release" && words.Length == 1)) || (words[0] == "move" && !at) || (words[0] == "wheel" && (words.Length != 3 || !double.TryParse(words[2], out x))))
+            {
+                Error("usage: press ID [X Y] | move ID X Y | release [ID [X Y]] | hover ID | dblclick ID | wheel ID DELTA");
+                return;
+            }
+
+            if (element != null)
+            {
+                Point origin = element.RootPosition;
+                _mouse = at ? new Point(origin.X + x, origin.Y + y) : Centre(element);
+                Hover(element);
+            }
+
+            UIElement target = UIElement.Captured ?? element;
+
+            switch (words[0])
+            {
+                case "press":
+                    target.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs { Position = _mouse, OriginalSource = element });
+                    break;
+                case "move":
+                    target.RaiseRoutedEvent(UIElement.MouseMoveEvent, new MouseEventArgs { Position = _mouse, OriginalSource = element });
+                    break;
+                case "release":
+                    ButtonUp(target);
+                    break;
+                case "dblclick":
+                    for (int i = 0; i < 2; i++)
+                    {
+                        element.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs { Position = _mouse });
+                        ButtonUp(element);
+                    }
+
+                    break;
+                case "wheel":
+                    element.RaiseRoutedEvent(UIElement.MouseWheelEvent, new MouseWheelEventArgs((int)x) { Position = _mouse });
+                    break;
+            }
+        }
+
+        // The button goes up where the mouse is; the capture ends with it, as in Silverlight.
+        static void ButtonUp(UIElement element)
+        {
+            element.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs { Position = _mouse });
+
+            if (UIElement.Captured != null)
+            {
+                UIElement.Captured.ReleaseMouseCapture();
+            }
+        }
+
+        // MouseLeave on the elements the mouse left, then MouseEnter on those it entered (neither bubbles).
+        static void Hover(UIElement element)
+        {
+            List<UIElement> now = Ancestors(element).ToList();
+
+            foreach (UIElement left in _hovered.Where(e => !now.Contains(e)).ToList())
+            {
+                left.RaiseRoutedEvent(UIElement.MouseLeaveEvent, new MouseEventArgs { Position = _mouse }, false);
+            }
+
+            foreach (UIElement entered in now.Where(e => !_hovered.Contains(e)).Reverse().ToList())
+            {
+                entered.RaiseRoutedEvent(UIElement.MouseEnterEvent, new MouseEventArgs { Position = _mouse }, false);
+            }
+
+            _hovered = now;
+        }
+
+        static Point Centre(UIElement element)
+        {
+            Point origin = element.RootPosition;
+
+            return new Point(origin.X + element.RenderSize.Width / 2, origin.Y + element.RenderSize.Height / 2);
         }
 
         // key KEY [Ctrl] [Shift] [Alt]: key down then up on the focused element (else the page).
@@ -436,8 +586,25 @@ namespace Host
                 ?? ServerContentLoader.Current.GetVisualObjectById(id);
         }
 
+        // The page in the window's size, then each open popup or window at its own size.
+        static void Layout()
+        {
+            foreach (UIElement root in Roots().ToList())
+            {
+                root.UpdateLayout(root == Application.Current.RootVisual ? _window : new Size(double.PositiveInfinity, double.PositiveInfinity));
+            }
+        }
+
         static void PrintTree(bool always)
         {
+            object focus = FocusManager.GetFocusedElement();
+
+            if (focus != _lastFocus)
+            {
+                _lastFocus = focus;
+                Console.WriteLine("focus: {0}", focus == null ? "none" : Frame.GetId((DependencyObject)focus) ?? (focus is FrameworkElement && ((FrameworkElement)focus).Name != "" ? ((FrameworkElement)focus).Name : focus.GetType().Name));
+            }
+
             StringBuilder text = new StringBuilder();
 
             foreach (UIElement root in Roots())
@@ -503,6 +670,9 @@ namespace Host
             {
                 Value(text, "Selected", Convert.ToString(Member(((Selector)d).SelectedItem, itemsControl.DisplayMemberPath) ?? ((Selector)d).SelectedValue));
             }
+
+            Dictionary<string, string> states = d is Control ? (Dictionary<string, string>)d.GetValue(VisualStateManager.CurrentStatesProperty) : null;
+            Value(text, "States", states != null ? string.Join("|", states.Values) : null);
 
             if (d is RangeBase)
             {

@@ -316,6 +316,12 @@ namespace System.Windows.Controls
             get { return Content is DependencyObject ? new[] { (DependencyObject)Content } : Enumerable.Empty<DependencyObject>(); }
         }
 
+        // Text content without a template is shown as its text.
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            return TemplateRoot == null && _direct == null && Content != null ? TextBlock.TextSize(Content.ToString(), FontSize) : base.MeasureOverride(availableSize);
+        }
+
         internal override void OnTemplateRootChanging()
         {
             UIElement direct = _direct;
@@ -412,6 +418,14 @@ namespace System.Windows.Controls
         internal override UIElement GetVisualChild(int index)
         {
             return _shown;
+        }
+
+        // Text content is shown as its text.
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            object content = HasOwnValue(ContentProperty) || Owner == null ? Content : Owner.Content;
+
+            return _shown == null && content != null ? TextBlock.TextSize(content.ToString(), Owner != null ? Owner.FontSize : 11) : base.MeasureOverride(availableSize);
         }
 
         internal void Refresh()

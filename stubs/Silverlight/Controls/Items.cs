@@ -1,4 +1,4 @@
-// Stand-in for Silverlight's ItemsControl, ItemCollection and ItemsPresenter.
+// Stand-in for Silverlight's ItemsControl, ItemCollection and ItemsPresenter (items stacked vertically).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -74,6 +74,17 @@ namespace System.Windows.Controls
         internal override IEnumerable<DependencyObject> LogicalChildren
         {
             get { return Items.OfType<DependencyObject>(); }
+        }
+
+        // Without a template the items stack as in Silverlight's default items panel.
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            return Host == this ? StackPanel.Measure(Generated, availableSize, Orientation.Vertical) : base.MeasureOverride(availableSize);
+        }
+
+        protected override Size ArrangeOverride(Size finalSize)
+        {
+            return Host == this ? StackPanel.Arrange(Generated, finalSize, Orientation.Vertical) : base.ArrangeOverride(finalSize);
         }
 
         internal override void OnTemplateRootChanging()
@@ -231,6 +242,16 @@ namespace System.Windows.Controls
         internal override UIElement GetVisualChild(int index)
         {
             return Owner.Generated[index];
+        }
+
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            return StackPanel.Measure(VisualChildren(), availableSize, Orientation.Vertical);
+        }
+
+        protected override Size ArrangeOverride(Size finalSize)
+        {
+            return StackPanel.Arrange(VisualChildren(), finalSize, Orientation.Vertical);
         }
     }
 }

@@ -77,6 +77,22 @@ namespace System.Windows.Controls
             get { return Inlines; }
         }
 
+        /// <summary>
+        /// Nothing is drawn, so text is measured plainly: FontSize * 0.6 a character and
+        /// FontSize * 4/3 a line, rounded up.
+        /// </summary>
+        internal static Size TextSize(string text, double fontSize)
+        {
+            string[] lines = (text ?? string.Empty).Split('\n');
+
+            return new Size(Math.Ceiling(lines.Max(l => l.Length) * fontSize * 0.6), lines.Length * Math.Ceiling(fontSize * 4 / 3));
+        }
+
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            return TextSize(Text, FontSize);
+        }
+
         static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((TextBlock)d).Inlines.Clear();
@@ -94,6 +110,15 @@ namespace System.Windows.Controls
         }
 
         public event TextChangedEventHandler TextChanged;
+
+        // The text with the padding and border, or the template's size when larger.
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            Size text = TextBlock.TextSize(Text, FontSize), template = base.MeasureOverride(availableSize);
+            Thickness p = Padding, b = BorderThickness;
+
+            return new Size(Math.Max(template.Width, text.Width + p.Left + p.Right + b.Left + b.Right), Math.Max(template.Height, text.Height + p.Top + p.Bottom + b.Top + b.Bottom));
+        }
 
         static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

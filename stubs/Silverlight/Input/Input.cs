@@ -70,10 +70,15 @@ namespace System.Windows.Input
         {
         }
 
-        // Nothing is drawn, so every position is the element's origin.
+        // Where the host put the mouse, in the root's coordinates.
+        internal Point Position { get; set; }
+
+        // The mouse position from the element's arranged top left corner (from the root's for null).
         public Point GetPosition(UIElement relativeTo)
         {
-            return new Point();
+            Point origin = relativeTo != null ? relativeTo.RootPosition : new Point();
+
+            return new Point(Position.X - origin.X, Position.Y - origin.Y);
         }
     }
 

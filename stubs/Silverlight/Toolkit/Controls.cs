@@ -173,8 +173,28 @@ namespace System.Windows.Controls
         }
     }
 
+    // Children at the top left corner, at their own size; the canvas asks for no room.
     public class Canvas : Panel
     {
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            foreach (UIElement child in Children)
+            {
+                child.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            }
+
+            return new Size();
+        }
+
+        protected override Size ArrangeOverride(Size finalSize)
+        {
+            foreach (UIElement child in Children)
+            {
+                child.Arrange(new Rect(new Point(), child.DesiredSize));
+            }
+
+            return finalSize;
+        }
     }
 }
 

@@ -102,13 +102,20 @@ namespace System.Windows.Media
     }
 
     /// <summary>
-    /// Nothing is drawn, so every element sits at the origin and a transform moves nothing.
+    /// The move from one element's arranged position to another's.
     /// </summary>
     public class GeneralTransform
     {
+        readonly Point _offset;
+
+        internal GeneralTransform(Point offset)
+        {
+            _offset = offset;
+        }
+
         public Point Transform(Point point)
         {
-            return point;
+            return new Point(point.X + _offset.X, point.Y + _offset.Y);
         }
     }
 }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -26,18 +27,57 @@ namespace System.Windows
             set { SetValue(UseLayoutRoundingProperty, value); }
         }
 
-        // Nothing is laid out by itself here: a layout pass runs only when Measure and Arrange are called.
+        // Set by InvalidateMeasure and InvalidateArrange: the host runs its layout pass again.
+        internal static bool LayoutInvalidated { get; set; }
+
         public void InvalidateMeasure()
         {
+            LayoutInvalidated = true;
         }
 
         public void InvalidateArrange()
         {
+            LayoutInvalidated = true;
         }
 
         public GeneralTransform TransformToVisual(UIElement visual)
         {
-            return new GeneralTransform();
+            Point from = RootPosition, to = visual != null ? visual.RootPosition : new Point();
+
+            return new GeneralTransform(new Point(from.X - to.X, from.Y - to.Y));
+        }
+
+        // The top left corner in the root's (or the open popup's) coordinates: the visual offsets up
+        // the tree; a popup's child sits at the popup plus its offsets.
+        internal Point RootPosition
+        {
+            get
+            {
+                Popup popup = VisualParent == null && this is FrameworkElement ? ((FrameworkElement)this).Parent as Popup : null;
+                Point parent = VisualParent != null ? VisualParent.RootPosition : popup != null ? popup.RootPosition : new Point();
+                Point offset = popup != null ? new Point(popup.HorizontalOffset, popup.VerticalOffset) : VisualOffset;
+
+                return new Point(parent.X + offset.X, parent.Y + offset.Y);
+            }
+        }
+
+        /// <summary>
+        /// The layout pass of the host: measures and arranges the element in the size given, again
+        /// while the pass invalidates layout (at most ten times).
+        /// </summary>
+        internal void UpdateLayout(Size size)
+        {
+            for (int pass = 0; pass < 10; pass++)
+            {
+                LayoutInvalidated = false;
+                Measure(size);
+                Arrange(new Rect(VisualOffset, new Size(double.IsInfinity(size.Width) ? DesiredSize.Width : size.Width, double.IsInfinity(size.Height) ? DesiredSize.Height : size.Height)));
+
+                if (!LayoutInvalidated)
+                {
+                    break;
+                }
+            }
         }
     }
 
@@ -46,14 +86,20 @@ namespace System.Windows
         public static readonly DependencyProperty MaxHeightProperty = DependencyProperty.Register("MaxHeight", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.PositiveInfinity));
         public static readonly DependencyProperty CursorProperty = DependencyProperty.Register("Cursor", typeof(Cursor), typeof(FrameworkElement), null);
 
+        // A text block outside the live tree has the size of its text, as Silverlight's has.
         public double ActualWidth
         {
-            get { return RenderSize.Width; }
+            get { return Unplaced.Width; }
         }
 
         public double ActualHeight
         {
-            get { return RenderSize.Height; }
+            get { return Unplaced.Height; }
+        }
+
+        Size Unplaced
+        {
+            get { TextBlock text = this as TextBlock; return text != null && !IsLive ? TextBlock.TextSize(text.Text, text.FontSize) : RenderSize; }
         }
 
         public double MaxHeight
@@ -124,12 +170,20 @@ namespace System.Windows.Media
     public static partial class VisualTreeHelper
     {
         /// <summary>
-        /// Nothing is drawn, so every element covers the origin: the elements under subtree
-        /// (itself included), topmost (deepest) first.
+        /// The visible, hit-testable elements of subtree (itself included) whose arranged bounds
+        /// hold the point, topmost (deepest, last drawn) first.
         /// </summary>
         public static IEnumerable<UIElement> FindElementsInHostCoordinates(Point intersectingPoint, UIElement subtree)
         {
-            return subtree.VisualChildren().SelectMany(c => FindElementsInHostCoordinates(intersectingPoint, c)).Reverse().Concat(new[] { subtree });
+            Point p = subtree.RootPosition;
+            bool hit = intersectingPoint.X >= p.X && intersectingPoint.Y >= p.Y && intersectingPoint.X < p.X + subtree.RenderSize.Width && intersectingPoint.Y < p.Y + subtree.RenderSize.Height;
+
+            if (subtree.Visibility != Visibility.Visible || !subtree.IsHitTestVisible)
+            {
+                return Enumerable.Empty<UIElement>();
+            }
+
+            return subtree.VisualChildren().AsEnumerable().Reverse().SelectMany(c => FindElementsInHostCoordinates(intersectingPoint, c)).Concat(hit ? new[] { subtree } : new UIElement[0]);
         }
     }
 }

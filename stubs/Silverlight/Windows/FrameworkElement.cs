@@ -173,14 +173,40 @@ namespace System.Windows
             return finalSize;
         }
 
+        /// <summary>
+        /// Takes the margin off, measures within Width, Height and MaxHeight, and gives back the
+        /// size with the margin, no more than what was available.
+        /// </summary>
         internal override Size MeasureCore(Size availableSize)
         {
-            return MeasureOverride(availableSize);
+            Thickness m = Margin;
+            Size inner = Fit(new Size(Math.Max(0, availableSize.Width - m.Left - m.Right), Math.Max(0, availableSize.Height - m.Top - m.Bottom)));
+            Size desired = Fit(MeasureOverride(inner));
+
+            return new Size(Math.Min(availableSize.Width, desired.Width + m.Left + m.Right), Math.Min(availableSize.Height, desired.Height + m.Top + m.Bottom));
         }
 
+        /// <summary>
+        /// Arranges within the slot less the margin: stretched to it, else at the desired size
+        /// placed by the alignments.
+        /// </summary>
         internal override Size ArrangeCore(Size finalSize)
         {
-            return ArrangeOverride(finalSize);
+            Thickness m = Margin;
+            Size slot = new Size(Math.Max(0, finalSize.Width - m.Left - m.Right), Math.Max(0, finalSize.Height - m.Top - m.Bottom));
+            Size size = Fit(new Size(HorizontalAlignment == HorizontalAlignment.Stretch ? slot.Width : Math.Min(slot.Width, DesiredSize.Width - m.Left - m.Right),
+                VerticalAlignment == VerticalAlignment.Stretch ? slot.Height : Math.Min(slot.Height, DesiredSize.Height - m.Top - m.Bottom)));
+            Size arranged = ArrangeOverride(size);
+            double x = HorizontalAlignment == HorizontalAlignment.Right ? slot.Width - arranged.Width : HorizontalAlignment == HorizontalAlignment.Left ? 0 : (slot.Width - arranged.Width) / 2;
+            double y = VerticalAlignment == VerticalAlignment.Bottom ? slot.Height - arranged.Height : VerticalAlignment == VerticalAlignment.Top ? 0 : (slot.Height - arranged.Height) / 2;
+            VisualOffset = new Point(VisualOffset.X + m.Left + Math.Max(0, x), VisualOffset.Y + m.Top + Math.Max(0, y));
+
+            return arranged;
+        }
+
+        Size Fit(Size size)
+        {
+            return new Size(double.IsNaN(Width) ? size.Width : Width, Math.Min(MaxHeight, double.IsNaN(Height) ? size.Height : Height));
         }
 
         internal override void OnLiveChanged()

@@ -152,16 +152,17 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// Raises the event here, then on each parent up the tree (visual parent, else logical).
+        /// Raises the event here, then (when it bubbles) on each parent up the tree (visual parent,
+        /// else logical).
         /// </summary>
-        internal void RaiseRoutedEvent(RoutedEvent routedEvent, RoutedEventArgs e)
+        internal void RaiseRoutedEvent(RoutedEvent routedEvent, RoutedEventArgs e, bool bubbles = true)
         {
             if (e.OriginalSource == null)
             {
                 e.OriginalSource = this;
             }
 
-            for (UIElement element = this; element != null; element = element.VisualParent ?? ((element as FrameworkElement) != null ? ((FrameworkElement)element).Parent as UIElement : null))
+            for (UIElement element = this; element != null; element = !bubbles ? null : element.VisualParent ?? ((element as FrameworkElement) != null ? ((FrameworkElement)element).Parent as UIElement : null))
             {
                 element.OnClassHandler(routedEvent, e);
 
@@ -187,14 +188,19 @@ namespace System.Windows
             }
         }
 
+        // Where the last Arrange put the element in its visual parent.
+        internal Point VisualOffset { get; set; }
+
+        // A collapsed element takes no room.
         public void Measure(Size availableSize)
         {
-            DesiredSize = MeasureCore(availableSize);
+            DesiredSize = Visibility == Visibility.Collapsed ? new Size() : MeasureCore(availableSize);
         }
 
         public void Arrange(Rect finalRect)
         {
-            RenderSize = ArrangeCore(new Size(finalRect.Width, finalRect.Height));
+            VisualOffset = new Point(finalRect.X, finalRect.Y);
+            RenderSize = Visibility == Visibility.Collapsed ? new Size() : ArrangeCore(new Size(finalRect.Width, finalRect.Height));
         }
 
         internal virtual Size MeasureCore(Size availableSize)

@@ -57,14 +57,18 @@ namespace BELSATEC.Components
         }
 
         /// <summary>
-        /// Reading this getter has a side effect: it marks the resolver as requested, which enables
-        /// later ViewModel changes to run the converter.
+        /// Reading this getter has a side effect: it marks the resolver as requested, which runs the
+        /// converter for a ViewModel already set and enables later ViewModel changes to run it.
         /// </summary>
         public bool IsInitialized
         {
             get
             {
-                this._isRequested = true;
+                if (!this._isRequested)
+                {
+                    this._isRequested = true;
+                    PropertyChanged();
+                }
                 return this.ViewModel != null;
             }
         }

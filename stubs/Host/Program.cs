@@ -647,6 +647,8 @@ namespace Host
             Value(text, "Content", d is ContentControl && ((ContentControl)d).Content is IConvertible ? Convert.ToString(((ContentControl)d).Content) : null);
             Value(text, "Source", d is Image && ((Image)d).Source != null ? ((Image)d).Source.ToString() : null);
 
+            Value(text, "Background", d is Control && ((Control)d).Background != null ? ((Control)d).Background.ToString() : null);
+
             if (d is Control && !((Control)d).IsEnabled)
             {
                 text.Append(" IsEnabled=False");

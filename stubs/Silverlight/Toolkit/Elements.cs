@@ -72,7 +72,7 @@ namespace System.Windows
             }
         }
 
-        // Called on each element of an event's route before its handlers (the On... methods of controls).
+        // Called on each element of an event's route before its handlers (the On... methods of controls; GotFocus too reaches the controls around the focused one).
         internal virtual void OnClassHandler(RoutedEvent routedEvent, RoutedEventArgs e)
         {
         }
@@ -94,7 +94,7 @@ namespace System.Windows.Controls
             {
                 OnKeyDown((KeyEventArgs)e);
             }
-            else if (routedEvent == GotFocusEvent && e.OriginalSource == this)
+            else if (routedEvent == GotFocusEvent)
             {
                 OnGotFocus(e);
             }

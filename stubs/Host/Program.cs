@@ -196,6 +196,7 @@ namespace Host
                     }
                     else
                     {
+                        Layout();
                         Point p = placed.RootPosition;
                         Console.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "layout: {0} {1},{2} {3}x{4}", words[1], p.X, p.Y, placed.RenderSize.Width, placed.RenderSize.Height));
                     }

@@ -385,8 +385,9 @@ namespace System.Windows.Controls
 
     /// <summary>
     /// Shows its own Content, else (inside a template) the templated ContentControl's; data
-    /// content with a template is shown as the template's tree with the data as DataContext.
+    /// content with a template is shown as the template's tree with the data as DataContext, else as its text.
     /// </summary>
+    [ContentProperty("Content")]
     public class ContentPresenter : FrameworkElement
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentPresenter), new PropertyMetadata(OnChanged));
@@ -420,27 +421,20 @@ namespace System.Windows.Controls
             return _shown;
         }
 
-        // Text content is shown as its text.
-        protected override Size MeasureOverride(Size availableSize)
-        {
-            object content = HasOwnValue(ContentProperty) || Owner == null ? Content : Owner.Content;
-
-            return _shown == null && content != null ? TextBlock.TextSize(content.ToString(), Owner != null ? Owner.FontSize : 11) : base.MeasureOverride(availableSize);
-        }
-
         internal void Refresh()
         {
             object content = HasOwnValue(ContentProperty) || Owner == null ? Content : Owner.Content;
             DataTemplate template = HasOwnValue(ContentTemplateProperty) || Owner == null ? ContentTemplate : Owner.ContentTemplate;
             UIElement ui = content as UIElement;
-            bool generated = ui == null && content != null && template != null;
+            bool generated = ui == null && content != null;
 
             if (generated)
             {
-                ui = _shownData == content && _shownTemplate == template ? _shown : template.LoadContent() as UIElement;
+                // Without a template the content shows as its text.
+                ui = _shownData == content && _shownTemplate == template ? _shown : template != null ? template.LoadContent() as UIElement : new TextBlock { Text = content.ToString() };
                 FrameworkElement root = ui as FrameworkElement;
 
-                if (root != null)
+                if (root != null && template != null)
                 {
                     root.DataContext = content;
                 }

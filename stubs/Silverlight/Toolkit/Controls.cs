@@ -58,10 +58,19 @@ namespace System.Windows.Controls.Primitives
     }
 
     /// <summary>
-    /// Nothing scrolls here, so nothing calls the members of a scrolling panel.
+    /// A scrolling presenter: the members a ScrollViewer calls.
     /// </summary>
     public interface IScrollInfo
     {
+        bool CanHorizontallyScroll { get; set; }
+
+        bool CanVerticallyScroll { get; set; }
+
+        ScrollViewer ScrollOwner { get; set; }
+
+        void MouseWheelUp();
+
+        void MouseWheelDown();
     }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for the members of Silverlight's elements, text box, popup and dialogs that the components call (sizes, selection, offsets, cursors, system colors, SaveFileDialog).
+// Stand-in for the members of Silverlight's elements, text box, popup, scroll viewer and dialogs that the components call (sizes, layout, selection, offsets, scrolling, cursors, system colors, SaveFileDialog).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -228,10 +228,48 @@ namespace System.Windows.Controls.Primitives
 
 namespace System.Windows.Controls
 {
+    /// <summary>
+    /// Scrolls through the presenter of its template that is an IScrollInfo: it may scroll the ways
+    /// whose scroll bar is not disabled, a wheel notch down scrolls down.
+    /// </summary>
     public sealed partial class ScrollViewer
     {
+        IScrollInfo _scrollInfo;
+
         public void InvalidateScrollInfo()
         {
+        }
+
+        internal override void OnPresenterFound(FrameworkElement presenter)
+        {
+            base.OnPresenterFound(presenter);
+            _scrollInfo = presenter as IScrollInfo;
+
+            if (_scrollInfo != null)
+            {
+                _scrollInfo.ScrollOwner = this;
+                _scrollInfo.CanHorizontallyScroll = HorizontalScrollBarVisibility != ScrollBarVisibility.Disabled;
+                _scrollInfo.CanVerticallyScroll = VerticalScrollBarVisibility != ScrollBarVisibility.Disabled;
+            }
+        }
+
+        internal override void OnClassHandler(RoutedEvent routedEvent, RoutedEventArgs e)
+        {
+            base.OnClassHandler(routedEvent, e);
+
+            if (routedEvent == MouseWheelEvent && !e.IsHandled && _scrollInfo != null)
+            {
+                if (((MouseWheelEventArgs)e).Delta < 0)
+                {
+                    _scrollInfo.MouseWheelDown();
+                }
+                else
+                {
+                    _scrollInfo.MouseWheelUp();
+                }
+
+                e.IsHandled = true;
+            }
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -26,6 +27,16 @@ namespace BELSATEC.Tests
             int from = host.LineCount;
             host.Send(command);
             host.WaitFor(text, from);
+        }
+
+        /// <summary>Waits for a printed page that matches the regular expression, and gives it.</summary>
+        protected static string Page(HostSession host, string pattern)
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!Regex.IsMatch(host.LastPage, pattern) && DateTime.Now < end)
+                Thread.Sleep(50);
+            Assert.True(Regex.IsMatch(host.LastPage, pattern), "no page matches " + pattern + ":\n" + host.LastPage);
+            return host.LastPage;
         }
 
         /// <summary>Waits for the server to log a post whose form data is exactly "l=orders".</summary>

@@ -576,10 +576,18 @@ namespace Host
         }
 
         // By Frame.Id, then by x:Name (the topmost window's first), then by caption, across the page
-        // and the open windows.
+        // and the open windows; "ID@N" is the Nth element (from 1, in the printed order) that ID names.
         static DependencyObject Find(string id)
         {
             List<DependencyObject> all = Roots().SelectMany(Descendants).ToList();
+            int at = id.LastIndexOf('@'), n;
+
+            if (at > 0 && int.TryParse(id.Substring(at + 1), out n))
+            {
+                string name = id.Substring(0, at);
+
+                return all.Where(d => Frame.GetId(d) == name || (d is FrameworkElement && ((FrameworkElement)d).Name == name) || (d is ContentControl && Equals(((ContentControl)d).Content, name))).ElementAtOrDefault(n - 1);
+            }
 
             return all.FirstOrDefault(d => Frame.GetId(d) == id)
                 ?? all.LastOrDefault(d => d is FrameworkElement && ((FrameworkElement)d).Name == id)

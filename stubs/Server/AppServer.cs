@@ -10,7 +10,8 @@
 //   GET  /<name>/interrupt      interrupt, 204 (InterruptCount).
 //   POST /<name>/upload         multipart/form-data; files' names and sizes kept (Uploads).
 //   GET  /<name>/aui, /log      the live document, the request log.
-//   GET  /files/<file>          Documents/files/<file> as an attachment, else 404.
+//   GET  /files/<file>          Documents/files/<file> as an attachment, else 404; "<n>MiB.bin"
+//                               is n MiB of zeros sent one MiB every 400 ms (a slow download).
 // The session is the one named by the "session" cookie, else the latest one started.
 using System;
 using System.Collections.Generic;
@@ -161,6 +162,7 @@ namespace ServerStandIn
             public int Status = 200;
             public string ContentType;
             public byte[] Body;
+            public int Pause; // ms between the body's MiB, sent apart from the loop
             public List<KeyValuePair<string, string>> Headers = new List<KeyValuePair<string, string>>();
 
             public static Response Text(int status, string text, string type = "text/plain")
@@ -212,9 +214,32 @@ namespace ServerStandIn
             if (response.Body != null && response.Status != 204)
             {
                 output.ContentLength64 = response.Body.Length;
+                if (response.Pause > 0)
+                {
+                    new Thread(() => Trickle(output, response)) { IsBackground = true }.Start();
+                    return;
+                }
                 output.OutputStream.Write(response.Body, 0, response.Body.Length);
             }
             output.Close();
+        }
+
+        private static void Trickle(HttpListenerResponse output, Response response)
+        {
+            try
+            {
+                for (int sent = 0; sent < response.Body.Length; sent += 1 << 20)
+                {
+                    Thread.Sleep(response.Pause);
+                    output.OutputStream.Write(response.Body, sent, Math.Min(1 << 20, response.Body.Length - sent));
+                    output.OutputStream.Flush();
+                }
+                output.Close();
+            }
+            catch (Exception)
+            {
+                output.Abort(); // the client went away
+            }
         }
 
         private Response Route(string method, string[] segments, List<KeyValuePair<string, string>> form, byte[] body, string contentType, string cookie)
@@ -311,11 +336,14 @@ namespace ServerStandIn
         private Response Download(string name)
         {
             string file = Path.Combine(DocumentsDir, "files", name);
-            if (!IsPlainName(name) || !File.Exists(file))
+            Match slow = Regex.Match(name, @"^(\d{1,3})MiB\.bin$");
+            if (!IsPlainName(name) || !File.Exists(file) && !slow.Success)
             {
                 return Response.Text(404, "Not Found");
             }
-            Response response = new Response { ContentType = "application/octet-stream", Body = File.ReadAllBytes(file) };
+            Response response = slow.Success && !File.Exists(file)
+                ? new Response { ContentType = "application/octet-stream", Body = new byte[int.Parse(slow.Groups[1].Value) << 20], Pause = 400 }
+                : new Response { ContentType = "application/octet-stream", Body = File.ReadAllBytes(file) };
             response.Headers.Add(new KeyValuePair<string, string>("Content-Disposition", "attachment; filename=\"" + name + "\""));
             return response;
         }

@@ -266,6 +266,9 @@ namespace BELSATEC.Components.DownloadWindow
                                         }
                                         catch (Exception)
                                         {
+                                            // On .NET the aborted response fails the read with an
+                                            // I/O error instead; after a cancel that ends it too.
+                                            hasEnded = cancelAsync != 0;
                                         }
                                         finally
                                         {

@@ -20,17 +20,6 @@ namespace BELSATEC.Tests
         {
         }
 
-        /// <summary>"X,Y WIDTHxHEIGHT" of the element, as the host prints it.</summary>
-        static string Layout(HostSession host, string id)
-        {
-            int from = host.LineCount;
-            host.Send("layout " + id);
-            host.WaitFor("layout: " + id + " ", from);
-            string output = host.Output;
-            int start = output.LastIndexOf("layout: " + id + " ") + ("layout: " + id + " ").Length;
-            return (output + "\n").Substring(start, (output + "\n").IndexOf('\n', start) - start);
-        }
-
         /// <summary>Loads the markup in a panel of that size and lays it out.</summary>
         static FrameworkElement Lay(string markup, double width, double height)
         {

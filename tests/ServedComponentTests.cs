@@ -29,6 +29,17 @@ namespace BELSATEC.Tests
             host.WaitFor(text, from);
         }
 
+        /// <summary>"X,Y WIDTHxHEIGHT" of the element, as the host prints it.</summary>
+        protected static string Layout(HostSession host, string id)
+        {
+            int from = host.LineCount;
+            host.Send("layout " + id);
+            host.WaitFor("layout: " + id + " ", from);
+            string output = host.Output;
+            int start = output.LastIndexOf("layout: " + id + " ") + ("layout: " + id + " ").Length;
+            return (output + "\n").Substring(start, (output + "\n").IndexOf('\n', start) - start);
+        }
+
         /// <summary>Waits for a printed page that matches the regular expression, and gives it.</summary>
         protected static string Page(HostSession host, string pattern)
         {

@@ -203,6 +203,7 @@ namespace Host
 
                     break;
                 case "press":
+                case "rclick":
                 case "move":
                 case "release":
                 case "hover":
@@ -374,8 +375,8 @@ namespace Host
         }
 
         /// <summary>
-        /// press ID [X Y], move ID X Y, release [ID [X Y]], hover ID (the mouse on the element,
-        /// without moving it), dblclick ID, wheel ID DELTA. X Y are from the element's top left
+        /// press ID [X Y], move ID X Y, release [ID [X Y]], rclick ID [X Y] (the right button),
+        /// hover ID (the mouse on the element, without moving it), dblclick ID, wheel ID DELTA. X Y are from the element's top left
         /// corner (its centre when left out). Events go to the element that captured the mouse,
         /// else to the element; MouseEnter and MouseLeave follow the element pointed at.
         /// </summary>
@@ -387,7 +388,7 @@ namespace Host
 
             if ((element == null && !(words[0] == "release" && words.Length == 1)) || (words[0] == "move" && !at) || (words[0] == "wheel" && (words.Length != 3 || !double.TryParse(words[2], out x))))
             {
-                Error("usage: press ID [X Y] | move ID X Y | release [ID [X Y]] | hover ID | dblclick ID | wheel ID DELTA");
+                Error("usage: press ID [X Y] | move ID X Y | release [ID [X Y]] | rclick ID [X Y] | hover ID | dblclick ID | wheel ID DELTA");
                 return;
             }
 
@@ -407,6 +408,9 @@ namespace Host
                     break;
                 case "move":
                     target.RaiseRoutedEvent(UIElement.MouseMoveEvent, new MouseEventArgs { Position = _mouse, OriginalSource = element });
+                    break;
+                case "rclick":
+                    target.RaiseRoutedEvent(UIElement.MouseRightButtonDownEvent, new MouseButtonEventArgs { Position = _mouse, OriginalSource = element });
                     break;
                 case "release":
                     ButtonUp(target);

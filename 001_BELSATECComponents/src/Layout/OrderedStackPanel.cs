@@ -431,12 +431,10 @@ namespace BELSATEC.Components.Layout
                 if (orderedStackPanel != null)
                 {
                     if (childElement != null)
-                    {
                         OrderedStackPanel.SetIndex(childElement, (int)e.NewValue);
-                        // Drops the cached order so the next arrange sorts again.
-                        orderedStackPanel._orderedChildren = null;
-                        orderedStackPanel.InvalidateArrange();
-                    }
+                    // Drops the cached order so the next arrange sorts again, also for a direct child.
+                    orderedStackPanel._orderedChildren = null;
+                    orderedStackPanel.InvalidateArrange();
                     break;
                 }
                 else

@@ -1,4 +1,4 @@
-// Stand-in for the members of Silverlight's UIElement and Control that the components call: mouse events, class handlers (OnKeyDown...).
+// Stand-in for the members of Silverlight's UIElement and Control that the components call: mouse events (the right button's too), class handlers (OnKeyDown...).
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
@@ -21,6 +21,7 @@ namespace System.Windows
         public static readonly RoutedEvent MouseEnterEvent = new RoutedEvent("MouseEnter");
         public static readonly RoutedEvent MouseLeaveEvent = new RoutedEvent("MouseLeave");
         public static readonly RoutedEvent MouseWheelEvent = new RoutedEvent("MouseWheel");
+        public static readonly RoutedEvent MouseRightButtonDownEvent = new RoutedEvent("MouseRightButtonDown");
         internal static readonly RoutedEvent LostMouseCaptureEvent = new RoutedEvent("LostMouseCapture");
 
         public event MouseEventHandler MouseMove
@@ -45,6 +46,12 @@ namespace System.Windows
         {
             add { AddHandler(MouseWheelEvent, value, false); }
             remove { RemoveHandler(MouseWheelEvent, value); }
+        }
+
+        public event MouseButtonEventHandler MouseRightButtonDown
+        {
+            add { AddHandler(MouseRightButtonDownEvent, value, false); }
+            remove { RemoveHandler(MouseRightButtonDownEvent, value); }
         }
 
         public event MouseEventHandler LostMouseCapture

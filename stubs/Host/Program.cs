@@ -33,6 +33,7 @@ namespace Host
         static Size _window = new Size(800, 600);
         static Point _mouse;
         static List<UIElement> _hovered = new List<UIElement>();
+        static UIElement _pointed;
 
         static int Main(string[] args)
         {
@@ -353,6 +354,7 @@ namespace Host
             }
 
             _mouse = Centre(element);
+            _pointed = element;
             ButtonBase button = element as ButtonBase;
             Keyboard.Modifiers = modifiers;
 
@@ -396,6 +398,7 @@ namespace Host
             {
                 Point origin = element.RootPosition;
                 _mouse = at ? new Point(origin.X + x, origin.Y + y) : Centre(element);
+                _pointed = element;
                 Hover(element);
             }
 
@@ -432,7 +435,7 @@ namespace Host
         // The button goes up where the mouse is; the capture ends with it, as in Silverlight.
         static void ButtonUp(UIElement element)
         {
-            element.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs { Position = _mouse });
+            element.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs { Position = _mouse, OriginalSource = _pointed });
 
             if (UIElement.Captured != null)
             {

@@ -692,6 +692,8 @@ namespace Host
             Dictionary<string, string> states = d is Control ? (Dictionary<string, string>)d.GetValue(VisualStateManager.CurrentStatesProperty) : null;
             Value(text, "States", states != null ? string.Join("|", states.Values) : null);
 
+            Value(text, "Played", d is MediaElement && ((MediaElement)d).PlayCount > 0 ? ((MediaElement)d).PlayCount.ToString() : null);
+
             if (d is RangeBase)
             {
                 Value(text, "Value", Convert.ToString(((RangeBase)d).Value, System.Globalization.CultureInfo.InvariantCulture));

@@ -91,6 +91,8 @@ namespace System.Windows.Controls.Primitives
             {
                 OpenRoots.Add(root);
                 root.SetLive(true);
+                // Laid out at once, so what runs after the opening reads its size.
+                root.UpdateLayout(new Size(double.PositiveInfinity, double.PositiveInfinity));
             }
         }
 

@@ -316,6 +316,12 @@ namespace System.Windows.Controls
             get { return Content is DependencyObject ? new[] { (DependencyObject)Content } : Enumerable.Empty<DependencyObject>(); }
         }
 
+        // Text content without a template is shown as its text.
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            return TemplateRoot == null && _direct == null && Content != null ? TextBlock.TextSize(Content.ToString(), FontSize) : base.MeasureOverride(availableSize);
+        }
+
         internal override void OnTemplateRootChanging()
         {
             UIElement direct = _direct;
@@ -379,8 +385,9 @@ namespace System.Windows.Controls
 
     /// <summary>
     /// Shows its own Content, else (inside a template) the templated ContentControl's; data
-    /// content with a template is shown as the template's tree with the data as DataContext.
+    /// content with a template is shown as the template's tree with the data as DataContext, else as its text.
     /// </summary>
+    [ContentProperty("Content")]
     public class ContentPresenter : FrameworkElement
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentPresenter), new PropertyMetadata(OnChanged));
@@ -419,14 +426,15 @@ namespace System.Windows.Controls
             object content = HasOwnValue(ContentProperty) || Owner == null ? Content : Owner.Content;
             DataTemplate template = HasOwnValue(ContentTemplateProperty) || Owner == null ? ContentTemplate : Owner.ContentTemplate;
             UIElement ui = content as UIElement;
-            bool generated = ui == null && content != null && template != null;
+            bool generated = ui == null && content != null;
 
             if (generated)
             {
-                ui = _shownData == content && _shownTemplate == template ? _shown : template.LoadContent() as UIElement;
+                // Without a template the content shows as its text.
+                ui = _shownData == content && _shownTemplate == template ? _shown : template != null ? template.LoadContent() as UIElement : new TextBlock { Text = content.ToString() };
                 FrameworkElement root = ui as FrameworkElement;
 
-                if (root != null)
+                if (root != null && template != null)
                 {
                     root.DataContext = content;
                 }

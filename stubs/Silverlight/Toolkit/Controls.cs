@@ -58,10 +58,19 @@ namespace System.Windows.Controls.Primitives
     }
 
     /// <summary>
-    /// Nothing scrolls here, so nothing calls the members of a scrolling panel.
+    /// A scrolling presenter: the members a ScrollViewer calls.
     /// </summary>
     public interface IScrollInfo
     {
+        bool CanHorizontallyScroll { get; set; }
+
+        bool CanVerticallyScroll { get; set; }
+
+        ScrollViewer ScrollOwner { get; set; }
+
+        void MouseWheelUp();
+
+        void MouseWheelDown();
     }
 }
 
@@ -173,8 +182,28 @@ namespace System.Windows.Controls
         }
     }
 
+    // Children at the top left corner, at their own size; the canvas asks for no room.
     public class Canvas : Panel
     {
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            foreach (UIElement child in Children)
+            {
+                child.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            }
+
+            return new Size();
+        }
+
+        protected override Size ArrangeOverride(Size finalSize)
+        {
+            foreach (UIElement child in Children)
+            {
+                child.Arrange(new Rect(new Point(), child.DesiredSize));
+            }
+
+            return finalSize;
+        }
     }
 }
 

@@ -19,12 +19,16 @@ namespace BELSATEC.Tests
     /// them: computed properties, converters, input filters, HTML converters, triggers and
     /// actions, and a GIF image through ImageConverter.
     /// </summary>
+    // Loads markup on this process's stand-in dispatcher, which the other in-process tests replace.
+    [Collection("In process")]
     public class ComponentTests : IClassFixture<ServerFixture>
     {
         const string Namespaces = "xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml'"
             + " xmlns:i='clr-namespace:System.Windows.Interactivity;assembly=System.Windows.Interactivity'"
             + " xmlns:comp='clr-namespace:BELSATEC.Components;assembly=BELSATEC.Components'"
-            + " xmlns:vm='clr-namespace:BELSATEC.ViewModels;assembly=BELSATEC.ViewModels'";
+            + " xmlns:vm='clr-namespace:BELSATEC.ViewModels;assembly=BELSATEC.ViewModels'"
+            + " xmlns:table='clr-namespace:BELSATEC.Components.Table;assembly=BELSATEC.Components'"
+            + " xmlns:dw='clr-namespace:BELSATEC.Components.DownloadWindow;assembly=BELSATEC.Components'";
 
         readonly Dispatcher _dispatcher = Dispatcher.Install();
         readonly ServerFixture _fixture;
@@ -79,6 +83,145 @@ namespace BELSATEC.Tests
         }
 
         [Fact]
+        public void ValueConvertersInMarkupMapBoundValues()
+        {
+            FrameworkElement root = Load(@"<StackPanel.Resources><comp:BooleanSelectorConverter x:Key='bool' TrueValue='On' FalseValue='Off'/><comp:FontSizeConverter x:Key='size'/>
+                    <comp:IdentityConverter x:Key='same'/><comp:ImageStyleConverter x:Key='brush'/><comp:JustifyToAlignmentConverter x:Key='align'/><comp:StringFormatBackConverter x:Key='back'/>
+                    <dw:StateToVisibilityConverter x:Key='state'/><comp:ActionViewItemsSourceConverter x:Key='items'/><comp:BitmapCreatorConverter x:Key='bitmap'/><comp:FontFamilyConverter x:Key='family'/>
+                    <comp:MappingDictionaryConverter x:Key='map'><SolidColorBrush x:Key='Error' Color='Red'/></comp:MappingDictionaryConverter></StackPanel.Resources>
+                <CheckBox x:Name='check' IsChecked='True'/>
+                <TextBlock x:Name='onoff' Text='{Binding IsChecked, ElementName=check, Converter={StaticResource bool}}'/>
+                <TextBlock x:Name='sized' DataContext='12pt' FontSize='{Binding Converter={StaticResource size}}' FontFamily='{Binding Text, ElementName=onoff, Converter={StaticResource family}}'/>
+                <TextBlock x:Name='same' Text='{Binding Text, ElementName=onoff, Converter={StaticResource same}}'/>
+                <Border x:Name='pictured' DataContext='http://host/img/logo.png' Background='{Binding Converter={StaticResource brush}}'/>
+                <Border x:Name='mapped' DataContext='Error' Background='{Binding Converter={StaticResource map}}'/>
+                <TextBlock x:Name='aligned' Tag='{Binding Justify, Converter={StaticResource align}}'><TextBlock.DataContext><vm:Label Justify='Center'/></TextBlock.DataContext></TextBlock>
+                <Slider x:Name='slider' Value='{Binding Value, Mode=TwoWay, Converter={StaticResource back}, ConverterParameter=N2}'><Slider.DataContext><vm:ActiveField Value='1'/></Slider.DataContext></Slider>
+                <Border x:Name='ended' Visibility='{Binding State, Converter={StaticResource state}, ConverterParameter=end}'><Border.DataContext><dw:File State='End'/></Border.DataContext></Border>
+                <Border x:Name='started' Visibility='{Binding State, Converter={StaticResource state}, ConverterParameter=download}'><Border.DataContext><dw:File State='End'/></Border.DataContext></Border>
+                <ItemsControl x:Name='menu' ItemsSource='{Binding Converter={StaticResource items}}'><ItemsControl.DataContext><vm:ActionViewGroup/></ItemsControl.DataContext></ItemsControl>
+                <ContentControl x:Name='snapshot' Content='{Binding ElementName=check, Converter={StaticResource bitmap}}'/>");
+            Func<string, object> named = root.FindName;
+            Assert.Equal("On", ((TextBlock)named("onoff")).Text);
+            ((ToggleButton)named("check")).IsChecked = false;
+            Assert.Equal("Off", ((TextBlock)named("same")).Text);
+            Assert.Equal(16.0, ((TextBlock)named("sized")).FontSize, 6);
+            Assert.Equal("Off", ((TextBlock)named("sized")).FontFamily.Source);
+            Assert.Equal("http://host/img/logo.png", ((BitmapImage)((ImageBrush)((Border)named("pictured")).Background).ImageSource).UriSource.OriginalString);
+            Assert.Equal(Colors.Red, ((SolidColorBrush)((Border)named("mapped")).Background).Color);
+            Assert.Equal(TextAlignment.Center, ((TextBlock)named("aligned")).Tag);
+            ((RangeBase)named("slider")).Value = 2.5;
+            Assert.Equal("2.50", ((ActiveField)((FrameworkElement)named("slider")).DataContext).Value);
+            Assert.Equal(Visibility.Visible, ((Border)named("ended")).Visibility);
+            Assert.Equal(Visibility.Collapsed, ((Border)named("started")).Visibility);
+            Assert.Same(((ActionViewGroup)((ItemsControl)named("menu")).DataContext).Items, ((ItemsControl)named("menu")).ItemsSource);
+            Assert.IsType<WriteableBitmap>(Assert.IsType<System.Windows.Controls.Image>(((System.Windows.Controls.ContentControl)named("snapshot")).Content).Source);
+        }
+
+        /// <summary>Markup of a ComputedProperty behaviour on the element x:Name, its Value two-way on the element's Property.</summary>
+        static string Computed(string name, string property, string converter, string element = "TextBlock", string attributes = "")
+        {
+            return "<" + element + " x:Name='" + name + "' " + attributes + "><i:Interaction.Behaviors><comp:ComputedProperty ViewModel='{Binding}' Value='{Binding " + property + ", ElementName=" + name
+                + ", Mode=TwoWay}'><comp:ComputedProperty.Converter>" + converter + "</comp:ComputedProperty.Converter></comp:ComputedProperty></i:Interaction.Behaviors></" + element + ">";
+        }
+
+        [Fact]
+        public void TableConvertersFollowFrozenColumnsPageHeightAndTreeDepth()
+        {
+            FrameworkElement root = Load(@"<StackPanel.Resources><table:TreeItemDepthConverter x:Key='depth'/></StackPanel.Resources>
+                <StackPanel.DataContext><vm:Table AllowFrozenColumns='True' LeftFrozenColumnCount='1' ActualRowHeight='25' ArraySize='100' ArrayOffset='95'><vm:Table.Columns>
+                    <vm:TableColumn Header='A' IsHidable='True' DisplayIndex='0'/><vm:TableColumn Header='B' IsHidable='True' DisplayIndex='1'/><vm:TableColumn Header='C' DisplayIndex='2'/></vm:Table.Columns>
+                    <vm:Table.Rows><vm:TableRow><vm:TableCell><vm:ActiveField Value='Ann'><vm:TableTreeItemField Depth='2'/></vm:ActiveField></vm:TableCell></vm:TableRow></vm:Table.Rows></vm:Table></StackPanel.DataContext>"
+                + Computed("count", "Tag", "<table:VisibleFrozenColumnCountConverter Position='Left'/>") + Computed("page", "Tag", "<table:TablePageSizeConverter/>")
+                + Computed("sepA", "Visibility", "<table:FrozenSeparatorVisibilityConverter Position='Left'/>", "Border", "DataContext='{Binding Columns[0]}'")
+                + Computed("sepB", "Visibility", "<table:FrozenSeparatorVisibilityConverter Position='Left'/>", "Border", "DataContext='{Binding Columns[1]}'")
+                + Computed("toggleA", "Tag", "<table:TableColumnCanToggleVisibilityConverter/>", "Border", "DataContext='{Binding Columns[0]}'")
+                + Computed("toggleC", "Tag", "<table:TableColumnCanToggleVisibilityConverter/>", "Border", "DataContext='{Binding Columns[2]}'")
+                + "<Border x:Name='indent' Margin='{Binding Rows[0].Cells[0], Converter={StaticResource depth}, ConverterParameter=10}'/>");
+            Func<string, object> named = root.FindName;
+            Table table = (Table)root.DataContext;
+            Assert.Equal(1, ((FrameworkElement)named("count")).Tag);
+            Assert.Equal(Visibility.Visible, ((UIElement)named("sepA")).Visibility);
+            Assert.Equal(true, ((FrameworkElement)named("toggleA")).Tag);
+            Assert.Equal(false, ((FrameworkElement)named("toggleC")).Tag);
+            table.LeftFrozenColumnCount = 2;
+            Assert.Equal(2, ((FrameworkElement)named("count")).Tag);
+            Assert.Equal(Visibility.Collapsed, ((UIElement)named("sepA")).Visibility);
+            Assert.Equal(Visibility.Visible, ((UIElement)named("sepB")).Visibility);
+            ((FrameworkElement)named("page")).Tag = 250.0;
+            Assert.Equal(10, table.ArrayPageSize);
+            Assert.Equal(90, table.ArrayOffset);
+            Assert.Equal(new Thickness(20, 0, 0, 0), ((FrameworkElement)named("indent")).Margin);
+        }
+
+        /// <summary>Markup of an element whose DecorationStylesBehavior takes its state from a resolver with the converter.</summary>
+        static string Decorated(string name, string attributes, string converter)
+        {
+            return "<Border x:Name='" + name + "' " + attributes + "><i:Interaction.Behaviors><comp:DecorationStylesBehavior Styles='{StaticResource styles}'><comp:DecorationStylesBehavior.Setters><ResourceDictionary>"
+                + "<comp:DecorationStyleSetter x:Key='Mark' TargetProperty='Tag'/></ResourceDictionary></comp:DecorationStylesBehavior.Setters><comp:DecorationStylesBehavior.StateResolver><comp:DecorationStylesStateResolver ViewModel='{Binding DataContext, ElementName=" + name + "}'>"
+                + "<comp:DecorationStylesStateResolver.Converter>" + converter + "</comp:DecorationStylesStateResolver.Converter></comp:DecorationStylesStateResolver></comp:DecorationStylesBehavior.StateResolver></comp:DecorationStylesBehavior></i:Interaction.Behaviors></Border>";
+        }
+
+        [Fact]
+        public void StateResolversDecorateFormFieldsAndTablesByTheirState()
+        {
+            FrameworkElement root = Load(@"<StackPanel.Resources><vm:DecorationStyles x:Key='styles'><vm:DecorationStyle Name='Mark'><vm:DecorationValue Value='plain'/><vm:DecorationValue Selector='input' Value='typing'/>
+                    <vm:DecorationValue Selector='even' Value='striped'/></vm:DecorationStyle></vm:DecorationStyles><vm:FormField x:Key='form' IsEnabled='True'/>
+                    <vm:Table x:Key='table' IsEnabled='True' IsEditable='True' ArrayOffset='0'><vm:Table.Columns><vm:TableColumn Header='A' IsSelectable='True' DisplayIndex='0'/></vm:Table.Columns>
+                    <vm:Table.Rows><vm:TableRow><vm:TableCell><vm:ActiveField Value='Ann'/></vm:TableCell></vm:TableRow><vm:TableRow><vm:TableCell><vm:ActiveField Value='Bob'/></vm:TableCell></vm:TableRow></vm:Table.Rows></vm:Table></StackPanel.Resources>"
+                + Decorated("field", "", "<comp:DecoratedFormFieldElementStateConverter/>")
+                + Decorated("table", "", "<table:DecoratedTableElementStateConverter/>")
+                + Decorated("row", "DataContext='{Binding Rows[1]}'", "<table:DecoratedTableRowElementStateConverter TableElementState='display'/>")
+                + Decorated("cell", "DataContext='{Binding Rows[0].Cells[0]}'", "<table:DecoratedTableCellElementStateConverter RowState='RowSelected'/>"));
+            Func<string, FrameworkElement> named = n => (FrameworkElement)root.FindName(n);
+            Func<string, DecorationStylesBehavior> behavior = n => (DecorationStylesBehavior)System.Windows.Interactivity.Interaction.GetBehaviors(named(n))[0];
+            // The view models come after the view, once the behaviours have asked their resolvers.
+            root.DataContext = root.Resources["table"];
+            named("field").DataContext = root.Resources["form"];
+            Assert.Equal("input:active", behavior("field").ElementState);
+            Assert.Equal("typing", named("field").Tag);
+            ((FormField)named("field").DataContext).IsEnabled = false;
+            Assert.Equal("inactive", behavior("field").ElementState);
+            Assert.Equal("plain", named("field").Tag);
+            Assert.Equal("input:active", behavior("table").ElementState);
+            Assert.Equal("display:even", behavior("row").ElementState);
+            Assert.Equal("striped", named("row").Tag);
+            Assert.Equal("active", behavior("cell").ElementState);
+        }
+
+        [Fact]
+        public void FieldConvertersShowComboBoxEditAndMenuValues()
+        {
+            FrameworkElement root = Load(@"<StackPanel.Resources><vm:ActiveField x:Key='combo' Value='fr'><vm:ComboBox><vm:SelectableItem Value='fr' Text='France'/><vm:SelectableItem Value='it' Text='Italia'/></vm:ComboBox></vm:ActiveField>
+                    <vm:ActiveField x:Key='amount' Value='1'><vm:Edit IsNumeric='True'/></vm:ActiveField><vm:ActiveField x:Key='name' Value='Ann'><vm:Edit Justify='Center'/></vm:ActiveField>
+                    <vm:ActionViewGroup x:Key='menu'><vm:ActionViewItem><vm:ActionViewItem.Header><vm:ActionView><vm:ActionView.Image><vm:Image Uri='http://host/a.png'/></vm:ActionView.Image></vm:ActionView></vm:ActionViewItem.Header></vm:ActionViewItem></vm:ActionViewGroup><vm:ActionViewGroup x:Key='bare'><vm:ActionViewItem/></vm:ActionViewGroup></StackPanel.Resources>"
+                + Computed("selected", "Tag", "<comp:ComboBoxSelectedItemConverter/>", "Border", "DataContext='{StaticResource combo}'")
+                + Computed("text", "Tag", "<comp:ComboBoxTextConverter/>", "Border", "DataContext='{StaticResource combo}'")
+                + Computed("widest", "Tag", "<comp:ComboBoxLengthiestTextConverter/>", "Border", "DataContext='{StaticResource combo}'")
+                + Computed("amount", "Tag", "<comp:EditTextAlignmentConverter/>", "Border", "DataContext='{StaticResource amount}'")
+                + Computed("name", "Tag", "<comp:EditTextAlignmentConverter/>", "Border", "DataContext='{StaticResource name}'")
+                + Computed("header", "Visibility", "<comp:MenuGroupHeaderImageVisibilityConverter/>", "Border", "DataContext='{StaticResource menu}'")
+                + Computed("bare", "Visibility", "<comp:MenuGroupHeaderImageVisibilityConverter/>", "Border", "DataContext='{StaticResource bare}'"));
+            Func<string, FrameworkElement> named = n => (FrameworkElement)root.FindName(n);
+            ActiveField combo = (ActiveField)root.Resources["combo"];
+            BELSATEC.ViewModels.ComboBox list = (BELSATEC.ViewModels.ComboBox)combo.Widget;
+            Assert.Same(list.Items[0], named("selected").Tag);
+            Assert.Equal("France", named("text").Tag);
+            Assert.Equal("France", named("widest").Tag);
+            named("selected").Tag = list.Items[1];
+            Assert.Equal("it", combo.Value);
+            Assert.Equal("Italia", named("text").Tag);
+            named("text").Tag = "France";
+            Assert.Equal("fr", combo.Value);
+            list.Items.Add(new SelectableItem { Value = "de", Text = "Deutschland" });
+            Assert.Equal("Deutschland", named("widest").Tag);
+            Assert.Equal(TextAlignment.Right, named("amount").Tag);
+            Assert.Equal(TextAlignment.Center, named("name").Tag);
+            Assert.Equal(Visibility.Visible, named("header").Visibility);
+            Assert.Equal(Visibility.Collapsed, named("bare").Visibility);
+        }
+
+        [Fact]
         public void InputFilterKeepsTypedTextToItsPictureAndShift()
         {
             FrameworkElement root = Load(@"<TextBox x:Name='code'><i:Interaction.Behaviors><comp:TextBoxInputFilter x:Name='filter' Picture='##-AA' Shift='Up' IsEnabled='True'/></i:Interaction.Behaviors></TextBox>");
@@ -90,6 +233,35 @@ namespace BELSATEC.Tests
             }
             Assert.Equal("12-AB", code.Text);
             Assert.Equal("12-AB", ((TextBoxInputFilter)root.FindName("filter")).Value);
+        }
+
+        [Fact]
+        public void NumericFilterTabKeyAndDatePickersKeepTheirFieldsText()
+        {
+            FrameworkElement root = Load(@"<comp:TextBox x:Name='count'><i:Interaction.Behaviors><comp:TextBoxNumericFilter x:Name='numeric' Value='5' IsEnabled='True'/></i:Interaction.Behaviors></comp:TextBox>
+                <comp:TextBox x:Name='notes'><i:Interaction.Triggers><i:EventTrigger EventName='KeyDown'><comp:TextBoxAcceptsKeyAction Key='Tab'/></i:EventTrigger></i:Interaction.Triggers></comp:TextBox>
+                <DatePicker x:Name='formatted'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='Dec 25/24'><vm:DateEdit Format='mmm dd/yy' Century='R'/></vm:ActiveField></DatePicker.DataContext></DatePicker>
+                <DatePicker x:Name='db'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='25.12.2024'><vm:DateEdit DbDate='DMY4.' Century='C'/></vm:ActiveField></DatePicker.DataContext></DatePicker>");
+            System.Windows.Controls.TextBox count = (System.Windows.Controls.TextBox)root.FindName("count");
+            Assert.Equal("5", count.Text);
+            count.Select(0, 1);
+            foreach (string key in new[] { "1", "2", "x" })
+                count.SelectedText = key;
+            Assert.Equal("12", count.Text);
+            Assert.Equal(12, ((TextBoxNumericFilter)root.FindName("numeric")).Value);
+            System.Windows.Controls.TextBox notes = (System.Windows.Controls.TextBox)root.FindName("notes");
+            KeyEventArgs tab = new KeyEventArgs(Key.Tab);
+            notes.RaiseRoutedEvent(UIElement.KeyDownEvent, tab);
+            Assert.Equal("\t", notes.Text);
+            Assert.True(tab.Handled);
+            DatePicker formatted = (DatePicker)root.FindName("formatted"), db = (DatePicker)root.FindName("db");
+            Assert.Equal(new DateTime(DateTime.Now.Year / 100 * 100 + 24, 12, 25), formatted.SelectedDate);
+            Assert.Equal(new DateTime(2024, 12, 25), db.SelectedDate);
+            formatted.Choose(new DateTime(2025, 3, 7));
+            db.Choose(new DateTime(2025, 3, 7));
+            Pump();
+            Assert.Equal("Mar 07/25", ((ActiveField)formatted.DataContext).Value);
+            Assert.Equal("07.03.2025", ((ActiveField)db.DataContext).Value);
         }
 
         [Fact]
@@ -120,6 +292,69 @@ namespace BELSATEC.Tests
             Assert.Equal("idle", ((TextBlock)root.FindName("target")).Text);
             area.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs());
             Assert.Equal("clicked", ((TextBlock)root.FindName("target")).Text);
+        }
+
+        [Fact]
+        public void MouseTriggersHandleTheirEventsAndThreeStateBoxesCycle()
+        {
+            FrameworkElement root = Load(@"<StackPanel.Resources><vm:Table x:Key='table' MultiRowSelection='True'><vm:Table.Rows><vm:TableRow/><vm:TableRow IsSelected='True'/></vm:Table.Rows></vm:Table></StackPanel.Resources>
+                <TextBlock x:Name='target' Text='idle'/>
+                <Border x:Name='area'><i:Interaction.Triggers><comp:DoubleClickTrigger><comp:SetPropertyAction Property='{Binding Text, ElementName=target, Mode=TwoWay}' Value='double'/></comp:DoubleClickTrigger></i:Interaction.Triggers></Border>
+                <Border x:Name='row' DataContext='{Binding Rows[0], Source={StaticResource table}}'><i:Interaction.Triggers><table:RowClickTrigger Model='{Binding}'><comp:RoutedEventHandledAction/></table:RowClickTrigger></i:Interaction.Triggers></Border>
+                <Border x:Name='selected' DataContext='{Binding Rows[1], Source={StaticResource table}}'><i:Interaction.Triggers><table:RowClickTrigger Model='{Binding}'><comp:RoutedEventHandledAction/></table:RowClickTrigger></i:Interaction.Triggers></Border>
+                <CheckBox x:Name='box' IsThreeState='True' IsChecked='True'><i:Interaction.Behaviors><comp:GeneroClickOrder/></i:Interaction.Behaviors></CheckBox>");
+            Func<string, UIElement> named = n => (UIElement)root.FindName(n);
+            named("area").RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs());
+            named("area").RaiseRoutedEvent(UIElement.MouseMoveEvent, new MouseEventArgs());
+            named("area").RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs());
+            Assert.Equal("idle", ((TextBlock)named("target")).Text);
+            named("area").RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs());
+            Assert.Equal("double", ((TextBlock)named("target")).Text);
+            MouseButtonEventArgs down = new MouseButtonEventArgs(), up = new MouseButtonEventArgs();
+            named("row").RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, down);
+            Assert.True(down.Handled);
+            down = new MouseButtonEventArgs();
+            named("selected").RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, down);
+            named("selected").RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, up);
+            Assert.False(down.Handled);
+            Assert.True(up.Handled);
+            ToggleButton box = (ToggleButton)named("box");
+            foreach (bool? expected in new bool?[] { false, null, true })
+            {
+                box.PerformClick();
+                Pump();
+                Assert.Equal(expected, box.IsChecked);
+            }
+            // Unloading ends the triggers' subscriptions, the double click's timer windows with them.
+            root.SetLive(false);
+            Pump();
+        }
+
+        [Fact]
+        public void RadioGroupFocusArrowKeysChildWindowAndVisualStateFollowTheirBindings()
+        {
+            FrameworkElement root = Load(@"<StackPanel x:Name='group'><i:Interaction.Triggers><i:EventTrigger EventName='Loaded'><comp:RadioGroupDispatchFocus/></i:EventTrigger>
+                    <i:EventTrigger EventName='KeyDown'><comp:RadioGroupKeyboardNavigation IsExclusiveSelection='True'/></i:EventTrigger></i:Interaction.Triggers>
+                    <RadioButton x:Name='a'/><RadioButton x:Name='b' IsChecked='True'/><RadioButton x:Name='c'/></StackPanel>
+                <Border><i:Interaction.Behaviors><comp:ChildWindowOpener x:Name='opener'><ChildWindow x:Name='dialog' Title='Hello'/></comp:ChildWindowOpener></i:Interaction.Behaviors></Border>
+                <TextBox x:Name='state' Text='Warn'/>
+                <ContentControl x:Name='control'><TextBlock><i:Interaction.Behaviors><comp:VisualStateSelector State='{Binding Text, ElementName=state}'/></i:Interaction.Behaviors></TextBlock></ContentControl>");
+            Func<string, object> named = root.FindName;
+            Assert.Same(named("b"), FocusManager.GetFocusedElement());
+            KeyEventArgs down = new KeyEventArgs(Key.Down);
+            ((UIElement)named("b")).RaiseRoutedEvent(UIElement.KeyDownEvent, down);
+            Assert.Same(named("c"), FocusManager.GetFocusedElement());
+            Assert.True(((RadioButton)named("c")).IsChecked);
+            Assert.True(down.Handled);
+            ChildWindow dialog = (ChildWindow)named("dialog");
+            ((ChildWindowOpener)named("opener")).IsOpen = true;
+            Assert.True(dialog.IsOpen);
+            dialog.Close();
+            Assert.False(((ChildWindowOpener)named("opener")).IsOpen);
+            Control control = (Control)named("control");
+            Assert.Equal("Warn", ((System.Collections.Generic.Dictionary<string, string>)control.GetValue(VisualStateManager.CurrentStatesProperty))["Warn"]);
+            ((System.Windows.Controls.TextBox)named("state")).Text = "Calm";
+            Assert.Equal("Calm", ((System.Collections.Generic.Dictionary<string, string>)control.GetValue(VisualStateManager.CurrentStatesProperty))["Calm"]);
         }
 
         [Fact]

@@ -69,7 +69,8 @@ namespace BELSATEC.Tests
             {
                 lock (_lines)
                     for (int i = from; i < _lines.Count; i++)
-                        if (_lines[i].Contains(text))
+                        // A line of a page counts once its page is printed whole.
+                        if (_lines[i].Contains(text) && (_lines.FindLastIndex(i, l => l == "--- page ---") <= _lines.FindLastIndex(i, l => l == "--- end ---") || _lines.FindIndex(i, l => l == "--- end ---") > 0))
                             return i + 1;
                 if (_process.HasExited && _process.WaitForExit(100))
                     break;
@@ -89,7 +90,11 @@ namespace BELSATEC.Tests
             get
             {
                 lock (_lines)
-                    return PageFrom(_lines.FindLastIndex(l => l == "--- page ---"));
+                {
+                    // The last complete page: a page still being printed is not read.
+                    int end = _lines.FindLastIndex(l => l == "--- end ---");
+                    return end < 0 ? string.Empty : PageFrom(_lines.FindLastIndex(end, l => l == "--- page ---"));
+                }
             }
         }
 

@@ -58,7 +58,8 @@ namespace BELSATEC.Tests
                 {
                     host.WaitFor("Front calls done");
                     Assert.Contains("navigate: /app _self", host.Output);
-                    Assert.Contains("<TARGET:", await received.WaitAsync(System.TimeSpan.FromSeconds(10)));
+                    // The title is the one the page's HtmlDocument behaviour set.
+                    Assert.Contains("<TARGET:Front calls page>event1", await received.WaitAsync(System.TimeSpan.FromSeconds(10)));
                 }
             }
             finally

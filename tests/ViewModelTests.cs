@@ -63,6 +63,10 @@ namespace BELSATEC.Tests
                 host.Send("set date Text 2024-02-01");
                 host.Send("click save");
                 Posted("date/2024-02-01|save");
+                // The components' PostData trigger sends what waits without an action.
+                host.Send("set date Text 2024-03-01");
+                host.Send("click post");
+                Posted("date/2024-03-01");
                 // ActionTrigger: the check box's change is followed by its trigger's order.
                 host.Send("click check");
                 Posted("check/True|oncheck");

@@ -277,6 +277,8 @@ namespace BELSATEC.Tests
                 for (int i = 0; i < 100 && _fixture.Server.InterruptCount == interrupts; i++)
                     Thread.Sleep(100);
                 Assert.Equal(interrupts + 1, _fixture.Server.InterruptCount);
+                // The local action bubbled to the window's LocalActionTrigger too.
+                host.WaitFor("TextBlock #localAction name=localAction Text=\"local action\"");
             }
         }
 

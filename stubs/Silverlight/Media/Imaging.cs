@@ -90,10 +90,6 @@ namespace System.Windows.Media.Imaging
 
         public int[] Pixels { get; private set; }
 
-        public void Invalidate()
-        {
-        }
-
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "bitmap {0}x{1}", PixelWidth, PixelHeight);

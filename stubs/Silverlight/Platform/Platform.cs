@@ -22,11 +22,6 @@ namespace System.Net.Browser
             get { return _creator; }
         }
 
-        public static IWebRequestCreate BrowserHttp
-        {
-            get { return _creator; }
-        }
-
         sealed class HttpCreator : IWebRequestCreate
         {
             public WebRequest Create(Uri uri)

@@ -53,26 +53,13 @@ namespace System.Windows
     }
 
     /// <summary>
-    /// Keeps the text and prints "clipboard: text".
+    /// Prints "clipboard: text" for what would be copied.
     /// </summary>
     public static class Clipboard
     {
-        static string _text = string.Empty;
-
         public static void SetText(string text)
         {
-            _text = text ?? string.Empty;
-            Console.WriteLine("clipboard: " + MessageBox.OneLine(_text));
-        }
-
-        public static string GetText()
-        {
-            return _text;
-        }
-
-        public static bool ContainsText()
-        {
-            return _text.Length > 0;
+            Console.WriteLine("clipboard: " + MessageBox.OneLine(text));
         }
     }
 }

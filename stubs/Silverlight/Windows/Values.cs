@@ -218,13 +218,7 @@ namespace System.Windows
 
     public static class FontWeights
     {
-        public static FontWeight Thin => new FontWeight(100);
-
-        public static FontWeight Light => new FontWeight(300);
-
         public static FontWeight Normal => new FontWeight(400);
-
-        public static FontWeight SemiBold => new FontWeight(600);
 
         public static FontWeight Bold => new FontWeight(700);
 

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace BELSATEC.Tests
@@ -49,6 +51,20 @@ namespace BELSATEC.Tests
             {
                 host.WaitFor("404 - Not Found");
                 Assert.Contains("Network Error", host.LastPage);
+            }
+        }
+
+        [Fact]
+        public void UnreachableServerShowsTheGenericErrorOnceTheRetriesAreSpent()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (HostSession host = new HostSession(string.Format("http://127.0.0.1:{0}/app", port)))
+            {
+                host.WaitFor("TextBlock name=ErrorType Text=\"System.Net.WebException\"", seconds: 40);
+                Assert.Contains("Connection refused", host.LastPage);
             }
         }
 

@@ -383,9 +383,12 @@ namespace BELSATEC.Core
       {
         HttpWebResponse response = wex.Response as HttpWebResponse;
         // Only responses of 500 or above, or with no status, are retried; a cancelled request is
-        // reported at once.
+        // reported at once, and a failure with no response at all as an error.
         if (wex.Status == WebExceptionStatus.RequestCanceled || !RetryRequest(response))
-          ReportResponse(response);
+          if (response == null && wex.Status != WebExceptionStatus.RequestCanceled)
+            ReportError(wex);
+          else
+            ReportResponse(response);
       }
       catch (ArgumentNullException anex)
       {
@@ -484,7 +487,7 @@ namespace BELSATEC.Core
       }
 
       /// <summary>
-      /// True whenever no response came back, whether it was aborted or failed.
+      /// True when no response came back: the request was aborted, or sending its body failed.
       /// </summary>
       public bool RequestCanceled
       {

@@ -383,12 +383,9 @@ namespace BELSATEC.Core
       {
         HttpWebResponse response = wex.Response as HttpWebResponse;
         // Only responses of 500 or above, or with no status, are retried; a cancelled request is
-        // reported at once, and a failure with no response at all as an error.
+        // reported at once.
         if (wex.Status == WebExceptionStatus.RequestCanceled || !RetryRequest(response))
-          if (response == null && wex.Status != WebExceptionStatus.RequestCanceled)
-            ReportError(wex);
-          else
-            ReportResponse(response);
+          ReportResponse(response);
       }
       catch (ArgumentNullException anex)
       {
@@ -487,7 +484,7 @@ namespace BELSATEC.Core
       }
 
       /// <summary>
-      /// True when no response came back: the request was aborted, or sending its body failed.
+      /// True whenever no response came back, whether it was aborted or failed.
       /// </summary>
       public bool RequestCanceled
       {

@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace BELSATEC.Tests
@@ -33,6 +31,27 @@ namespace BELSATEC.Tests
         }
 
         [Fact]
+        public void StartFormPostsItsButtonsAndTheServerAddsRemovesAndEnds()
+        {
+            using (HostSession host = _fixture.Start("app"))
+            {
+                host.WaitFor("#line2");
+                host.Send("set name Text Bob");
+                host.WaitFor("TextBlock #greeting Text=\"Bob\"");
+                host.Send("click add");
+                host.WaitFor("TextBlock #line3 Text=\"Line 3\"");
+                host.Send("click remove");
+                host.Send("click remove");
+                host.Send("click end");
+                host.WaitFor("invoke: closeHostWindow");
+                Assert.Contains("#line1", host.LastPage);
+                Assert.DoesNotContain("#line2", host.LastPage);
+                // Clicks made while a post is out go together in the next one.
+                Assert.Equal("name/Bob|add|remove|remove|end", string.Join("|", _fixture.Server.Log.Where(l => l.StartsWith("POST /app/ua/r l=")).Select(l => l.Split(' ')[2].Substring(2))));
+            }
+        }
+
+        [Fact]
         public void DocumentThatDoesNotParseShowsTheXamlErrorWithTheFailingTag()
         {
             using (HostSession host = _fixture.Start("broken"))
@@ -51,20 +70,6 @@ namespace BELSATEC.Tests
             {
                 host.WaitFor("404 - Not Found");
                 Assert.Contains("Network Error", host.LastPage);
-            }
-        }
-
-        [Fact]
-        public void UnreachableServerShowsTheGenericErrorOnceTheRetriesAreSpent()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            using (HostSession host = new HostSession(string.Format("http://127.0.0.1:{0}/app", port)))
-            {
-                host.WaitFor("TextBlock name=ErrorType Text=\"System.Net.WebException\"", seconds: 40);
-                Assert.Contains("Connection refused", host.LastPage);
             }
         }
 

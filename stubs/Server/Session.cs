@@ -17,22 +17,21 @@
 //   - then the next script entry, if any, is taken (one per post, whatever the post held).
 // Actions ("verb:arg:rest"; {value} is the order's value, {n} the lowest number from the parent's
 // count of identified children up that gives ids not yet in the document):
-//   append:<parent id>:<markup>    insert:<id>:<markup> (before id)    remove:<id>
-//   removelast:<parent id>         attribute:<id>:<name>=<text>        echo:<id> (Text = value)
+//   append:<parent id>:<markup>    remove:<id>    removelast:<parent id>
+//   attribute:<id>:<name>=<text>   echo:<id> (Text = value)
 //   frontcall:<module>.<function>:<p1>;<p2>   (appends a core:FrontCall with XDID fcN to the
 //                                  element "frontcall", the AppData.FrontCall property element,
 //                                  and sets IsProcessing True)
-//   launch:<url>  (LaunchURL and IsProcessing True)    end  (IsAlive False)
-//   replace:<document>  (text/xml reply: that document becomes the session's)
+//   end  (IsAlive False)
 //   badmarkup[:<parent id>]  (appends an unknown element; not applied to the live document)
-//   error500, status:<code>  (a plain status reply)    reject  (the order is refused)
+//   status:<code>  (a plain status reply)    reject  (the order is refused)
 //   delay:<ms>  (the reply waits that long)
 // Script: Documents/<name>.json is either a list of entries or {"actions": {ID: action(s)},
 // "script": [entries]} (comments allowed). An entry is {"status": 500}, {"document": "<name>"}, or
 // {"updates": [update...], "actions": [action...], "validated": N} (all optional; updates come
 // first, then actions; validated overrides the count). An update is {"op": "append"|"insert",
 // "id", "markup"}, {"op": "remove", "id"} or {"op": "attribute", "id", "name", "value"} (null
-// value: reset). A status or document reply (from an order or an entry) replaces the updates
+// value: reset). A status reply (from an order or an entry) or a document reply replaces the updates
 // (a status reply leaves the live document as it was before the post).
 using System;
 using System.Collections.Generic;
@@ -266,8 +265,6 @@ namespace ServerStandIn
             {
                 case "append":
                     return target != null && Update(Op("append", arg, Fill(rest, value, target)));
-                case "insert":
-                    return target != null && target.Parent != null && Update(Op("insert", arg, Fill(rest, value, target.Parent)));
                 case "remove":
                     return target != null && Update(Op("remove", arg));
                 case "removelast":
@@ -280,15 +277,6 @@ namespace ServerStandIn
                     return target != null && Attribute(arg, "Text", value ?? "");
                 case "end":
                     return Attribute("data", "IsAlive", "False");
-                case "launch":
-                    return Attribute("data", "LaunchURL", action.Substring(verb.Length + 1)) && Attribute("data", "IsProcessing", "True");
-                case "replace":
-                    if (arg == null || !Load(arg))
-                    {
-                        return false;
-                    }
-                    _document = Text;
-                    return true;
                 case "frontcall":
                     return arg != null && FrontCall(arg, rest);
                 case "badmarkup":
@@ -296,9 +284,6 @@ namespace ServerStandIn
                     return true;
                 case "delay":
                     System.Threading.Thread.Sleep(int.Parse(arg));
-                    return true;
-                case "error500":
-                    _status = 500;
                     return true;
                 case "status":
                     int status;

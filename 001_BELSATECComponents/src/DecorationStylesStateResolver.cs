@@ -151,7 +151,7 @@ namespace BELSATEC.Components
         #endregion
         #region PROPERTY_CHANGED
         /// <summary>
-        /// Only ViewModel changes trigger conversion; changing Converter alone does not
+        /// ViewModel changes, once IsInitialized was read, trigger conversion; changing Converter alone does not
         /// resubscribe.
         /// </summary>
         private static void OnViewModelPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

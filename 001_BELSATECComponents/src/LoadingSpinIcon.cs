@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 #if SILVERLIGHT
+using System.Windows.Automation;
 #else
 #endif
 

@@ -28,7 +28,7 @@ namespace ServerStandIn
 {
     public sealed class AppServer : IDisposable
     {
-        public const string Version = "TorraLio stand-in 1.0";
+        public const string Version = "stand-in 1.0";
 
         private readonly object _lock = new object();
         private readonly List<string> _log = new List<string>();

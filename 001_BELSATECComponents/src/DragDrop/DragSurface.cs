@@ -111,7 +111,7 @@ namespace BELSATEC.Components.DragDrop
             var moves = mouseMove.Select(e => e);
 
             // If the pointer rests for 1000 ms, Over is repeated with the flag set to true every
-            // 250 ms until the next move (watched on the event itself, so the move's work runs once).
+            // 250 ms until the next move.
             moves = moves.SelectMany(e => Observable.Timer(TimeSpan.FromMilliseconds(1000), TimeSpan.FromMilliseconds(250))
                 .ObserveOn(System.Threading.SynchronizationContext.Current).TakeUntil(Observable.FromEventPattern(AssociatedObject, "MouseMove"))
                 .Do(_ =>

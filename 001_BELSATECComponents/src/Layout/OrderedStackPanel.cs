@@ -432,7 +432,7 @@ namespace BELSATEC.Components.Layout
                 {
                     if (childElement != null)
                         OrderedStackPanel.SetIndex(childElement, (int)e.NewValue);
-                    // Drops the cached order so the next arrange sorts again, also for a direct child.
+                    // Drops the cached order so the next arrange sorts again.
                     orderedStackPanel._orderedChildren = null;
                     orderedStackPanel.InvalidateArrange();
                     break;

@@ -125,6 +125,24 @@ namespace BELSATEC.Tests
         }
 
         [Fact]
+        public void RefreshAndRestartReloadAFormThatUsesInteractivity()
+        {
+            using (HostSession host = _fixture.Start("form"))
+            {
+                host.WaitFor("#embedded");
+                host.Send("set name Text Bob");
+                host.WaitFor("#name Text=\"Bob\"");
+                host.Send("click Refresh");
+                Until(() => _fixture.Server.Log.Any(l => l.StartsWith("GET /form/ua -> 200")));
+                int from = host.LineCount;
+                host.Send("click Restart");
+                // A new session serves the form as it was.
+                host.WaitFor("#name Text=\"Ann\"", from);
+                Assert.DoesNotContain("ErrorWindow", host.Output);
+            }
+        }
+
+        [Fact]
         public void PersistentCookiesComeBackAfterARestartAndA5xxIsRetried()
         {
             string store;

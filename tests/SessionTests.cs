@@ -225,6 +225,7 @@ namespace BELSATEC.Tests
             using (HostSession host = _fixture.Start("nosuchdocument"))
             {
                 host.WaitFor("404 - Not Found");
+                Assert.Contains("Network Error", host.LastPage);
                 // Refresh with no frame loaded throws out of the button's handler.
                 host.Send("click Refresh");
                 host.WaitFor("No BELSATEC.Core.Frame instance has been created.");

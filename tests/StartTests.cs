@@ -64,16 +64,6 @@ namespace BELSATEC.Tests
         }
 
         [Fact]
-        public void UnknownDocumentShowsTheNetworkError()
-        {
-            using (HostSession host = _fixture.Start("nosuchdocument"))
-            {
-                host.WaitFor("404 - Not Found");
-                Assert.Contains("Network Error", host.LastPage);
-            }
-        }
-
-        [Fact]
         public void OutOfBrowserStartsFromTheInstalledAddressAndAsksBeforeClosing()
         {
             string store;

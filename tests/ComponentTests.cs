@@ -268,14 +268,13 @@ namespace BELSATEC.Tests
         public void HtmlBecomesRichTextXamlAndComesBackAsHtml()
         {
             bool ok = false;
-            string xaml = new Html2XamlConverter().Convert("<p>Hello <b>world</b></p>", ref ok);
+            string xaml = new Html2XamlConverter().Convert("<p>Hello <b>world</b></p><ul><li>two &amp; three</li></ul>", ref ok);
             Assert.True(ok);
-            Assert.Contains("<Paragraph", xaml);
-            Assert.Contains("world", xaml);
+            Assert.Contains("<Paragraph><Run Text=\"Hello \"/><Span FontWeight=\"Bold\"><Run Text=\"world\"/></Span></Paragraph>", xaml);
             string html = new Xaml2HtmlConverter().Convert(xaml);
-            Assert.Contains("<p", html);
-            Assert.Contains("world", html);
-            BELSATEC.Components.RichTextBox box = new BELSATEC.Components.RichTextBox { Text = "<p>Hello <b>world</b></p>" };
+            Assert.Contains("<p >Hello <span style=\" font-weight:600;\">world</span>", html);
+            Assert.Contains("two &amp; three", html);
+            BELSATEC.Components.RichTextBox box = new BELSATEC.Components.RichTextBox { Text = "<p>Hello <b>world</b></p><ul><li>two &amp; three</li></ul>" };
             Assert.Equal(xaml, box.Xaml);
             Assert.Equal(html, box.Text);
         }

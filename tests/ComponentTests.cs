@@ -241,7 +241,7 @@ namespace BELSATEC.Tests
             FrameworkElement root = Load(@"<comp:TextBox x:Name='count'><i:Interaction.Behaviors><comp:TextBoxNumericFilter x:Name='numeric' Value='5' IsEnabled='True'/></i:Interaction.Behaviors></comp:TextBox>
                 <comp:TextBox x:Name='notes'><i:Interaction.Triggers><i:EventTrigger EventName='KeyDown'><comp:TextBoxAcceptsKeyAction Key='Tab'/></i:EventTrigger></i:Interaction.Triggers></comp:TextBox>
                 <DatePicker x:Name='formatted'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='Dec 25/24'><vm:DateEdit Format='mmm dd/yy' Century='R'/></vm:ActiveField></DatePicker.DataContext></DatePicker>
-                <DatePicker x:Name='db'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='25.12.2024'><vm:DateEdit DbDate='DMY4.' Century='C'/></vm:ActiveField></DatePicker.DataContext></DatePicker>");
+                <DatePicker x:Name='db'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='25.12." + (DateTime.Now.Year + 60) % 100 + @"'><vm:DateEdit DbDate='DMY4.' Century='C'/></vm:ActiveField></DatePicker.DataContext></DatePicker>");
             System.Windows.Controls.TextBox count = (System.Windows.Controls.TextBox)root.FindName("count");
             Assert.Equal("5", count.Text);
             count.Select(0, 1);
@@ -256,7 +256,7 @@ namespace BELSATEC.Tests
             Assert.True(tab.Handled);
             DatePicker formatted = (DatePicker)root.FindName("formatted"), db = (DatePicker)root.FindName("db");
             Assert.Equal(new DateTime(DateTime.Now.Year / 100 * 100 + 24, 12, 25), formatted.SelectedDate);
-            Assert.Equal(new DateTime(2024, 12, 25), db.SelectedDate);
+            Assert.Equal(new DateTime(DateTime.Now.Year - 40, 12, 25), db.SelectedDate);
             formatted.Choose(new DateTime(2025, 3, 7));
             db.Choose(new DateTime(2025, 3, 7));
             Pump();

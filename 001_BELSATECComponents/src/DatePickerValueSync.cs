@@ -216,9 +216,9 @@ namespace BELSATEC.Components
 					DateTime dt = DateTime.Now;
 					int iNow = dt.Year;
 					int iCentury = ((iNow / 100) * 100) + Convert.ToInt32(value);
-					// With the year 2024, "80" gives 2080, which is more than 50 away, so it is
-					// mirrored to 2024 - 56 = 1968.
-					return String.Format("{0}", (Math.Abs(iCentury - iNow) <= 50 ? iCentury : iNow + ((iCentury - iNow) * -1)));
+					// With the year 2026, "80" gives 2080, which is more than 50 years ahead, so it
+					// is moved a century back to 1980.
+					return String.Format("{0}", (Math.Abs(iCentury - iNow) <= 50 ? iCentury : iCentury - Math.Sign(iCentury - iNow) * 100));
 				}
 				case 'F':	//		Future Century
 					{

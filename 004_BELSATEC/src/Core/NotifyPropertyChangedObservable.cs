@@ -268,7 +268,7 @@ namespace BELSATEC.Core
                                     {
                                         if (defaultValue == null || !defaultValue.Equals(s.Item2))
                                         {
-                                            NotifyNext(pair.Value, senderObject, new ExtentedPropertyChangedEventArgs(pp[pp.Length - 1], defaultValue, s.Item2));
+                                            NotifyNext(pair.Value, senderObject, new ExtentedPropertyChangedEventArgs(pp[pp.Length - 1], s.Item2, defaultValue));
                                         }
                                     }
                                 }

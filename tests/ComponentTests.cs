@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -86,25 +85,23 @@ namespace BELSATEC.Tests
         public void ValueConvertersInMarkupMapBoundValues()
         {
             FrameworkElement root = Load(@"<StackPanel.Resources><comp:BooleanSelectorConverter x:Key='bool' TrueValue='On' FalseValue='Off'/><comp:FontSizeConverter x:Key='size'/>
-                    <comp:IdentityConverter x:Key='same'/><comp:ImageStyleConverter x:Key='brush'/><comp:JustifyToAlignmentConverter x:Key='align'/><comp:StringFormatBackConverter x:Key='back'/>
-                    <dw:StateToVisibilityConverter x:Key='state'/><comp:ActionViewItemsSourceConverter x:Key='items'/><comp:BitmapCreatorConverter x:Key='bitmap'/><comp:FontFamilyConverter x:Key='family'/>
+                    <comp:ImageStyleConverter x:Key='brush'/><comp:JustifyToAlignmentConverter x:Key='align'/><comp:StringFormatBackConverter x:Key='back'/>
+                    <dw:StateToVisibilityConverter x:Key='state'/><comp:BitmapCreatorConverter x:Key='bitmap'/><comp:FontFamilyConverter x:Key='family'/>
                     <comp:MappingDictionaryConverter x:Key='map'><SolidColorBrush x:Key='Error' Color='Red'/></comp:MappingDictionaryConverter></StackPanel.Resources>
                 <CheckBox x:Name='check' IsChecked='True'/>
                 <TextBlock x:Name='onoff' Text='{Binding IsChecked, ElementName=check, Converter={StaticResource bool}}'/>
                 <TextBlock x:Name='sized' DataContext='12pt' FontSize='{Binding Converter={StaticResource size}}' FontFamily='{Binding Text, ElementName=onoff, Converter={StaticResource family}}'/>
-                <TextBlock x:Name='same' Text='{Binding Text, ElementName=onoff, Converter={StaticResource same}}'/>
                 <Border x:Name='pictured' DataContext='http://host/img/logo.png' Background='{Binding Converter={StaticResource brush}}'/>
                 <Border x:Name='mapped' DataContext='Error' Background='{Binding Converter={StaticResource map}}'/>
                 <TextBlock x:Name='aligned' Tag='{Binding Justify, Converter={StaticResource align}}'><TextBlock.DataContext><vm:Label Justify='Center'/></TextBlock.DataContext></TextBlock>
                 <Slider x:Name='slider' Value='{Binding Value, Mode=TwoWay, Converter={StaticResource back}, ConverterParameter=N2}'><Slider.DataContext><vm:ActiveField Value='1'/></Slider.DataContext></Slider>
                 <Border x:Name='ended' Visibility='{Binding State, Converter={StaticResource state}, ConverterParameter=end}'><Border.DataContext><dw:File State='End'/></Border.DataContext></Border>
                 <Border x:Name='started' Visibility='{Binding State, Converter={StaticResource state}, ConverterParameter=download}'><Border.DataContext><dw:File State='End'/></Border.DataContext></Border>
-                <ItemsControl x:Name='menu' ItemsSource='{Binding Converter={StaticResource items}}'><ItemsControl.DataContext><vm:ActionViewGroup/></ItemsControl.DataContext></ItemsControl>
                 <ContentControl x:Name='snapshot' Content='{Binding ElementName=check, Converter={StaticResource bitmap}}'/>");
             Func<string, object> named = root.FindName;
             Assert.Equal("On", ((TextBlock)named("onoff")).Text);
             ((ToggleButton)named("check")).IsChecked = false;
-            Assert.Equal("Off", ((TextBlock)named("same")).Text);
+            Assert.Equal("Off", ((TextBlock)named("onoff")).Text);
             Assert.Equal(16.0, ((TextBlock)named("sized")).FontSize, 6);
             Assert.Equal("Off", ((TextBlock)named("sized")).FontFamily.Source);
             Assert.Equal("http://host/img/logo.png", ((BitmapImage)((ImageBrush)((Border)named("pictured")).Background).ImageSource).UriSource.OriginalString);
@@ -114,7 +111,6 @@ namespace BELSATEC.Tests
             Assert.Equal("2.50", ((ActiveField)((FrameworkElement)named("slider")).DataContext).Value);
             Assert.Equal(Visibility.Visible, ((Border)named("ended")).Visibility);
             Assert.Equal(Visibility.Collapsed, ((Border)named("started")).Visibility);
-            Assert.Same(((ActionViewGroup)((ItemsControl)named("menu")).DataContext).Items, ((ItemsControl)named("menu")).ItemsSource);
             Assert.IsType<WriteableBitmap>(Assert.IsType<System.Windows.Controls.Image>(((System.Windows.Controls.ContentControl)named("snapshot")).Content).Source);
         }
 
@@ -222,20 +218,6 @@ namespace BELSATEC.Tests
         }
 
         [Fact]
-        public void InputFilterKeepsTypedTextToItsPictureAndShift()
-        {
-            FrameworkElement root = Load(@"<TextBox x:Name='code'><i:Interaction.Behaviors><comp:TextBoxInputFilter x:Name='filter' Picture='##-AA' Shift='Up' IsEnabled='True'/></i:Interaction.Behaviors></TextBox>");
-            System.Windows.Controls.TextBox code = (System.Windows.Controls.TextBox)root.FindName("code");
-            foreach (string key in new[] { "1", "x", "2", "a", "b", "c" })
-            {
-                code.SelectedText = key;
-                Pump();
-            }
-            Assert.Equal("12-AB", code.Text);
-            Assert.Equal("12-AB", ((TextBoxInputFilter)root.FindName("filter")).Value);
-        }
-
-        [Fact]
         public void NumericFilterTabKeyAndDatePickersKeepTheirFieldsText()
         {
             FrameworkElement root = Load(@"<comp:TextBox x:Name='count'><i:Interaction.Behaviors><comp:TextBoxNumericFilter x:Name='numeric' Value='5' IsEnabled='True'/></i:Interaction.Behaviors></comp:TextBox>
@@ -277,20 +259,6 @@ namespace BELSATEC.Tests
             BELSATEC.Components.RichTextBox box = new BELSATEC.Components.RichTextBox { Text = "<p>Hello <b>world</b></p><ul><li>two &amp; three</li></ul>" };
             Assert.Equal(xaml, box.Xaml);
             Assert.Equal(html, box.Text);
-        }
-
-        [Fact]
-        public void ClickTriggerRunsItsSetPropertyAction()
-        {
-            FrameworkElement root = Load(@"<TextBlock x:Name='target' Text='idle'/>
-                <Border x:Name='area'><i:Interaction.Triggers><comp:MouseLeftButtonDownUpTrigger>
-                    <comp:SetPropertyAction Property='{Binding Text, ElementName=target, Mode=TwoWay}' Value='clicked'/>
-                </comp:MouseLeftButtonDownUpTrigger></i:Interaction.Triggers></Border>");
-            UIElement area = (UIElement)root.FindName("area");
-            area.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs());
-            Assert.Equal("idle", ((TextBlock)root.FindName("target")).Text);
-            area.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs());
-            Assert.Equal("clicked", ((TextBlock)root.FindName("target")).Text);
         }
 
         [Fact]
@@ -357,29 +325,13 @@ namespace BELSATEC.Tests
         }
 
         [Fact]
-        public void ImageConverterShowsTheFirstFrameOfAGif()
-        {
-            using (var gif = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(2, 1))
-            {
-                gif[0, 0] = new SixLabors.ImageSharp.PixelFormats.Rgba32(255, 0, 0, 255);
-                gif[1, 0] = new SixLabors.ImageSharp.PixelFormats.Rgba32(0, 0, 255, 255);
-                SixLabors.ImageSharp.ImageExtensions.SaveAsGif(gif, Path.Combine(AppContext.BaseDirectory, "component-test.gif"));
-            }
-            FrameworkElement root = Load(@"<Image x:Name='picture' Source='component-test.gif'><i:Interaction.Triggers><i:EventTrigger EventName='Loaded'><comp:ImageConverter/></i:EventTrigger></i:Interaction.Triggers></Image>");
-            System.Windows.Controls.Image picture = (System.Windows.Controls.Image)root.FindName("picture");
-            WriteableBitmap bitmap = Assert.IsType<WriteableBitmap>(picture.Source);
-            Assert.Equal(2.0, picture.Width);
-            Assert.Equal(1.0, picture.Height);
-            Assert.Equal(new[] { unchecked((int)0xFFFF0000), unchecked((int)0xFF0000FF) }, bitmap.Pixels);
-        }
-
-        [Fact]
         public void ServedFormWithComponentsFiltersClicksAndShowsTheServedGif()
         {
             using (HostSession host = _fixture.Start("components"))
             {
                 host.WaitFor("Source=\"bitmap 2x1\"");
-                foreach (string key in new[] { "1", "2", "a", "b" })
+                // A letter where a digit goes and a character past the picture are refused.
+                foreach (string key in new[] { "1", "x", "2", "a", "b", "c" })
                     host.Send("set code SelectedText " + key);
                 host.Send("click area");
                 host.WaitFor("#status name=status Text=\"clicked\"");

@@ -136,8 +136,9 @@ namespace BELSATEC.Tests
                 Posted("color/b");
                 host.Send("set size SelectedValue l");
                 Posted("size/l");
-                host.Send("set level Value 7");
-                Posted("level/7");
+                // The slider keeps the value within its Maximum.
+                host.Send("set level Value 15");
+                Posted("level/10");
                 host.Send("set scroll Value 4");
                 Posted("offset/4");
                 host.WaitFor("TextBlock #gridRow1 Text=\"First row 4\"");
@@ -323,15 +324,33 @@ namespace BELSATEC.Tests
             using (HostSession host = StartKeys())
             {
                 // The user's focus on "code" is sent; its picture, then a TextEdit's and a
-                // ButtonEdit's maximum length, once filled, move to the next field (the last wraps).
+                // ButtonEdit's maximum length, once filled, move to the next field (the last wraps);
+                // each key goes to the field focused when it is typed.
                 host.Send("focus code");
                 Posted("code");
-                host.Send("type 12");
+                host.Send("type 123");
                 Posted("codeNext|memo");
-                host.Send("type abc");
+                host.Send("type ab");
                 Posted("memoNext|city");
                 host.Send("type ly");
-                Replied(host, "cityNext|first", 2, "TextBox #memo Text=\"abc\"", "TextBlock #firstFocus Text=\"True\"");
+                Replied(host, "cityNext|first", 2, "TextBox #memo Text=\"3ab\"", "TextBlock #firstFocus Text=\"True\"");
+                // A filled field takes no more.
+                host.Send("focus memo");
+                host.Send("type z");
+                Replied(host, "memo", 1, "TextBox #memo Text=\"3ab\"");
+            }
+        }
+
+        [Fact]
+        public void ErrorWindowClosesByItsCloseButton()
+        {
+            using (HostSession host = _fixture.Start("broken"))
+            {
+                host.WaitFor("Button name=CloseButton");
+                int from = host.LineCount;
+                host.Send("click CloseButton");
+                host.WaitFor("--- end ---", from);
+                Assert.DoesNotContain("ErrorWindow", host.PageAfter(from));
             }
         }
 

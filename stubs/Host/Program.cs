@@ -34,6 +34,7 @@ namespace Host
         static Point _mouse;
         static List<UIElement> _hovered = new List<UIElement>();
         static UIElement _pointed;
+        static ManualResetEventSlim _typed = new ManualResetEventSlim(true);
 
         static int Main(string[] args)
         {
@@ -93,7 +94,7 @@ namespace Host
             }
         }
 
-        // At the end of input the program keeps running; "quit" ends it.
+        // At the end of input the program keeps running; "quit" ends it. A command after a "type" waits until its text is typed.
         static void ReadCommands()
         {
             string line;
@@ -101,6 +102,13 @@ namespace Host
             while ((line = Console.In.ReadLine()) != null)
             {
                 string command = line;
+                _typed.Wait();
+
+                if (Regex.IsMatch(line, @"^\s*type(\s|$)"))
+                {
+                    _typed.Reset();
+                }
+
                 _dispatcher.BeginInvoke(() => Execute(command));
             }
         }
@@ -174,13 +182,18 @@ namespace Host
                     // What the page's script reads of a registered scriptable object: "script Bridge.IsAlive".
                     string[] member = words.Length == 2 ? words[1].Split('.') : new string[0];
                     object scriptable;
+                    PropertyInfo scripted = null;
                     if (member.Length != 2 || !HtmlPage.ScriptableObjects.TryGetValue(member[0], out scriptable))
                     {
                         Error("usage: script OBJECT.MEMBER (a registered scriptable object)");
                     }
+                    else if ((scripted = scriptable.GetType().GetProperty(member[1])) == null || !scripted.IsDefined(typeof(ScriptableMemberAttribute), true))
+                    {
+                        Error("{0} has no scriptable member '{1}'", member[0], member[1]);
+                    }
                     else
                     {
-                        Console.WriteLine("script: {0} = {1}", words[1], scriptable.GetType().GetProperty(member[1]).GetValue(scriptable));
+                        Console.WriteLine("script: {0} = {1}", words[1], scripted.GetValue(scriptable));
                     }
 
                     break;
@@ -303,9 +316,18 @@ namespace Host
             }
 
             // What the setter's handlers throw goes on to the application, as a user's input would.
+            // A DatePicker's date is chosen in its calendar, which then closes.
             XamlReader.Invoke(() =>
             {
-                property.SetValue(target, value);
+                if (target is DatePicker && name == "SelectedDate")
+                {
+                    ((DatePicker)target).Choose((DateTime?)value);
+                }
+                else
+                {
+                    property.SetValue(target, value);
+                }
+
                 return null;
             });
         }
@@ -497,20 +519,37 @@ namespace Host
             }
         }
 
-        // type TEXT: each character is typed in the focused element (else the page), as text input.
+        // type TEXT: each character is typed in the element focused then (else the page), as text input, once the UI work the one before started is done.
         static void TypeText(string text)
         {
-            UIElement target = FocusManager.GetFocusedElement() as UIElement ?? (Application.Current != null ? Application.Current.RootVisual : null);
-
-            if (text.Length == 0 || target == null)
+            try
             {
-                Error(text.Length == 0 ? "usage: type TEXT" : "nothing to type in");
-                return;
+                if (text.Length == 0)
+                {
+                    Error("usage: type TEXT");
+                }
+
+                foreach (char c in text)
+                {
+                    UIElement target = FocusManager.GetFocusedElement() as UIElement ?? (Application.Current != null ? Application.Current.RootVisual : null);
+
+                    if (target == null)
+                    {
+                        Error("nothing to type in");
+                        return;
+                    }
+
+                    target.RaiseRoutedEvent(UIElement.TextInputEvent, new TextCompositionEventArgs(c.ToString()));
+
+                    while (_dispatcher.Pending > 0)
+                    {
+                        _dispatcher.RunOne(0);
+                    }
+                }
             }
-
-            foreach (char c in text)
+            finally
             {
-                target.RaiseRoutedEvent(UIElement.TextInputEvent, new TextCompositionEventArgs(c.ToString()));
+                _typed.Set();
             }
         }
 

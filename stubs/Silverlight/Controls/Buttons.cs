@@ -166,13 +166,38 @@ namespace System.Windows.Controls
     }
 
     /// <summary>
-    /// A window shown over the page from Show until Close (or a DialogResult is set).
+    /// A window shown over the page from Show until Close (or a DialogResult is set). Without a
+    /// template of its own, its chrome's close button (CloseButton) comes before the content and
+    /// sets DialogResult to false.
     /// </summary>
     public partial class ChildWindow : ContentControl
     {
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(ChildWindow), null);
 
+        readonly Button _closeButton = new Button { Name = "CloseButton" };
         bool? _dialogResult;
+
+        public ChildWindow()
+        {
+            _closeButton.Click += (s, e) => DialogResult = false;
+            AddVisual(_closeButton);
+        }
+
+        internal override int VisualChildCount
+        {
+            get { return base.VisualChildCount + (TemplateRoot == null ? 1 : 0); }
+        }
+
+        internal override UIElement GetVisualChild(int index)
+        {
+            return TemplateRoot == null && index == 0 ? _closeButton : base.GetVisualChild(index);
+        }
+
+        internal override void OnTemplateRootChanged()
+        {
+            RemoveVisual(TemplateRoot != null ? _closeButton : null);
+            base.OnTemplateRootChanged();
+        }
 
         public object Title
         {

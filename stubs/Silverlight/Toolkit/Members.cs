@@ -318,10 +318,16 @@ namespace System.Windows.Controls
 
         public event RoutedEventHandler SelectionChanged;
 
-        // Typed text goes in at the caret, over the selection.
+        // Typed text goes in at the caret, over the selection, as far as MaxLength (0: no limit) leaves room.
         protected override void OnTextInput(System.Windows.Input.TextCompositionEventArgs e)
         {
-            SelectedText = e.Text;
+            int room = MaxLength > 0 ? MaxLength - Text.Length + SelectionLength : e.Text.Length;
+
+            if (room > 0)
+            {
+                SelectedText = e.Text.Substring(0, Math.Min(room, e.Text.Length));
+            }
+
             e.Handled = true;
         }
 

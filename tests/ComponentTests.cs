@@ -105,7 +105,7 @@ namespace BELSATEC.Tests
             Assert.Equal(16.0, ((TextBlock)named("sized")).FontSize, 6);
             Assert.Equal("Off", ((TextBlock)named("sized")).FontFamily.Source);
             Assert.Equal("http://host/img/logo.png", ((BitmapImage)((ImageBrush)((Border)named("pictured")).Background).ImageSource).UriSource.OriginalString);
-            Assert.Equal(Colors.Red, ((SolidColorBrush)((Border)named("mapped")).Background).Color);
+            Assert.Equal(Color.FromArgb(255, 255, 0, 0), ((SolidColorBrush)((Border)named("mapped")).Background).Color);
             Assert.Equal(TextAlignment.Center, ((TextBlock)named("aligned")).Tag);
             ((RangeBase)named("slider")).Value = 2.5;
             Assert.Equal("2.50", ((ActiveField)((FrameworkElement)named("slider")).DataContext).Value);

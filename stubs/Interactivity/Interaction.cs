@@ -311,13 +311,11 @@ namespace System.Windows.Interactivity
     }
 
     /// <summary>
-    /// Executes its command with CommandParameter, or when that is unset with the trigger's
-    /// parameter (the event's arguments).
+    /// Executes its command with the trigger's parameter (the event's arguments).
     /// </summary>
     public sealed class InvokeCommandAction : TriggerAction<DependencyObject>
     {
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(Input.ICommand), typeof(InvokeCommandAction), null);
-        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(InvokeCommandAction), null);
 
         public Input.ICommand Command
         {
@@ -325,19 +323,11 @@ namespace System.Windows.Interactivity
             set { SetValue(CommandProperty, value); }
         }
 
-        public object CommandParameter
-        {
-            get { return GetValue(CommandParameterProperty); }
-            set { SetValue(CommandParameterProperty, value); }
-        }
-
         protected override void Invoke(object parameter)
         {
-            object argument = CommandParameter ?? parameter;
-
-            if (Command != null && Command.CanExecute(argument))
+            if (Command != null && Command.CanExecute(parameter))
             {
-                Command.Execute(argument);
+                Command.Execute(parameter);
             }
         }
     }

@@ -146,15 +146,5 @@ namespace System.Windows.Browser
         {
             return WebUtility.UrlDecode(url);
         }
-
-        public static string HtmlEncode(string html)
-        {
-            return WebUtility.HtmlEncode(html);
-        }
-
-        public static string HtmlDecode(string html)
-        {
-            return WebUtility.HtmlDecode(html);
-        }
     }
 }

@@ -278,7 +278,6 @@ namespace System.Windows.Controls
     public class ContentControl : Control
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentControl), new PropertyMetadata(OnContentPropertyChanged));
-        public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentControl), new PropertyMetadata(OnContentTemplateChanged));
 
         readonly List<ContentPresenter> _presenters = new List<ContentPresenter>();
 
@@ -289,12 +288,6 @@ namespace System.Windows.Controls
         {
             get { return GetValue(ContentProperty); }
             set { SetValue(ContentProperty, value); }
-        }
-
-        public DataTemplate ContentTemplate
-        {
-            get { return (DataTemplate)GetValue(ContentTemplateProperty); }
-            set { SetValue(ContentTemplateProperty, value); }
         }
 
         protected virtual void OnContentChanged(object oldContent, object newContent)
@@ -376,11 +369,6 @@ namespace System.Windows.Controls
             control._presenters.ForEach(p => p.Refresh());
             control.OnContentChanged(e.OldValue, e.NewValue);
         }
-
-        static void OnContentTemplateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((ContentControl)d)._presenters.ForEach(p => p.Refresh());
-        }
     }
 
     /// <summary>
@@ -424,7 +412,7 @@ namespace System.Windows.Controls
         internal void Refresh()
         {
             object content = HasOwnValue(ContentProperty) || Owner == null ? Content : Owner.Content;
-            DataTemplate template = HasOwnValue(ContentTemplateProperty) || Owner == null ? ContentTemplate : Owner.ContentTemplate;
+            DataTemplate template = ContentTemplate;
             UIElement ui = content as UIElement;
             bool generated = ui == null && content != null;
 

@@ -131,11 +131,6 @@ namespace System.Windows.Data
 
         public Binding ParentBinding { get; private set; }
 
-        /// <summary>
-        /// The object the path starts from.
-        /// </summary>
-        public object DataItem { get; private set; }
-
         CultureInfo Culture
         {
             get { return ParentBinding.ConverterCulture ?? DefaultCulture; }
@@ -241,7 +236,6 @@ namespace System.Windows.Data
             Unlisten();
             bool found;
             object value = ResolveSource(out found);
-            DataItem = value;
             _leafHolder = null;
             _leafStep = null;
             List<PathStep> steps = ParentBinding.Path != null ? ParentBinding.Path.Steps : new List<PathStep>();

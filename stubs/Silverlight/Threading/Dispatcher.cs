@@ -173,46 +173,5 @@ namespace System.Windows.Threading
         {
             _dispatcher.BeginInvoke(() => d(state));
         }
-
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (_dispatcher.CheckAccess())
-            {
-                d(state);
-
-                return;
-            }
-
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                Exception error = null;
-                _dispatcher.BeginInvoke(() =>
-                {
-                    try
-                    {
-                        d(state);
-                    }
-                    catch (Exception e)
-                    {
-                        error = e;
-                    }
-                    finally
-                    {
-                        done.Set();
-                    }
-                });
-                done.Wait();
-
-                if (error != null)
-                {
-                    ExceptionDispatchInfo.Capture(error).Throw();
-                }
-            }
-        }
-
-        public override SynchronizationContext CreateCopy()
-        {
-            return new DispatcherSynchronizationContext(_dispatcher);
-        }
     }
 }

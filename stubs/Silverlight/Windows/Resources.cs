@@ -111,18 +111,11 @@ namespace System.Windows
 
         public Type TargetType { get; set; }
 
-        public Style BasedOn { get; set; }
-
         public SetterBaseCollection Setters { get; private set; }
 
-        // The values the style gives, BasedOn's first and then its own.
+        // The values the style gives.
         internal void Collect(Dictionary<DependencyProperty, object> values)
         {
-            if (BasedOn != null)
-            {
-                BasedOn.Collect(values);
-            }
-
             foreach (Setter setter in Setters.OfType<Setter>().Where(s => s.Property != null))
             {
                 values[setter.Property] = setter.Value;

@@ -1,4 +1,4 @@
-// Stand-in for Silverlight's layout value types (Thickness, CornerRadius, GridLength, FontWeight, Point, Size, Rect) and enums.
+// Stand-in for Silverlight's layout value types (Thickness, GridLength, FontWeight, Point, Size, Rect) and enums.
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -70,37 +70,6 @@ namespace System.Windows
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", Left, Top, Right, Bottom);
-        }
-    }
-
-    [TypeConverter(typeof(TextConverter<CornerRadius>))]
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniformRadius) : this(uniformRadius, uniformRadius, uniformRadius, uniformRadius)
-        {
-        }
-
-        public CornerRadius(double topLeft, double topRight, double bottomRight, double bottomLeft) : this()
-        {
-            TopLeft = topLeft;
-            TopRight = topRight;
-            BottomRight = bottomRight;
-            BottomLeft = bottomLeft;
-        }
-
-        public double TopLeft { get; set; }
-
-        public double TopRight { get; set; }
-
-        public double BottomRight { get; set; }
-
-        public double BottomLeft { get; set; }
-
-        public static CornerRadius Parse(string text)
-        {
-            double[] n = Numbers.Parse(text, 1, 4);
-
-            return n.Length == 1 ? new CornerRadius(n[0]) : new CornerRadius(n[0], n[1], n[2], n[3]);
         }
     }
 
@@ -221,8 +190,6 @@ namespace System.Windows
         public static FontWeight Normal => new FontWeight(400);
 
         public static FontWeight Bold => new FontWeight(700);
-
-        public static FontWeight Black => new FontWeight(900);
     }
 
     public struct Point

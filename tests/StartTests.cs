@@ -60,6 +60,11 @@ namespace BELSATEC.Tests
                 string page = host.LastPage;
                 Assert.Contains("NoSuchProperty", page);
                 Assert.Contains("Run name=MessageErrorLocationPart Text=\"NoSuchProperty=\"oops\"\"", page);
+                // The error window's close button takes it away.
+                int from = host.LineCount;
+                host.Send("click CloseButton");
+                host.WaitFor("--- end ---", from);
+                Assert.DoesNotContain("ErrorWindow", host.PageAfter(from));
             }
         }
 

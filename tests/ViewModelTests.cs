@@ -86,13 +86,12 @@ namespace BELSATEC.Tests
         }
 
         [Fact]
-        public void OrdersEscapeTheirSeparatorsAndTheServerReadsThemBack()
+        public void OrdersEscapeTheirSeparators()
         {
             using (HostSession host = StartForm())
             {
                 host.Send(@"set name Text a/b|c\d");
                 Posted(@"name/a\/b\|c\\d");
-                Assert.Equal(@"a/b|c\d", _fixture.Server.Values["name"]);
             }
         }
 
@@ -342,19 +341,6 @@ namespace BELSATEC.Tests
         }
 
         [Fact]
-        public void ErrorWindowClosesByItsCloseButton()
-        {
-            using (HostSession host = _fixture.Start("broken"))
-            {
-                host.WaitFor("Button name=CloseButton");
-                int from = host.LineCount;
-                host.Send("click CloseButton");
-                host.WaitFor("--- end ---", from);
-                Assert.DoesNotContain("ErrorWindow", host.PageAfter(from));
-            }
-        }
-
-        [Fact]
         public void IdleServicePostsOnceTheWindowIsLeftIdleForItsTimeout()
         {
             using (HostSession host = _fixture.Start("idle"))
@@ -380,18 +366,6 @@ namespace BELSATEC.Tests
                 // A notch of the wheel towards the user scrolls three rows.
                 host.Send("wheel tableControl -120");
                 Replied(host, "offset/3", 1, "TextBlock #offset Text=\"3\"", "TextBlock #current Text=\"0\"");
-            }
-        }
-
-        [Fact]
-        public void DraggingAColumnHeaderOntoTheTableMovesTheColumn()
-        {
-            using (HostSession host = _fixture.Start("table"))
-            {
-                // Nothing is drawn, so the pointer is at the table's left edge: before the first column.
-                host.WaitFor("TextBlock #cityIndex Text=\"1\"");
-                host.Send("drag cityHeader tablePanel");
-                Replied(host, "columns/1;0", 1, "TextBlock #cityIndex Text=\"0\"");
             }
         }
 

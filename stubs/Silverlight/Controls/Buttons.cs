@@ -11,7 +11,6 @@ namespace System.Windows.Controls.Primitives
     public abstract class ButtonBase : ContentControl
     {
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(ButtonBase), null);
-        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(ButtonBase), null);
 
         public event RoutedEventHandler Click;
 
@@ -19,12 +18,6 @@ namespace System.Windows.Controls.Primitives
         {
             get { return (ICommand)GetValue(CommandProperty); }
             set { SetValue(CommandProperty, value); }
-        }
-
-        public object CommandParameter
-        {
-            get { return GetValue(CommandParameterProperty); }
-            set { SetValue(CommandParameterProperty, value); }
         }
 
         // Click first, then the command when it can execute.
@@ -35,9 +28,9 @@ namespace System.Windows.Controls.Primitives
                 Click(this, new RoutedEventArgs { OriginalSource = this });
             }
 
-            if (Command != null && Command.CanExecute(CommandParameter))
+            if (Command != null && Command.CanExecute(null))
             {
-                Command.Execute(CommandParameter);
+                Command.Execute(null);
             }
         }
 

@@ -259,6 +259,9 @@ namespace BELSATEC.Tests
             BELSATEC.Components.RichTextBox box = new BELSATEC.Components.RichTextBox { Text = "<p>Hello <b>world</b></p><ul><li>two &amp; three</li></ul>" };
             Assert.Equal(xaml, box.Xaml);
             Assert.Equal(html, box.Text);
+            xaml = new Html2XamlConverter().Convert("<p><a href=\"http://x.example/?a=1&amp;b=2\">link</a></p>", ref ok);
+            Assert.Contains("href=\"http://x.example/?a=1&amp;b=2\"", new Xaml2HtmlConverter().Convert(xaml));
+            Assert.Contains(">link</a>", new Xaml2HtmlConverter().Convert(xaml));
         }
 
         [Fact]

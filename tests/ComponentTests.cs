@@ -260,8 +260,9 @@ namespace BELSATEC.Tests
             Assert.Equal(xaml, box.Xaml);
             Assert.Equal(html, box.Text);
             xaml = new Html2XamlConverter().Convert("<p><a href=\"http://x.example/?a=1&amp;b=2\">link</a></p>", ref ok);
-            Assert.Contains("href=\"http://x.example/?a=1&amp;b=2\"", new Xaml2HtmlConverter().Convert(xaml));
-            Assert.Contains(">link</a>", new Xaml2HtmlConverter().Convert(xaml));
+            html = new Xaml2HtmlConverter().Convert(xaml);
+            Assert.Contains("href=\"http://x.example/?a=1&amp;b=2\"", html);
+            Assert.Contains(">link</a>", html);
         }
 
         [Fact]

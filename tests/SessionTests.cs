@@ -156,6 +156,17 @@ namespace BELSATEC.Tests
                 second.WaitFor("#line2");
                 Assert.Contains(_fixture.Server.Log, l => l.StartsWith("GET /app?Bootstrap=done") && l.Contains("remember="));
             }
+            // An upload answered 503 is sent again, whole.
+            string file = Path.Combine(Path.GetTempPath(), "flaky-" + System.Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "hello");
+            using (HostSession host = _fixture.Start("pages"))
+            {
+                host.WaitFor("TextBlock #modalTitle Text=\"Confirm\"");
+                host.Send("choose " + file);
+                host.Send("click upload");
+                Until(() => _fixture.Server.Uploads.Any(u => u.Key == Path.GetFileName(file) && u.Value == 5));
+            }
+            File.Delete(file);
         }
 
         [Fact]

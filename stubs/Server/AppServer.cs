@@ -8,7 +8,8 @@
 //   GET  /<name>/ua             refresh: the session's live document.
 //   GET  /<name>/ka             keep-alive, 204 (KeepAliveCount).
 //   GET  /<name>/interrupt      interrupt, 204 (InterruptCount).
-//   POST /<name>/upload         multipart/form-data; files' names and sizes kept (Uploads).
+//   POST /<name>/upload         multipart/form-data; files' names and sizes kept (Uploads); a
+//                               file named "flaky..." is answered 503 every odd time it is sent.
 //   GET  /<name>/aui, /log      the live document, the request log.
 //   GET  /files/<file>          Documents/files/<file> as an attachment, else 404; "<n>MiB.bin"
 //                               is n MiB of zeros sent one MiB every 400 ms (a slow download).
@@ -39,6 +40,7 @@ namespace ServerStandIn
         private HttpListener _listener;
         private Thread _thread;
         private int _flakyStarts;
+        private int _flakyUploads;
         private int _keepAlives;
         private int _interrupts;
         private string _storedSettings;
@@ -369,6 +371,10 @@ namespace ServerStandIn
                     string content = part.Substring(headerEnd + 4);
                     long size = content.EndsWith("\r\n") ? content.Length - 2 : content.Length;
                     string name = Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(fileName.Groups[1].Value));
+                    if (name.StartsWith("flaky") && ++_flakyUploads % 2 == 1)
+                    {
+                        return Response.Text(503, "Service Unavailable");
+                    }
                     _uploads.Add(new KeyValuePair<string, long>(name, size));
                     count++;
                 }

@@ -119,8 +119,10 @@ namespace BELSATEC.Core
         _requestData.WebRequest.BeginGetResponse(BeginGetResponse, null);
       else
       {
-        // The length is fixed before writing, so Stream parts must report Length and be read from
-        // their current position to the end.
+        // The length is fixed before writing, so Stream parts must report Length and be seekable;
+        // each is sent whole from its start, on a retry too.
+        foreach (var stream in _requestData.BodyParts.OfType<Stream>())
+          stream.Position = 0;
         _requestData.WebRequest.ContentLength = _requestData.TotalBytes = ComputeContentLength(_requestData.BodyParts);
         _requestData.WebRequest.BeginGetRequestStream(BeginGetRequestStream, null);
       }

@@ -301,7 +301,7 @@ namespace BELSATEC.Core
       }
       catch (WebException)
       {
-        HTTPResponse?.Invoke(this, new HTTPResponseArgs(this, null));
+        ReportResponse(null);
       }
       catch (Exception ex)
       {
@@ -366,7 +366,9 @@ namespace BELSATEC.Core
       }
       catch (WebException)
       {
-        HTTPResponse?.Invoke(this, new HTTPResponseArgs(this, null));
+        _requestData.RequestStream?.Close();
+        _requestData.RequestStream = null;
+        ReportResponse(null);
       }
       catch (Exception ex)
       {

@@ -440,7 +440,8 @@ namespace BELSATEC.Core
     /// </summary>
     void RetryTimerCallback(object state)
     {
-      CleanRetryTimer();
+      if (!CleanRetryTimer())
+        return;
       _requestData.PartIndex = 0;
       _requestData.BytesSent = 0;
       _requestData.TotalBytes = 0;
@@ -448,10 +449,16 @@ namespace BELSATEC.Core
       DoRequest();
     }
 
-    void CleanRetryTimer()
+    /// <summary>
+    /// Takes the timer atomically, so of Abort and the timer callback only one goes on; false when
+    /// the other took it first.
+    /// </summary>
+    bool CleanRetryTimer()
     {
-      _retryTimer.Dispose();
-      _retryTimer = null;
+      Timer timer = Interlocked.Exchange(ref _retryTimer, null);
+      if (timer != null)
+        timer.Dispose();
+      return timer != null;
     }
 
     int StatusCode(HttpWebResponse response)
@@ -465,11 +472,8 @@ namespace BELSATEC.Core
     /// </summary>
     public void Abort()
     {
-      if (_retryTimer != null)
-      {
-        CleanRetryTimer();
+      if (CleanRetryTimer())
         HTTPResponse?.Invoke(this, new HTTPResponseArgs(this, null));
-      }
       if (_requestData.WebRequest != null)
         _requestData.WebRequest.Abort();
     }

@@ -179,6 +179,11 @@ namespace BELSATEC.Tests
                 host.Send("script Bridge.IsAlive");
                 host.WaitFor("script: Bridge.IsAlive = True");
             }
+            // A fragment may use a prefix that only the reply document declares.
+            using (HostSession host = _fixture.Start("sessionprefix"))
+            {
+                host.WaitFor("TextBlock #line2 Text=\"New prefix\"");
+            }
         }
 
         [Fact]

@@ -492,6 +492,8 @@ namespace BELSATEC.Core
 				_document = null;
 				ElementById.Clear();
 				VisualNodeByXElement.Clear();
+				_incrementalRootFragmentPattern = null;
+				_incrementalRootNode = null;
 			}
 			
 			XmlReaderSettings settings = new XmlReaderSettings

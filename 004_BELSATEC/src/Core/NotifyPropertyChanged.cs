@@ -69,8 +69,9 @@ namespace BELSATEC.Core
 
             // Listeners get ExtentedPropertyChangedEventArgs; the path observables below rely on
             // this type to read old and new values.
-            if (PropertyChangedEvent != null)
-                PropertyChangedEvent(this, new ExtentedPropertyChangedEventArgs(propertyName, temp, newValue));
+            PropertyChangedEventHandler handler = PropertyChangedEvent;
+            if (handler != null)
+                handler(this, new ExtentedPropertyChangedEventArgs(propertyName, temp, newValue));
 
             return true;
         }

@@ -348,7 +348,7 @@ namespace BELSATEC.Core
 					Int32 valueStartPos = error.IndexOf('"', errorPos - 1);
 					valueStartPos = valueStartPos == -1 ? 0 : valueStartPos;
 					Int32 valueEndPos = error.IndexOf('"', valueStartPos + 1);
-					valueEndPos = valueEndPos == -1 ? s.Length : valueEndPos;
+					valueEndPos = valueEndPos == -1 ? error.Length - 1 : valueEndPos;
 					// Splits the tag into the text before the attribute, the attribute with its
 					// quoted value, and the rest.
 					info = error.Substring(0, attrStartPos + 1);

@@ -71,9 +71,8 @@ namespace BELSATEC
 			{
 				if (this.InstallState == InstallState.Installed)
 				{
-					// Add throws if "URI" is already stored, so an install without an earlier
-					// uninstall fails here.
-					IsolatedStorageSettings.ApplicationSettings.Add("URI", Server.Current.AbsoluteURIToHost(String.Empty));
+					// A start address still stored from an earlier install is replaced.
+					IsolatedStorageSettings.ApplicationSettings["URI"] = Server.Current.AbsoluteURIToHost(String.Empty);
 					IsolatedStorageSettings.ApplicationSettings.Save();
 				}
 				else if (this.InstallState == InstallState.NotInstalled)

@@ -290,9 +290,17 @@ namespace BELSATEC.Components
         private void parseXamlRun(ref StringBuilder sbHtml, ref XmlReader reader)
         {
             // Get the contents of Text attribute (note, that some Runs
-            // don't have this attribute and contain other types of
-            // elements - not Text attribute, but another tags)
+            // don't have this attribute and hold their text as element
+            // content instead, read below up to the Run's end tag)
             string strRunContents = reader.GetAttribute("Text");
+
+            // The decoration attributes are read while the reader is still on the Run element
+            StringBuilder sbRunStyle = new StringBuilder();
+            parseDecoration(ref sbRunStyle, ref reader, false, false, false);
+            if (strRunContents == null)
+            {
+                strRunContents = reader.ReadString();
+            }
 
             if (strRunContents != null)
             {
@@ -303,14 +311,9 @@ namespace BELSATEC.Components
                 // Possibly dirty hack..
                 // Encountered some <br/> characters in some Text values..
                 // so do some replacement for such cases
-                strRunContents = strRunContents.Replace("\n", "<br/>\n");
-                // A CRLF pair becomes two breaks because each character is replaced separately.
+                strRunContents = strRunContents.Replace("\r\n", "\n").Replace("\n", "<br/>\n");
+                // A CRLF pair was made one LF above, so it gives one break like a lone CR.
                 strRunContents = strRunContents.Replace("\r", "<br/>\n");
-
-                // Process the rest of attributes
-                // (characters decoration - by default false)
-                StringBuilder sbRunStyle = new StringBuilder();
-                parseDecoration(ref sbRunStyle, ref reader, false, false, false);
 
                 // If we have any text decoration attribute, use "span" with Style attribute
                 if (sbRunStyle.Length != 0)
@@ -377,15 +380,21 @@ namespace BELSATEC.Components
 
             if (reader.GetAttribute("FontSize") != null)
             {
-                // The XAML size is written with a space before "pt".
-                strStyle += " font-size:" + HtmlEncode(reader.GetAttribute("FontSize")) + " pt;";
+                // The XAML size is written directly followed by "pt".
+                strStyle += " font-size:" + HtmlEncode(reader.GetAttribute("FontSize")) + "pt;";
             }
 
             if (reader.GetAttribute("Foreground") != null)
             {
-                // The color is written as the raw XAML value with no trailing semicolon, so it has
-                // to come last in the style.
-                strStyle += " color:" + HtmlEncode(reader.GetAttribute("Foreground"));
+                // The color is written with no trailing semicolon, so it has to come last in the
+                // style. XAML's #AARRGGBB puts the alpha first, which CSS does not read, so it is
+                // written as #RRGGBB; other values are written as given.
+                string strColor = reader.GetAttribute("Foreground");
+                if (strColor.Length == 9 && strColor.StartsWith("#"))
+                {
+                    strColor = "#" + strColor.Substring(3);
+                }
+                strStyle += " color:" + HtmlEncode(strColor);
             }
 
             // strStyle stays null when no decoration applies, which keeps a plain run from being
@@ -406,6 +415,8 @@ namespace BELSATEC.Components
             // Nested spans and hyperlinks recurse through this depth check. Each level returns
             // when it reaches its own end tag, and the caller's loop then reads past that node.
             int ownerElementDepth = reader.Depth;
+            // A self-closing element has no children, and its next sibling is left for the caller.
+            bool isEmptyElement = reader.IsEmptyElement;
 
             sbHtml.Append("<span");
             // Process the decoration attributes
@@ -413,7 +424,7 @@ namespace BELSATEC.Components
             sbHtml.Append(">");
 
             // Until reader.Read() is true we have node to proccess..
-            while (reader.Read())
+            while (!isEmptyElement && reader.Read())
             {
                 // We ave our contents only in Span depth + 1 - exit otherwise
                 if (reader.Depth != ownerElementDepth + 1)

@@ -23,15 +23,15 @@ namespace BELSATEC.Components
 
         private void AttachToolBarButtons()
         {
-            attachBold(FindName("btnBold") as Button);
-            attachItalic(FindName("btnItalic") as Button);
-            attachUnderline(FindName("btnUnderline") as Button);
-            attachLeft(FindName("btnLeft") as Button);
-            attachCenter(FindName("btnCenter") as Button);
-            attachRight(FindName("btnRight") as Button);
-            attachJustify(FindName("btnJustify") as Button);
-            attachFontSizeDown(FindName("btnFontSizeDown") as Button);
-            attachFontSizeUp(FindName("btnFontSizeUp") as Button);
+            attachBold(GetTemplateChild("btnBold") as Button);
+            attachItalic(GetTemplateChild("btnItalic") as Button);
+            attachUnderline(GetTemplateChild("btnUnderline") as Button);
+            attachLeft(GetTemplateChild("btnLeft") as Button);
+            attachCenter(GetTemplateChild("btnCenter") as Button);
+            attachRight(GetTemplateChild("btnRight") as Button);
+            attachJustify(GetTemplateChild("btnJustify") as Button);
+            attachFontSizeDown(GetTemplateChild("btnFontSizeDown") as Button);
+            attachFontSizeUp(GetTemplateChild("btnFontSizeUp") as Button);
         }
 
         private void attachBold(Button b)
@@ -269,7 +269,7 @@ namespace BELSATEC.Components
             if (current == 1.0)
                 return 1.0;
             if ((current <= 12.0) || (current == 29.0))
-                return current - 1.0;
+                return Math.Max(current - 1.0, 1.0);
             if (current <= 28.0)
                 return current - 2.0;
             if (current <= 36.0)

@@ -263,6 +263,21 @@ namespace BELSATEC.Tests
             html = new Xaml2HtmlConverter().Convert(xaml);
             Assert.Contains("href=\"http://x.example/?a=1&amp;b=2\"", html);
             Assert.Contains(">link</a>", html);
+            // A div or heading after text ends its paragraph, a heading keeps its text, an outer ordered list numbers on after a nested one, a script's text is dropped.
+            xaml = new Html2XamlConverter().Convert("intro<div>Block</div>and<h2>Title</h2><ol><li>one<ul><li>sub</li></ul></li><li>two</li></ol><p>a<script>x()</script>b</p>", ref ok);
+            Assert.Contains("<Paragraph><Run Text=\"intro\"/></Paragraph><Paragraph><Span><Run Text=\"Block\"/></Span></Paragraph><Paragraph><Run Text=\"and\"/></Paragraph><Paragraph><Run FontWeight=\"Bold\" FontSize=\"16\" Text=\"Title\" /></Paragraph>", xaml);
+            Assert.Contains("<Run Text=\"2. \"/><Run Text=\"two\"/>", xaml);
+            Assert.Contains("<Paragraph><Run Text=\"a\"/><Run Text=\"b\"/></Paragraph></Section>", xaml);
+            // A Run's text given as content is kept along with what follows; the size is valid CSS and the colour drops XAML's leading alpha.
+            html = new Xaml2HtmlConverter().Convert("<Section><Paragraph><Run FontSize=\"12\" Foreground=\"#FF0000FF\" Text=\"blue\"/><Run>next</Run></Paragraph><Paragraph><Run Text=\"more\"/></Paragraph></Section>");
+            Assert.Contains("font-size:12pt;", html);
+            Assert.Contains("color:#0000FF\">blue</span>next</p>", html);
+            Assert.Contains("more", html);
+            // The toolbar buttons are the template's.
+            FrameworkElement root = Load("<comp:RichTextBox x:Name='rich'><comp:RichTextBox.Template><ControlTemplate TargetType='comp:RichTextBox'><Button x:Name='btnBold'/></ControlTemplate></comp:RichTextBox.Template></comp:RichTextBox>");
+            BELSATEC.Components.RichTextBox rich = (BELSATEC.Components.RichTextBox)root.FindName("rich");
+            ((Button)VisualTreeHelper.GetChild(rich, 0)).PerformClick();
+            Assert.Equal(FontWeights.Bold, rich.Selection.GetPropertyValue(System.Windows.Documents.Inline.FontWeightProperty));
         }
 
         [Fact]

@@ -12,6 +12,8 @@ namespace BELSATEC.Components
   /// </summary>
   public class GeneroClickOrder : Behavior<ToggleButton>
   {
+    private IDisposable _subscription;
+
     protected override void OnAttached()
     {
       base.OnAttached();
@@ -44,7 +46,18 @@ namespace BELSATEC.Components
         .Merge(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Indeterminate"))
 		      .Do(e => { AssociatedObject.Dispatcher.BeginInvoke(() => { isChecked = AssociatedObject.IsChecked; }); });
 
-      d.Merge(d2).TakeUntil(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Unloaded")).Subscribe();
+      var clicks = d.Merge(d2).TakeUntil(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Unloaded"));
+      // Unloading ends the clicks; each load starts them again from the box's state then. Kept so
+      // that detaching ends them too.
+      _subscription = Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Loaded")
+        .Do(e => { isChecked = AssociatedObject.IsChecked; })
+        .Select(e => clicks).StartWith(clicks).Switch().Subscribe();
+    }
+
+    protected override void OnDetaching()
+    {
+      _subscription.Dispose();
+      base.OnDetaching();
     }
   }
 }

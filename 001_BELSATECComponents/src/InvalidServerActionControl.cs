@@ -24,17 +24,24 @@ namespace BELSATEC.Components
             this.DefaultStyleKey = typeof(InvalidServerActionControl);
 
             // Subscribes in the constructor to a queue that lives for the whole application.
-            // Unloaded is the only place the subscription is removed.
+            // Unloaded removes the subscription, and Loaded makes it again.
             ViewModels.ServerActions.ServerActionQueue.Current.UnvalidatedServerActions += new ViewModels.ServerActions.ServerActionQueue.UnvalidatedServerActionsEventHandler(Server_UnvalidatedServerActions);
 
+            this.Loaded += new RoutedEventHandler(InvalidServerActionControl_Loaded);
             this.Unloaded += new RoutedEventHandler(InvalidServerActionControl_Unloaded);
+        }
+
+        void InvalidServerActionControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Removed first, so the first load does not add the constructor's handler twice.
+            ViewModels.ServerActions.ServerActionQueue.Current.UnvalidatedServerActions -= new ViewModels.ServerActions.ServerActionQueue.UnvalidatedServerActionsEventHandler(Server_UnvalidatedServerActions);
+            ViewModels.ServerActions.ServerActionQueue.Current.UnvalidatedServerActions += new ViewModels.ServerActions.ServerActionQueue.UnvalidatedServerActionsEventHandler(Server_UnvalidatedServerActions);
         }
 
         void InvalidServerActionControl_Unloaded(object sender, RoutedEventArgs e)
         {
             // A new delegate for the same target and method compares equal, so this removes the
-            // handler added in the constructor.
-            this.Unloaded -= new RoutedEventHandler(InvalidServerActionControl_Unloaded);
+            // handler added in the constructor or on Loaded.
             ViewModels.ServerActions.ServerActionQueue.Current.UnvalidatedServerActions -= new ViewModels.ServerActions.ServerActionQueue.UnvalidatedServerActionsEventHandler(Server_UnvalidatedServerActions);
         }
 

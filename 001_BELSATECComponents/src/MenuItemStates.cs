@@ -72,6 +72,9 @@ namespace BELSATEC.Components
                             break;
 
                         case MenuItemEvent.HeaderEnter:
+                            // Back over the header within AutoCloseDelay: the pending reset is
+                            // cancelled.
+                            ResetDeferred = false;
                             break;
 
                         case MenuItemEvent.ContentOpen:

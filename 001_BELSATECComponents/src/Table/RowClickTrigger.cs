@@ -18,6 +18,8 @@ namespace BELSATEC.Components.Table
             set { SetValue(ModelProperty, value); }
         }
 
+        private IDisposable _subscription;
+
         protected override void OnAttached()
         {
             base.OnAttached();
@@ -62,11 +64,24 @@ namespace BELSATEC.Components.Table
                 Observable.FromEventPattern<RoutedEventArgs>(
                     AssociatedObject, "Unloaded");
             // Ends the subscription when the element is unloaded so the handlers do not outlive
-            // it.
-            multiSelect
+            // it; each load starts it again. Kept so that detaching ends it too.
+            var clicks =
+                multiSelect
                 .Merge(dragSelect)
-                .TakeUntil(unloaded)
+                .TakeUntil(unloaded);
+            _subscription =
+                Observable.FromEventPattern<RoutedEventArgs>(
+                    AssociatedObject, "Loaded")
+                .Select(e => clicks)
+                .StartWith(clicks)
+                .Switch()
                 .Subscribe(e => InvokeActions(e.EventArgs));
+        }
+
+        protected override void OnDetaching()
+        {
+            _subscription.Dispose();
+            base.OnDetaching();
         }
     }
 }

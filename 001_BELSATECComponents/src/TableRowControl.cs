@@ -19,10 +19,13 @@ namespace BELSATEC.Components
         public static readonly DependencyProperty RowStateProperty = DependencyProperty.Register(RowStatePropertyName, typeof(TableRowState), typeof(TableRowControl), new PropertyMetadata(TableRowState.RowNone));
 
         TableRow _row;
+        IDisposable _subscription;
 
         public TableRowControl()
         {
             this.DefaultStyleKey = typeof(TableRowControl);
+            // Unloading ends the subscription; loading again, with the template kept, starts it anew.
+            this.Loaded += (s, e) => { if (_row != null) { UpdateProperties(false); SetUpViewModelPropertiesBindings(); } };
         }
 
         void SetUpViewModelPropertiesBindings()
@@ -30,9 +33,11 @@ namespace BELSATEC.Components
             // The subscription lives until the control unloads; without TakeUntil the row view
             // model would keep this control alive and updating.
             var queryEnd = Observable.FromEventPattern(this, "Unloaded");
+            if (_subscription != null)
+                _subscription.Dispose();
             // Any of these property changes can alter the state, so each one recomputes it,
             // treating the mouse as outside the row.
-            _row.FromNotifyPropertyChanged("IsCurrent", "Table.FocusSource.HasServerFocus", "IsSelected", "ContentVisibility", "Table.IsEnabled", "Table.IsEditable")
+            _subscription = _row.FromNotifyPropertyChanged("IsCurrent", "Table.FocusSource.HasServerFocus", "IsSelected", "ContentVisibility", "Table.IsEnabled", "Table.IsEditable")
                 .TakeUntil(queryEnd)
                 .Subscribe(_ =>
                     UpdateProperties(false));
@@ -40,6 +45,9 @@ namespace BELSATEC.Components
 
         void UpdateProperties(bool isMouseOver)
         {
+            // Without a TableRow data context RowState keeps its default.
+            if (_row == null)
+                return;
             var state = this.ComputeRowState(isMouseOver);
             // Assigning only on change avoids raising a property change, and any restyling, when
             // the state is unchanged.

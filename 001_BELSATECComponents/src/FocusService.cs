@@ -27,15 +27,22 @@ namespace BELSATEC.Components
             // Binding may set ViewModel before attach, when AssociatedObject was still null, so
             // the subscriptions are wired here.
             ViewModelChanged(null, ViewModel);
+            AssociatedObject.Loaded += AssociatedObject_Loaded;
             AssociatedObject.Unloaded += AssociatedObject_Unloaded;
+        }
+
+        private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Loaded again after an unload: the subscriptions are wired anew to the view model.
+            if (_subscriptions == null)
+                ViewModelChanged(null, ViewModel);
         }
 
         private void AssociatedObject_Unloaded(object sender, RoutedEventArgs e)
         {
-            AssociatedObject.Unloaded -= AssociatedObject_Unloaded;
-            // Clearing the view model fires the change callback, which disposes the subscriptions
-            // on unload.
-            ViewModel = null;
+            // Disposes the subscriptions on unload, as a change from the view model to none would,
+            // and keeps the view model and its binding for the next load.
+            ViewModelChanged(ViewModel, null);
         }
 
         private void ViewModelChanged(ViewModels.FocusService oldFocusService, ViewModels.FocusService newFocusService)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Text;
@@ -53,9 +54,11 @@ namespace BELSATEC.Components
 			if (_valueField != null && _dateEdit != null)
 			{
 				this.AssociatedObject.SelectedDate = ConvertToText((String)_valueField.Value, _dateEdit);
-				// The subscription ends on Unloaded; _selfUpdate stops the echo of a value this
-				// behavior just wrote.
-				_valueField.FromNotifyPropertyChanged("Value").TakeUntil(Observable.FromEventPattern(this.AssociatedObject, "Unloaded")).Subscribe(_ =>
+				// The subscription ends on Unloaded, and each Loaded makes it again, first showing the
+				// value the field has then; _selfUpdate stops the echo of a value this behavior just
+				// wrote.
+				var valueChanges = _valueField.FromNotifyPropertyChanged("Value").TakeUntil(Observable.FromEventPattern(this.AssociatedObject, "Unloaded"));
+				Observable.FromEventPattern(this.AssociatedObject, "Loaded").Select(e => valueChanges.StartWith((EventPattern<EventArgs>)null)).StartWith(valueChanges).Switch().Subscribe(_ =>
 				{
 					if (_selfUpdate == false)
 						this.AssociatedObject.SelectedDate = ConvertToText((String)_valueField.Value, _dateEdit);
@@ -195,6 +198,8 @@ namespace BELSATEC.Components
 					KeyValuePair<String, String> monthName = mmm2mm.First(e => e.Value == month);
 					return monthName.Key;
 				}
+				if (mg.Value == "y")
+					return String.Format("{0}", dt.Year);
 				if (mg.Value == "yy")
 					return String.Format("{0:d2}", dt.Year % 100);
 				if (mg.Value == "yyyy")

@@ -42,7 +42,7 @@ namespace BELSATEC.Components
 
         void LoadingSpinIcon_Loaded(object sender, RoutedEventArgs e)
         {
-            Loaded -= LoadingSpinIcon_Loaded;
+            // Stays attached: each load subscribes again what the unload before it removed.
             VisualStateManager.GoToState(this, "Disabled", false);
             Server.Current.RequestSent += Server_RequestSent;
             Server.Current.UIInteractive += Server_UIInteractive;

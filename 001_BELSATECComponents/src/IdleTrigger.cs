@@ -31,6 +31,8 @@ namespace BELSATEC.Components
 
         private IDisposable _disposable;
 
+        private IDisposable _loadedOrUnloaded;
+
         #endregion
 
         #region Overrides
@@ -49,13 +51,21 @@ namespace BELSATEC.Components
             }
         }
 
+        protected override void OnDetaching()
+        {
+            _loadedOrUnloaded.Dispose();
+            Disable();
+
+            base.OnDetaching();
+        }
+
         #endregion
 
         #region Methods
 
         private void BindToLoaded()
         {
-            Observable.FromEventPattern(AssociatedObject, "Loaded")
+            _loadedOrUnloaded = Observable.FromEventPattern(AssociatedObject, "Loaded")
                 .Take(1)
                 .Subscribe(_ =>
                 {
@@ -70,7 +80,7 @@ namespace BELSATEC.Components
 
         private void BindToUnloaded()
         {
-            Observable.FromEventPattern(AssociatedObject, "Unloaded")
+            _loadedOrUnloaded = Observable.FromEventPattern(AssociatedObject, "Unloaded")
                 .Take(1)
                 .Subscribe(_ =>
                     {

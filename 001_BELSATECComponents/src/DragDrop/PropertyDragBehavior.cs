@@ -79,6 +79,8 @@ namespace BELSATEC.Components.DragDrop
             }
         }
 
+        private IDisposable _subscription;
+
         protected override void OnAttached()
         {
             base.OnAttached();
@@ -94,8 +96,8 @@ namespace BELSATEC.Components.DragDrop
                     (e, e2) => e2.EventArgs);
 
             // Everything stops when the element unloads, so re-attaching after a reload needs a
-            // new subscription.
-            mouseMoves.TakeUntil(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Unloaded"))
+            // new subscription. Kept so that detaching stops it too.
+            _subscription = mouseMoves.TakeUntil(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Unloaded"))
                 .Subscribe(args =>
                     {
                         var position = args.GetPosition(null);
@@ -121,6 +123,12 @@ namespace BELSATEC.Components.DragDrop
                     });
 
 
+        }
+
+        protected override void OnDetaching()
+        {
+            _subscription.Dispose();
+            base.OnDetaching();
         }
     }
 }

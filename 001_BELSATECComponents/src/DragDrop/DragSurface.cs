@@ -40,13 +40,13 @@ namespace BELSATEC.Components.DragDrop
         /// </summary>
         public void Drag(DragSource dragSource, Point moveDelta, MouseEventArgs firstMoveArgs)
         {
-            DragSource = dragSource;
-
             // Are all necessary properties hooked up?
             if (DragContentPopup == null || DragInsertionIndicatorPopup == null) return;
 
             // Check whether we can capture
             if (!AssociatedObject.CaptureMouse()) return;
+
+            DragSource = dragSource;
 
             DragHandler.Start(dragSource);
 

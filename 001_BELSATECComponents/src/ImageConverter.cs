@@ -64,7 +64,17 @@ namespace BELSATEC.Components
 
         private void ConvertImage(Stream stream)
         {
-            GifImage gifImage = GIFDecoder.Decode(stream);
+            GifImage gifImage;
+            try
+            {
+                gifImage = GIFDecoder.Decode(stream);
+            }
+            catch
+            {
+                // A corrupt or non-GIF image closes the stream too.
+                stream.Close();
+                throw;
+            }
 
             if (gifImage != null && gifImage.Frames.Count > 0)
             {

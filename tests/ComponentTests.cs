@@ -223,7 +223,8 @@ namespace BELSATEC.Tests
             FrameworkElement root = Load(@"<comp:TextBox x:Name='count'><i:Interaction.Behaviors><comp:TextBoxNumericFilter x:Name='numeric' Value='5' IsEnabled='True'/></i:Interaction.Behaviors></comp:TextBox>
                 <comp:TextBox x:Name='notes'><i:Interaction.Triggers><i:EventTrigger EventName='KeyDown'><comp:TextBoxAcceptsKeyAction Key='Tab'/></i:EventTrigger></i:Interaction.Triggers></comp:TextBox>
                 <DatePicker x:Name='formatted'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='Dec 25/24'><vm:DateEdit Format='mmm dd/yy' Century='R'/></vm:ActiveField></DatePicker.DataContext></DatePicker>
-                <DatePicker x:Name='db'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='25.12." + (DateTime.Now.Year + 60) % 100 + @"'><vm:DateEdit DbDate='DMY4.' Century='C'/></vm:ActiveField></DatePicker.DataContext></DatePicker>");
+                <DatePicker x:Name='db'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='25.12." + (DateTime.Now.Year + 60) % 100 + @"'><vm:DateEdit DbDate='DMY4.' Century='C'/></vm:ActiveField></DatePicker.DataContext></DatePicker>
+                <DatePicker x:Name='year'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='25.12.2024'><vm:DateEdit Format='dd.mm.y' Century='R'/></vm:ActiveField></DatePicker.DataContext></DatePicker>");
             System.Windows.Controls.TextBox count = (System.Windows.Controls.TextBox)root.FindName("count");
             Assert.Equal("5", count.Text);
             count.Select(0, 1);
@@ -244,6 +245,15 @@ namespace BELSATEC.Tests
             Pump();
             Assert.Equal("Mar 07/25", ((ActiveField)formatted.DataContext).Value);
             Assert.Equal("07.03.2025", ((ActiveField)db.DataContext).Value);
+            // A one-letter year is written whole; a picker loaded again follows its field again.
+            DatePicker year = (DatePicker)root.FindName("year");
+            year.Choose(new DateTime(2025, 3, 7));
+            Pump();
+            Assert.Equal("07.03.2025", ((ActiveField)year.DataContext).Value);
+            root.SetLive(false);
+            root.SetLive(true);
+            ((ActiveField)formatted.DataContext).Value = "Jan 02/23";
+            Assert.Equal(new DateTime(DateTime.Now.Year / 100 * 100 + 23, 1, 2), formatted.SelectedDate);
         }
 
         [Fact]
@@ -273,7 +283,8 @@ namespace BELSATEC.Tests
                 <Border x:Name='area'><i:Interaction.Triggers><comp:DoubleClickTrigger><comp:SetPropertyAction Property='{Binding Text, ElementName=target, Mode=TwoWay}' Value='double'/></comp:DoubleClickTrigger></i:Interaction.Triggers></Border>
                 <Border x:Name='row' DataContext='{Binding Rows[0], Source={StaticResource table}}'><i:Interaction.Triggers><table:RowClickTrigger Model='{Binding}'><comp:RoutedEventHandledAction/></table:RowClickTrigger></i:Interaction.Triggers></Border>
                 <Border x:Name='selected' DataContext='{Binding Rows[1], Source={StaticResource table}}'><i:Interaction.Triggers><table:RowClickTrigger Model='{Binding}'><comp:RoutedEventHandledAction/></table:RowClickTrigger></i:Interaction.Triggers></Border>
-                <CheckBox x:Name='box' IsThreeState='True' IsChecked='True'><i:Interaction.Behaviors><comp:GeneroClickOrder/></i:Interaction.Behaviors></CheckBox>");
+                <CheckBox x:Name='box' IsThreeState='True' IsChecked='True'><i:Interaction.Behaviors><comp:GeneroClickOrder/></i:Interaction.Behaviors></CheckBox>
+                <comp:TableRowControl x:Name='plain' DataContext='text'/>");
             Func<string, UIElement> named = n => (UIElement)root.FindName(n);
             named("area").RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs());
             named("area").RaiseRoutedEvent(UIElement.MouseMoveEvent, new MouseEventArgs());
@@ -296,9 +307,19 @@ namespace BELSATEC.Tests
                 Pump();
                 Assert.Equal(expected, box.IsChecked);
             }
-            // Unloading ends the triggers' subscriptions, the double click's timer windows with them.
+            // A row control without a row keeps its state under the mouse.
+            named("plain").RaiseRoutedEvent(UIElement.MouseEnterEvent, new MouseEventArgs());
+            Assert.Equal(TableRowState.RowNone, ((TableRowControl)named("plain")).RowState);
+            // Unloading ends the triggers' subscriptions, the double click's timer windows with them;
+            // loading again starts the row's and the box's again.
             root.SetLive(false);
             Pump();
+            root.SetLive(true);
+            down = new MouseButtonEventArgs();
+            named("row").RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, down);
+            Assert.True(down.Handled);
+            box.PerformClick();
+            Assert.Equal(false, box.IsChecked);
         }
 
         [Fact]
@@ -326,6 +347,30 @@ namespace BELSATEC.Tests
             Assert.Equal("Warn", ((System.Collections.Generic.Dictionary<string, string>)control.GetValue(VisualStateManager.CurrentStatesProperty))["Warn"]);
             ((System.Windows.Controls.TextBox)named("state")).Text = "Calm";
             Assert.Equal("Calm", ((System.Collections.Generic.Dictionary<string, string>)control.GetValue(VisualStateManager.CurrentStatesProperty))["Calm"]);
+            // A bound focus service loaded again still gives its control the flipped focus.
+            if (FocusServiceLocator.Current == null)
+                new FocusServiceLocator();
+            FrameworkElement served = Load(@"<TextBox x:Name='served'><i:Interaction.Behaviors><comp:FocusService ViewModel='{Binding}'/></i:Interaction.Behaviors><TextBox.DataContext><vm:FocusService/></TextBox.DataContext></TextBox>");
+            served.SetLive(false);
+            served.SetLive(true);
+            BELSATEC.ViewModels.FocusService.FlipFocus();
+            Assert.Same(served.FindName("served"), FocusManager.GetFocusedElement());
+            ((BELSATEC.ViewModels.FocusService)((FrameworkElement)served.FindName("served")).DataContext).Detach();
+        }
+
+        [Fact]
+        public void RefusedActionAlertIsRaisedAgainOnceLoadedAgain()
+        {
+            FrameworkElement root = Load("<comp:InvalidServerActionControl x:Name='alert'/>");
+            int raised = 0;
+            ((InvalidServerActionControl)root.FindName("alert")).UnvalidatedServerActions += (s, e) => raised++;
+            root.SetLive(false);
+            root.SetLive(true);
+            // The queue raises its event as when the server refuses an action.
+            BELSATEC.ViewModels.ServerActions.ServerActionQueue queue = BELSATEC.ViewModels.ServerActions.ServerActionQueue.Current;
+            ((Delegate)typeof(BELSATEC.ViewModels.ServerActions.ServerActionQueue).GetField("UnvalidatedServerActions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(queue))?
+                .DynamicInvoke(queue, new BELSATEC.ViewModels.ServerActions.ServerActionQueue.UnvalidatedServerActionsEventArgs(1));
+            Assert.Equal(1, raised);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Threading;
 using Xunit;
 
 namespace BELSATEC.Tests
@@ -17,6 +18,11 @@ namespace BELSATEC.Tests
                 host.WaitFor("LoadingSpinIcon #busy States=\"Disabled\"");
                 // The header selected, then its menu open, moved left to stay inside the 800 wide page.
                 Expect(host, "hover file", "TextBlock #fileState Text=\"HeaderSelected\"");
+                // Back over the header before the auto close delay ends, it stays selected.
+                host.Send("hover status");
+                host.Send("hover file");
+                Thread.Sleep(600);
+                Expect(host, "tree", "TextBlock #fileState Text=\"HeaderSelected\"");
                 Expect(host, "click file", "TextBlock #fileState Text=\"ContentVisible\"");
                 Page(host, "\nStackPanel #fileContent");
                 Assert.Equal("680,0 120x30", Layout(host, "fileContent"));

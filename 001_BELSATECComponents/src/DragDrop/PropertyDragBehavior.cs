@@ -95,9 +95,10 @@ namespace BELSATEC.Components.DragDrop
                     .TakeUntil(Observable.FromEventPattern<MouseEventArgs>(AssociatedObject, "LostMouseCapture")),
                     (e, e2) => e2.EventArgs);
 
-            // Everything stops when the element unloads, so re-attaching after a reload needs a
-            // new subscription. Kept so that detaching stops it too.
-            _subscription = mouseMoves.TakeUntil(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Unloaded"))
+            // Everything stops when the element unloads and starts again when it loads. Kept so
+            // that detaching stops it too.
+            var moves = mouseMoves.TakeUntil(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Unloaded"));
+            _subscription = Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Loaded").Select(e => moves).StartWith(moves).Switch()
                 .Subscribe(args =>
                     {
                         var position = args.GetPosition(null);

@@ -55,9 +55,9 @@ namespace BELSATEC.ViewModels
             }
             set
             {
-                // The old image is detached before replacement, even when the same instance is
-                // assigned again.
-                if (_backingImage != null)
+                // The old image is detached before replacement; the same instance assigned again
+                // stays attached.
+                if (_backingImage != null && _backingImage != value)
                     _backingImage.Detach();
                 CheckForPropertyChange(ImagePropertyName, ref _backingImage, value);
             }

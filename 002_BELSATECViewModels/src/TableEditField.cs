@@ -37,9 +37,9 @@ namespace BELSATEC.ViewModels
 
             set
             {
-                // The old image is detached even when the same instance is set again, so setting
-                // the current image detaches it.
-                if (_backingImage != null)
+                // The old image is detached when another is set; setting the current image again
+                // leaves it attached.
+                if (_backingImage != null && _backingImage != value)
                 {
                     _backingImage.Detach();
                 }

@@ -37,9 +37,9 @@ namespace BELSATEC.ViewModels
             get { return _backingImage; }
             set
             {
-                // The previous image is detached before it is replaced, including when the same
+                // The previous image is detached before it is replaced, but not when the same
                 // instance is assigned again.
-                if (_backingImage != null)
+                if (_backingImage != null && _backingImage != value)
                 {
                     _backingImage.Detach();
                 }

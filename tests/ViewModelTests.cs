@@ -266,6 +266,9 @@ namespace BELSATEC.Tests
                 Posted("save");
                 host.Send("key S Apple");
                 Posted("save", 2);
+                // "Ctrl--": the minus key with the short prefix.
+                host.Send("key Subtract Ctrl");
+                Posted("save", 3);
                 // F2 moves the focus to the next field at once, flipping the keyboard focus to
                 // the window, then sends its action and the check of the new field.
                 host.Send("key F2");

@@ -21,7 +21,7 @@ namespace BELSATEC.ViewModels
                 // all matched; computed once and cached, so later KeyName changes are ignored.
                 if (!_backingModifierKeys.HasValue)
                     _backingModifierKeys = ((KeyName.IndexOf("ft-") != -1 ? ModifierKeys.Shift   : ModifierKeys.None) |
-                                            (KeyName.IndexOf("ol-") != -1 ? ModifierKeys.Control : ModifierKeys.None) |
+                                            (KeyName.IndexOf("ol-") != -1 || KeyName.IndexOf("trl-") != -1 ? ModifierKeys.Control : ModifierKeys.None) |
                                             (KeyName.IndexOf("lt-") != -1 ? ModifierKeys.Alt     : ModifierKeys.None));
                 return _backingModifierKeys.Value;
             }
@@ -33,9 +33,9 @@ namespace BELSATEC.ViewModels
             get
             {
                 // An unknown key name leaves this null, so Match is always false; null is retried
-                // on every read.
+                // on every read. A name ending in '-' is the minus key.
                 if (_backingKeys == null)
-                    AcceleratorService.AcceleratorToKeys.TryGetValue(KeyName.Substring(KeyName.LastIndexOf('-') + 1).ToUpper(), out _backingKeys);
+                    AcceleratorService.AcceleratorToKeys.TryGetValue(KeyName.EndsWith("-") ? "-" : KeyName.Substring(KeyName.LastIndexOf('-') + 1).ToUpper(), out _backingKeys);
                 return _backingKeys;
             }
         }

@@ -298,7 +298,8 @@ namespace BELSATEC.Tests
                     host.Send("key " + step[0]);
                     host.WaitFor("Button #menu" + step[1] + " Content=\"True\"", from);
                 }
-                // Two items start with "p": the first, then the next; one with "o" is clicked.
+                // Two items start with "p": the first, then the next; one with "o" is clicked. The
+                // nested group between them, without a header, is passed over.
                 int line = host.LineCount;
                 host.Send("type p");
                 line = host.WaitFor("Button #menuPrint Content=\"True\"", line);

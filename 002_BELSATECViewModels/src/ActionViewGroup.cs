@@ -138,7 +138,7 @@ namespace BELSATEC.ViewModels
                                     {
                                         // Prefix match ignoring case, among enabled items with
                                         // header text only.
-                                        var matches = Items.Where(i => i.IsEnabled &&
+                                        var matches = Items.Where(i => i.IsEnabled && i.Header != null &&
                                                                         !String.IsNullOrEmpty(i.Header.Text) &&
                                                                             i.Header.Text.StartsWith(targetText.Text, StringComparison.OrdinalIgnoreCase));
                                         // A single match is clicked at once; the key stays

@@ -22,10 +22,10 @@ namespace BELSATEC.Tests
                 Expect(host, "move archived@1 5 5", "TextBlock #status Text=\"3;10;0;0\"");
                 Assert.Contains("DragDecorator Content=\"Insert\"", host.LastPage);
                 // Over the lower half of the second row: after it, where the button goes up.
-                Expect(host, "move archived@2 5 15", "TextBlock #status Text=\"3;11;0\"");
+                Expect(host, "move archived@2 5 15", "TextBlock #status Text=\"3;11;0;2\"");
                 Expect(host, "release", "TextBlock #status Text=\"6\"");
                 Assert.DoesNotContain("DragDecorator", host.LastPage);
-                Assert.Equal("drag/1;orders|drag/2;orders;0|drag/3;10;0;0|drag/3;11;0|drag/4;11;0|drag/6", string.Join("|", PostedOrders()));
+                Assert.Equal("drag/1;orders|drag/2;orders;0|drag/3;10;0;0|drag/3;11;0;2|drag/4;11;0;2|drag/6", string.Join("|", PostedOrders()));
             }
         }
     }

@@ -98,13 +98,13 @@ namespace BELSATEC.ViewModels
         }
         public void Over(int targetIndex, DragDropOperation operation, DragDropInsertion insert)
         {
-            // Format: phase;targetIndex;operation-1, followed by ;insert-1 unless insert is After,
+            // Format: phase;targetIndex;operation-1, followed by ;insert-1 unless insert is None,
             // in which case that field is omitted.
-            DragValueProvider.Value(string.Format("{0:d};{1};{2:d}{3}", (int)DragDropEvent.Over, targetIndex, operation - 1, insert != DragDropInsertion.After ? string.Format(";{0:d}", insert - 1) : string.Empty));
+            DragValueProvider.Value(string.Format("{0:d};{1};{2:d}{3}", (int)DragDropEvent.Over, targetIndex, operation - 1, insert != DragDropInsertion.None ? string.Format(";{0:d}", insert - 1) : string.Empty));
         }
         public void Drop(int targetIndex, DragDropOperation operation, DragDropInsertion insert)
         {
-            DragValueProvider.Value(string.Format("{0:d};{1};{2:d}{3}", (int)DragDropEvent.Drop, targetIndex, operation - 1, insert != DragDropInsertion.After ? string.Format(";{0:d}", insert - 1) : string.Empty));
+            DragValueProvider.Value(string.Format("{0:d};{1};{2:d}{3}", (int)DragDropEvent.Drop, targetIndex, operation - 1, insert != DragDropInsertion.None ? string.Format(";{0:d}", insert - 1) : string.Empty));
         }
         public void Finished()
         {

@@ -31,9 +31,9 @@ namespace BELSATEC.ViewModels.ServerActions
 
         public override void Detach(object associatedObject)
         {
-            // Disabling first disposes the subscription before the base raises Unloaded and drops
-            // the object.
-            IsEnabled = false;
+            // The subscription is disposed before the base raises Unloaded and drops the object;
+            // IsEnabled stays as it is, so attaching again subscribes again.
+            IsEnabledChanged(false);
             base.Detach(associatedObject);
         }
 

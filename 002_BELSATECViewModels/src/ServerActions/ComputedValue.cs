@@ -62,6 +62,7 @@ namespace BELSATEC.ViewModels.ServerActions
                     if (valueProviderInstance != null)
                     {
                         _eventHandler = Observable.FromEventPattern<ValueProviderArgs>(valueProviderInstance, "ValueChanged")
+                                                  .TakeUntil(Unloaded)
                                                   .Subscribe((v) =>
                                                              {
 

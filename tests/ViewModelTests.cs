@@ -217,6 +217,11 @@ namespace BELSATEC.Tests
                 Assert.Contains("TextBlock #frozen Text=\"1\"", host.LastPage);
                 Assert.Contains("\"pixelWidth\":120", _fixture.Server.StoredSettings);
             }
+            // A saved count larger than the table's columns freezes them all.
+            string file = Directory.GetFiles(store, "*Table Columns", SearchOption.AllDirectories).Single();
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"leftFrozenColumns\":1", "\"leftFrozenColumns\":3"));
+            using (HostSession host = _fixture.Start("table", store))
+                host.WaitFor("TextBlock #frozen Text=\"3\"");
         }
 
         [Fact]

@@ -316,10 +316,10 @@ namespace BELSATEC.ViewModels
             {
                 // The scan runs over all ordered columns, hidden ones included, because the frozen
                 // count is a count of display positions rather than of visible columns. A count
-                // larger than the number of columns indexes past the array.
+                // larger than the number of columns covers them all.
                 TableColumn[] visibleColumns = OrderedColumns;
                 int i;
-                for (i = LeftFrozenColumnCount - 1; i >= 0 && visibleColumns[i].Visibility != Visibility.Visible; i--) ;
+                for (i = Math.Min(LeftFrozenColumnCount, visibleColumns.Length) - 1; i >= 0 && visibleColumns[i].Visibility != Visibility.Visible; i--) ;
                 return i >= 0 ? visibleColumns[i] : null;
             }
             return null;
@@ -372,7 +372,7 @@ namespace BELSATEC.ViewModels
             {
                 TableColumn[] visibleColumns = OrderedColumns;
                 int i;
-                for (i = visibleColumns.Length - RightFrozenColumnCount; i < visibleColumns.Length && visibleColumns[i].Visibility != Visibility.Visible; i++) ;
+                for (i = Math.Max(visibleColumns.Length - RightFrozenColumnCount, 0); i < visibleColumns.Length && visibleColumns[i].Visibility != Visibility.Visible; i++) ;
                 return i < visibleColumns.Length ? visibleColumns[i] : null;
             }
             return null;

@@ -375,6 +375,10 @@ namespace BELSATEC.Tests
                 // A notch of the wheel towards the user scrolls three rows.
                 host.Send("wheel tableControl -120");
                 Replied(host, "offset/3", 1, "TextBlock #offset Text=\"3\"", "TextBlock #current Text=\"0\"");
+                // A plain click on the row without content, the current row above the page: the
+                // current row stays and is deselected.
+                host.Send("click row4");
+                Posted("rows/-3|rows/-3;2");
             }
         }
 

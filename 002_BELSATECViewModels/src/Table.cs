@@ -811,7 +811,9 @@ namespace BELSATEC.ViewModels
             if (MultiRowSelection && ArrayCurrentRow > -1 && !arraySelectionState)
             {
                 undoActions = new List<KeyValuePair<int, bool>>();
-                SetIsSelected(ArrayCurrentRow - ArrayOffset, false, undoActions);
+                // A current row scrolled off the page has no row here to deselect.
+                if (ArrayOffset <= ArrayCurrentRow && ArrayCurrentRow - ArrayOffset < Rows.Count)
+                    SetIsSelected(ArrayCurrentRow - ArrayOffset, false, undoActions);
 
                 ProviderArraySelection(2, ArrayCurrentRow, undoActions);
             }
@@ -840,7 +842,7 @@ namespace BELSATEC.ViewModels
                         SetIsSelected(i, false, undoActions);
                     }
                     // If the clicked row is on this page, it becomes the only selected row.
-                    if (i < Rows.Count)
+                    if (i < Rows.Count && newCurrentRow >= ArrayOffset)
                     {
                         SetIsSelected(i, true, undoActions);
                     }

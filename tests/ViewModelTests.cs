@@ -217,6 +217,11 @@ namespace BELSATEC.Tests
                 Assert.Contains("TextBlock #frozen Text=\"1\"", host.LastPage);
                 Assert.Contains("\"pixelWidth\":120", _fixture.Server.StoredSettings);
             }
+            // A saved count larger than the table's columns freezes them all.
+            string file = Directory.GetFiles(store, "*Table Columns", SearchOption.AllDirectories).Single();
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"leftFrozenColumns\":1", "\"leftFrozenColumns\":3"));
+            using (HostSession host = _fixture.Start("table", store))
+                host.WaitFor("TextBlock #frozen Text=\"3\"");
         }
 
         [Fact]
@@ -266,6 +271,9 @@ namespace BELSATEC.Tests
                 Posted("save");
                 host.Send("key S Apple");
                 Posted("save", 2);
+                // "Ctrl--": the minus key with the short prefix.
+                host.Send("key Subtract Ctrl");
+                Posted("save", 3);
                 // F2 moves the focus to the next field at once, flipping the keyboard focus to
                 // the window, then sends its action and the check of the new field.
                 host.Send("key F2");
@@ -295,7 +303,8 @@ namespace BELSATEC.Tests
                     host.Send("key " + step[0]);
                     host.WaitFor("Button #menu" + step[1] + " Content=\"True\"", from);
                 }
-                // Two items start with "p": the first, then the next; one with "o" is clicked.
+                // Two items start with "p": the first, then the next; one with "o" is clicked. The
+                // nested group between them, without a header, is passed over.
                 int line = host.LineCount;
                 host.Send("type p");
                 line = host.WaitFor("Button #menuPrint Content=\"True\"", line);
@@ -366,6 +375,10 @@ namespace BELSATEC.Tests
                 // A notch of the wheel towards the user scrolls three rows.
                 host.Send("wheel tableControl -120");
                 Replied(host, "offset/3", 1, "TextBlock #offset Text=\"3\"", "TextBlock #current Text=\"0\"");
+                // A plain click on the row without content, the current row above the page: the
+                // current row stays and is deselected.
+                host.Send("click row4");
+                Posted("rows/-3|rows/-3;2");
             }
         }
 

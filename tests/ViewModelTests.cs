@@ -387,6 +387,9 @@ namespace BELSATEC.Tests
         {
             using (HostSession host = StartKeys())
             {
+                // The group leaves Orientation out, so its buttons stand one under the other.
+                host.Send("layout kindB");
+                host.WaitFor("layout: kindB 0,165 ");
                 host.Send("click kindA");
                 Posted("kind/a");
                 host.Send("click kindB");

@@ -5,8 +5,8 @@ using System.Windows.Controls;
 namespace BELSATEC.ViewModels
 {
     /// <summary>
-    /// Radio group options. The DefaultValue attribute on Orientation says Vertical, but the
-    /// backing field starts at the enum's first member.
+    /// Radio group options. Orientation starts at Vertical, the value its DefaultValue attribute
+    /// declares, so a layout that leaves it out gets it.
     /// </summary>
     public class RadioGroup : Selector
     {
@@ -26,11 +26,7 @@ namespace BELSATEC.ViewModels
         private bool _backingIsNullable;
         private bool _backingIsQueryable;
         private bool _backingHasOnChange;
-        /// <summary>
-        /// This field is not initialized from the DefaultValue attribute, so its starting value is
-        /// the enum's zero member.
-        /// </summary>
-        private Orientation _backingOrientation;
+        private Orientation _backingOrientation = Orientation.Vertical;
         private string _backingGroupName;
 
         #endregion

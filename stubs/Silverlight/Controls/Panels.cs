@@ -10,8 +10,8 @@ namespace System.Windows.Controls
 {
     public enum Orientation
     {
-        Vertical = 0,
-        Horizontal = 1
+        Horizontal = 0,
+        Vertical = 1
     }
 
     [ContentProperty("Children")]
@@ -97,7 +97,7 @@ namespace System.Windows.Controls
 
     public class StackPanel : Panel
     {
-        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(StackPanel), null);
+        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(StackPanel), new PropertyMetadata(Orientation.Vertical));
 
         public Orientation Orientation
         {

@@ -54,10 +54,11 @@ namespace BELSATEC.ViewModels
         static JsonValue Serialize(TableSettings settings)
         {
             // ColumnSettings must not be null here, or Select throws. Columns are written in list
-            // order, so their position in the array is what identifies them.
+            // order, so their position in the array is what identifies them. A width never set
+            // (NaN, which JSON has no number for) is written as null.
             var columns = new JsonArray(settings.ColumnSettings.Select(c => (JsonValue)new JsonObject
             {
-                { "pixelWidth", (double)c.Width }, 
+                { "pixelWidth", Double.IsNaN(c.Width) ? null : (JsonValue)c.Width }, 
                 { "hidden", c.Visibility == Visibility.Collapsed },
                 { "index", c.DisplayIndex }
             }));
@@ -138,7 +139,7 @@ namespace BELSATEC.ViewModels
             // length and positions stay aligned with the columns.
             if (columnValue is JsonObject column)
             {
-                if (column.ContainsKey("pixelWidth"))
+                if (column.ContainsKey("pixelWidth") && column["pixelWidth"] != null)
                 {
                     settings.Width = (double)column["pixelWidth"];
                 }

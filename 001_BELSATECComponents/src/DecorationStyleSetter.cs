@@ -69,7 +69,7 @@ namespace BELSATEC.Components
             if (!String.IsNullOrEmpty(selector))
             {
                 if (value.Selector == null)
-                    return new string[] { selector };
+                    return selector.Split(new char[] { ':' }).OrderBy(v => v).ToArray();
 
                 // The setter's Selector is added to the value's selector, and the combined list is
                 // sorted to match the sorted state. For example "b" and "a:c" give ["a","b","c"].

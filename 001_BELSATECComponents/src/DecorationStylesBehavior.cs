@@ -22,7 +22,7 @@ namespace BELSATEC.Components
         /// </summary>
         public const string StateResolverPropertyName = "StateResolver";
         public static readonly DependencyProperty StateResolverProperty =
-            DependencyProperty.Register(StateResolverPropertyName, typeof(DecorationStylesStateResolver), typeof(DecorationStylesBehavior), null);
+            DependencyProperty.Register(StateResolverPropertyName, typeof(DecorationStylesStateResolver), typeof(DecorationStylesBehavior), new PropertyMetadata(OnStateResolverPropertyChanged));
 
         public const string StylesPropertyName = "Styles";
         public static readonly DependencyProperty StylesProperty =
@@ -238,7 +238,7 @@ namespace BELSATEC.Components
             {
                 // The resolver event is subscribed once, on first query, even if the resolver is
                 // not yet initialized. Availability is re-checked on each call until it turns
-                // true, then cached.
+                // true, then cached until the resolver changes.
                 if (!_isStateAvailable)
                 {
                     if (StateResolver != null && _stateResolverDisposable == null)
@@ -275,6 +275,24 @@ namespace BELSATEC.Components
         {
             get { return (DecorationStylesStateResolver)GetValue(StateResolverProperty); }
             set { SetValue(StateResolverProperty, value); }
+        }
+
+        /// <summary>
+        /// A resolver bound or set later drops the former one's subscription and cached
+        /// availability, so the next query subscribes to the new one.
+        /// </summary>
+        private static void OnStateResolverPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var me = (d as DecorationStylesBehavior);
+
+            if (me._stateResolverDisposable != null)
+            {
+                me._stateResolverDisposable.Dispose();
+                me._stateResolverDisposable = null;
+            }
+            me._isStateAvailable = false;
+            me.InvalidateOrderedElementState();
+            me.StateChanged();
         }
         #endregion
 
@@ -335,8 +353,10 @@ namespace BELSATEC.Components
 
             if (PreventOverwriting && DecorationStylesBehaviorAncestor != null && DecorationStylesBehaviorAncestor.SettersData.TryGetValue(style.Name, out setterData))
             {
-                if (setterData.AncestorPropertyDisposable == null)
-                    setterData.AncestorPropertyDisposable = DependencyPropertyObservable.FromDependencyProperty(setterData.DependencyObject, setterData.Setter.TargetProperty).Subscribe(_ => StateChanged());
+                // The watch is kept in this behavior's own data, so each descendant has its own and
+                // drops it on unload.
+                if (SettersData[style.Name, setter].AncestorPropertyDisposable == null)
+                    SettersData[style.Name, setter].AncestorPropertyDisposable = DependencyPropertyObservable.FromDependencyProperty(setterData.DependencyObject, setterData.Setter.TargetProperty).Subscribe(_ => StateChanged());
 
                 return !setterData.StyleApplied;
             }

@@ -162,13 +162,17 @@ namespace BELSATEC.Tests
         public void StateResolversDecorateFormFieldsAndTablesByTheirState()
         {
             FrameworkElement root = Load(@"<StackPanel.Resources><vm:DecorationStyles x:Key='styles'><vm:DecorationStyle Name='Mark'><vm:DecorationValue Value='plain'/><vm:DecorationValue Selector='input' Value='typing'/>
-                    <vm:DecorationValue Selector='even' Value='striped'/></vm:DecorationStyle></vm:DecorationStyles><vm:FormField x:Key='form' IsEnabled='True'/>
+                    <vm:DecorationValue Selector='even' Value='striped'/></vm:DecorationStyle><vm:DecorationStyle Name='Flag'><vm:DecorationValue Value='on'/></vm:DecorationStyle></vm:DecorationStyles><vm:FormField x:Key='form' IsEnabled='True'/>
                     <vm:Table x:Key='table' IsEnabled='True' IsEditable='True' ArrayOffset='0'><vm:Table.Columns><vm:TableColumn Header='A' IsSelectable='True' DisplayIndex='0'/></vm:Table.Columns>
                     <vm:Table.Rows><vm:TableRow><vm:TableCell><vm:ActiveField Value='Ann'/></vm:TableCell></vm:TableRow><vm:TableRow><vm:TableCell><vm:ActiveField Value='Bob'/></vm:TableCell></vm:TableRow></vm:Table.Rows></vm:Table></StackPanel.Resources>"
                 + Decorated("field", "", "<comp:DecoratedFormFieldElementStateConverter/>")
                 + Decorated("table", "", "<table:DecoratedTableElementStateConverter/>")
                 + Decorated("row", "DataContext='{Binding Rows[1]}'", "<table:DecoratedTableRowElementStateConverter TableElementState='display'/>")
-                + Decorated("cell", "DataContext='{Binding Rows[0].Cells[0]}'", "<table:DecoratedTableCellElementStateConverter RowState='RowSelected'/>"));
+                + Decorated("cell", "DataContext='{Binding Rows[0].Cells[0]}'", "<table:DecoratedTableCellElementStateConverter RowState='RowSelected'/>")
+                + "<Border x:Name='late'><i:Interaction.Behaviors><comp:DecorationStylesBehavior Styles='{StaticResource styles}'><comp:DecorationStyleSetter x:Key='Mark' TargetProperty='Tag'/></comp:DecorationStylesBehavior></i:Interaction.Behaviors></Border>"
+                + "<Border x:Name='outer'><i:Interaction.Behaviors><comp:DecorationStylesBehavior Styles='{StaticResource styles}' ElementState='input:active'><comp:DecorationStyleSetter x:Key='Flag' TargetProperty='Tag' Selector='input:active'/></comp:DecorationStylesBehavior></i:Interaction.Behaviors><StackPanel x:Name='inners'>"
+                + "<Border x:Name='inner1'><i:Interaction.Behaviors><comp:DecorationStylesBehavior Styles='{StaticResource styles}' PreventOverwriting='True'><comp:DecorationStyleSetter x:Key='Flag' TargetProperty='Tag'/></comp:DecorationStylesBehavior></i:Interaction.Behaviors></Border>"
+                + "<Border x:Name='inner2'><i:Interaction.Behaviors><comp:DecorationStylesBehavior Styles='{StaticResource styles}' PreventOverwriting='True'><comp:DecorationStyleSetter x:Key='Flag' TargetProperty='Tag'/></comp:DecorationStylesBehavior></i:Interaction.Behaviors></Border></StackPanel></Border>");
             Func<string, FrameworkElement> named = n => (FrameworkElement)root.FindName(n);
             Func<string, DecorationStylesBehavior> behavior = n => (DecorationStylesBehavior)System.Windows.Interactivity.Interaction.GetBehaviors(named(n))[0];
             // The view models come after the view, once the behaviours have asked their resolvers.
@@ -183,6 +187,26 @@ namespace BELSATEC.Tests
             Assert.Equal("display:even", behavior("row").ElementState);
             Assert.Equal("striped", named("row").Tag);
             Assert.Equal("active", behavior("cell").ElementState);
+            // A resolver set after the first sync decorates by its state, and follows it.
+            FormField late = new FormField { IsEnabled = true };
+            behavior("late").StateResolver = new DecorationStylesStateResolver { Converter = new DecoratedFormFieldElementStateConverter(), ViewModel = late };
+            Assert.Equal("typing", named("late").Tag);
+            late.IsEnabled = false;
+            Assert.Equal("plain", named("late").Tag);
+            // A setter's selector of several keywords in any order; the fields that do not overwrite
+            // their ancestor's style take it once the ancestor's ends, and an unloaded one no longer.
+            Assert.Equal("on", named("outer").Tag);
+            behavior("inner1").ElementState = "display";
+            behavior("inner2").ElementState = "display";
+            Assert.Null(named("inner2").Tag);
+            behavior("outer").ElementState = "input";
+            Assert.Null(named("outer").Tag);
+            Assert.Equal("on", named("inner1").Tag);
+            Assert.Equal("on", named("inner2").Tag);
+            ((Panel)named("inners")).Children.Remove(named("inner1"));
+            named("inner1").Tag = "own";
+            behavior("outer").ElementState = "active:input";
+            Assert.Equal("own", named("inner1").Tag);
         }
 
         [Fact]

@@ -31,9 +31,7 @@ namespace BELSATEC.Components
                     item.Selector as RadioGroup;
                 if (radioGroup != null)
                 {
-                    // A new id is handed out on each call and whenever the group's items change,
-                    // so a group's buttons share a name only if every item's conversion runs again
-                    // with the same count.
+                    // The name is given again whenever the group's items change.
                     property.ConvertedValue =
                         ConvertToGroupName(item, radioGroup);
 
@@ -52,14 +50,19 @@ namespace BELSATEC.Components
         }
 
         /// <summary>
-        /// The item and group are not used; the name comes only from the counter.
+        /// The buttons of a group share its name, given out once from the counter; in a queryable
+        /// group several can be checked, so each button gets a name of its own.
         /// </summary>
         private static string ConvertToGroupName(
             SelectableItem item,
             RadioGroup radioGroup)
         {
-            var id = _idGenerator++;
-            return id.ToString();
+            if (radioGroup.IsQueryable)
+                return (_idGenerator++).ToString();
+
+            if (radioGroup.GroupName == null)
+                radioGroup.GroupName = (_idGenerator++).ToString();
+            return radioGroup.GroupName;
         }
 
         public void ConvertBack(

@@ -94,6 +94,9 @@ namespace BELSATEC.Components
         private void Enable()
         {
             _previousValue = AssociatedObject.Text;
+            // SetValue re-adds the handler whenever IsEnabled is true, even before this runs, so it
+            // is removed first to be added once.
+            AssociatedObject.TextChanged -= TextBox_TextChanged;
             AssociatedObject.TextChanged += TextBox_TextChanged;
             AssociatedObject.LostFocus += TextBox_LostFocus;
         }

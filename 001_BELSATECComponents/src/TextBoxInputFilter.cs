@@ -82,6 +82,9 @@ namespace BELSATEC.Components
             }
 
             this.AssociatedObject.GotFocus += new RoutedEventHandler(TextBox_GotFocus);
+            // ValueChanged re-adds the handler whenever IsEnabled is true, even before this
+            // deferred call runs, so it is removed first to be added once.
+            this.AssociatedObject.TextChanged -= new TextChangedEventHandler(TextBox_TextChanged);
             this.AssociatedObject.TextChanged += new TextChangedEventHandler(TextBox_TextChanged);
             this.AssociatedObject.SelectionChanged += new RoutedEventHandler(TextBox_SelectionChanged);
         }
@@ -200,7 +203,9 @@ namespace BELSATEC.Components
             int pictPos = value.Length;
             if (!String.IsNullOrEmpty(picture))
             {
-                sourcePos += (_selectionLength == 0) ? diff : 0;
+                // Typing overwrites: the old characters after the caret are skipped for each picture
+                // position the input filled, so a refused key overwrites nothing.
+                sourcePos += (_selectionLength == 0) ? i - _selectionStart : 0;
                 // Deleted or replaced positions inside the picture are refilled, place holders
                 // with spaces and literals with themselves, to keep the mask shape.
                 for (; i < Math.Min(_selectionStart + _selectionLength, picture.Length); ++i)

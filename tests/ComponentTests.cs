@@ -244,10 +244,14 @@ namespace BELSATEC.Tests
         [Fact]
         public void NumericFilterTabKeyAndDatePickersKeepTheirFieldsText()
         {
+            Func<string, int, string> radio = (n, i) => "<RadioButton x:Name='" + n + "' DataContext='{Binding Widget.Items[" + i + "]}'><i:Interaction.Behaviors><comp:ComputedProperty ViewModel='{Binding}' Value='{Binding GroupName, ElementName=" + n
+                + ", Mode=TwoWay}'><comp:ComputedProperty.Converter><comp:RadioButtonGroupNameConverter/></comp:ComputedProperty.Converter></comp:ComputedProperty></i:Interaction.Behaviors></RadioButton>";
             FrameworkElement root = Load(@"<comp:TextBox x:Name='count'><i:Interaction.Behaviors><comp:TextBoxNumericFilter x:Name='numeric' Value='5' IsEnabled='True'/></i:Interaction.Behaviors></comp:TextBox>
                 <comp:TextBox x:Name='notes'><i:Interaction.Triggers><i:EventTrigger EventName='KeyDown'><comp:TextBoxAcceptsKeyAction Key='Tab'/></i:EventTrigger></i:Interaction.Triggers></comp:TextBox>
                 <DatePicker x:Name='formatted'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='Dec 25/24'><vm:DateEdit Format='mmm dd/yy' Century='R'/></vm:ActiveField></DatePicker.DataContext></DatePicker>
-                <DatePicker x:Name='db'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='25.12." + (DateTime.Now.Year + 60) % 100 + @"'><vm:DateEdit DbDate='DMY4.' Century='C'/></vm:ActiveField></DatePicker.DataContext></DatePicker>");
+                <DatePicker x:Name='db'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='25.12." + (DateTime.Now.Year + 60) % 100 + @"'><vm:DateEdit DbDate='DMY4.' Century='C'/></vm:ActiveField></DatePicker.DataContext></DatePicker>
+                <StackPanel><StackPanel.DataContext><vm:FormField><vm:RadioGroup><vm:SelectableItem Value='s'/><vm:SelectableItem Value='m'/></vm:RadioGroup></vm:FormField></StackPanel.DataContext>"
+                + radio("small", 0) + radio("medium", 1) + "</StackPanel>");
             System.Windows.Controls.TextBox count = (System.Windows.Controls.TextBox)root.FindName("count");
             Assert.Equal("5", count.Text);
             count.Select(0, 1);
@@ -255,6 +259,15 @@ namespace BELSATEC.Tests
                 count.SelectedText = key;
             Assert.Equal("12", count.Text);
             Assert.Equal(12, ((TextBoxNumericFilter)root.FindName("numeric")).Value);
+            // Taken off the page, the box is no longer filtered.
+            ((Panel)root).Children.Remove(count);
+            count.Text = "7";
+            Assert.Equal(12, ((TextBoxNumericFilter)root.FindName("numeric")).Value);
+            // The buttons of a radio group check one at a time.
+            RadioButton small = (RadioButton)root.FindName("small");
+            small.IsChecked = true;
+            ((RadioButton)root.FindName("medium")).IsChecked = true;
+            Assert.False(small.IsChecked);
             System.Windows.Controls.TextBox notes = (System.Windows.Controls.TextBox)root.FindName("notes");
             KeyEventArgs tab = new KeyEventArgs(Key.Tab);
             notes.RaiseRoutedEvent(UIElement.KeyDownEvent, tab);
@@ -366,6 +379,11 @@ namespace BELSATEC.Tests
                 Assert.Contains("TextBox #code name=code Text=\"12-AB\"", host.LastPage);
                 Assert.Contains("TextBlock #kind Text=\"complete\"", host.LastPage);
                 Assert.Contains(_fixture.Server.Log, l => l.StartsWith("GET /files/dot.gif"));
+                // A key refused before the text overwrites nothing; the next one overwrites a digit.
+                int from = host.LineCount;
+                foreach (string command in new[] { "SelectionStart 0", "SelectedText x", "SelectedText 3" })
+                    host.Send("set code " + command);
+                host.WaitFor("TextBox #code name=code Text=\"32-AB\"", from);
             }
         }
     }

@@ -232,6 +232,7 @@ namespace BELSATEC.Components.DownloadWindow
                                 var totalLength = response.ContentLength;
                                 var bodyStream = response.BodyStream;
                                 var cancelAsync = 0;
+                                Exception error = null;
 
                                 var buffer = new byte[1048576];
                                 AsyncCallback callback = null;
@@ -250,8 +251,9 @@ namespace BELSATEC.Components.DownloadWindow
                                                 this.Dispatcher.BeginInvoke(() =>
                                                     {
                                                         // Example: 3 MiB written of a 12 MiB total gives
-                                                        // floor(25.0) = 25.
-                                                        this.PercentageDownloaded = (int)Math.Floor(fileStream.Position * 100d / totalLength);
+                                                        // floor(25.0) = 25. An unknown length shows no progress.
+                                                        if (totalLength > 0)
+                                                            this.PercentageDownloaded = (int)Math.Floor(fileStream.Position * 100d / totalLength);
                                                     });
                                                 // Starts the next read from inside the callback, so
                                                 // reads run one after another, never in parallel.
@@ -264,11 +266,15 @@ namespace BELSATEC.Components.DownloadWindow
                                             // lands here and finishes the download.
                                             hasEnded = true;
                                         }
-                                        catch (Exception)
+                                        catch (Exception exception)
                                         {
                                             // On .NET the aborted response fails the read with an
                                             // I/O error instead; after a cancel that ends it too.
-                                            hasEnded = cancelAsync != 0;
+                                            // Any other failure of the read or of the file's write
+                                            // ends it as an error.
+                                            hasEnded = true;
+                                            if (cancelAsync == 0)
+                                                error = exception;
                                         }
                                         finally
                                         {
@@ -279,11 +285,26 @@ namespace BELSATEC.Components.DownloadWindow
                                                 // bound to the UI thread.
                                                 this.Dispatcher.BeginInvoke(() =>
                                                     {
-                                                        fileStream.Close();
+                                                        try
+                                                        {
+                                                            fileStream.Close();
+                                                        }
+                                                        catch (Exception exception)
+                                                        {
+                                                            // Closing writes what the file still holds,
+                                                            // which can fail as a write does.
+                                                            if (error == null && cancelAsync == 0)
+                                                                error = exception;
+                                                        }
                                                         this.CancelButton = null;
-                                                        // A cancelled download returns to User; otherwise it
-                                                        // ends as End.
-                                                        this.State = cancelAsync == 0 ? DownloadState.End : DownloadState.User;
+                                                        if (error != null)
+                                                            MessageBox.Show(
+                                                                string.Format("Following error occured while retrieving the '{0}' file:\n\n  {1}", this.FileName, error.Message),
+                                                                "Download Window",
+                                                                MessageBoxButton.OK);
+                                                        // A cancelled or failed download returns to User;
+                                                        // otherwise it ends as End.
+                                                        this.State = cancelAsync == 0 && error == null ? DownloadState.End : DownloadState.User;
                                                     });
                                             }
                                         }

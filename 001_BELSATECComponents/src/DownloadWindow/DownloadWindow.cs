@@ -101,6 +101,11 @@ namespace BELSATEC.Components.DownloadWindow
             // Any change, removal included, sets the flag; the deferred action below checks the
             // count again.
             this.FilesChanged = true;
+
+            // Files added after the close-on-complete flag was set are watched too.
+            if (this.CloseWindowOnComplete && e.NewItems != null)
+                foreach (File file in e.NewItems)
+                    file.DownloadStateChanged += this.File_DownloadStateChanged;
         }
 
         private bool FilesChanged
@@ -118,17 +123,16 @@ namespace BELSATEC.Components.DownloadWindow
                     Core.Server.Current.DeferAction(() =>
                         {
                             // With exactly one file and BypassSingleFile set, the file opens
-                            // directly and the window is skipped. If the list is empty the flag
-                            // stays set.
+                            // directly and the window is skipped. An empty list shows nothing, and
+                            // the flag is cleared either way so later changes schedule again.
                             if (this._filesChanged && this.Files.Count > 0)
                             {
                                 if (this.Files.Count == 1 && this.BypassSingleFile)
                                     this.Files[0].Navigate();
                                 else
                                     this.Show();
-
-                                this._filesChanged = false;
                             }
+                            this._filesChanged = false;
                         });
                 }
                 this._filesChanged = value;
@@ -218,8 +222,8 @@ namespace BELSATEC.Components.DownloadWindow
         }
 
         /// <summary>
-        /// Hooks only the files present when the flag turns true; files added later are not
-        /// watched, and nothing unhooks when it turns false.
+        /// Hooks the files present when the flag turns true; files added later are hooked as they
+        /// come (Files_CollectionChanged), and nothing unhooks when it turns false.
         /// </summary>
         private static void OnCloseWindowOnCompleteChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

@@ -32,6 +32,10 @@ namespace BELSATEC.Tests
                 Page(host, "ProgressBar Value=\"[1-9][0-9]?\"\n +Button Content=\"Cancel\"\n");
                 host.Send("click Cancel");
                 Page(host, "Text=\"big.bin\"\n +Button Content=\"Open\"\n +Button Content=\"Save\"\n");
+                // A file that cannot be written (a full disk) ends with the error and brings its Save back.
+                host.Send("choose /dev/full");
+                Expect(host, "click Save@3", "messagebox: Download Window: Following error occured while retrieving the 'big.bin' file");
+                Page(host, "Text=\"big.bin\"\n +Button Content=\"Open\"\n +Button Content=\"Save\"\n");
                 // Closing while it saves asks first: Cancel keeps the window, OK stops the download and closes.
                 host.Send("choose " + Path.Combine(folder, "big2.bin"));
                 host.Send("click Save@3");
@@ -44,6 +48,13 @@ namespace BELSATEC.Tests
                 host.Send("click Close");
                 Page(host, "^(?!(.|\n)*DownloadWindow)");
                 Assert.True(new FileInfo(Path.Combine(folder, "big2.bin")).Length < 10 << 20);
+                // Files taken off, then others added, show the window again; told to close once
+                // they are done, it closes when all are opened.
+                host.Send("click clear");
+                Expect(host, "click export", "DownloadWindow #downloads");
+                foreach (string n in new[] { "1", "2", "3" })
+                    host.Send("click Open@" + n);
+                Page(host, "^(?!(.|\n)*DownloadWindow)");
             }
         }
     }

@@ -162,13 +162,17 @@ namespace BELSATEC.Tests
         public void StateResolversDecorateFormFieldsAndTablesByTheirState()
         {
             FrameworkElement root = Load(@"<StackPanel.Resources><vm:DecorationStyles x:Key='styles'><vm:DecorationStyle Name='Mark'><vm:DecorationValue Value='plain'/><vm:DecorationValue Selector='input' Value='typing'/>
-                    <vm:DecorationValue Selector='even' Value='striped'/></vm:DecorationStyle></vm:DecorationStyles><vm:FormField x:Key='form' IsEnabled='True'/>
+                    <vm:DecorationValue Selector='even' Value='striped'/></vm:DecorationStyle><vm:DecorationStyle Name='Flag'><vm:DecorationValue Value='on'/></vm:DecorationStyle></vm:DecorationStyles><vm:FormField x:Key='form' IsEnabled='True'/>
                     <vm:Table x:Key='table' IsEnabled='True' IsEditable='True' ArrayOffset='0'><vm:Table.Columns><vm:TableColumn Header='A' IsSelectable='True' DisplayIndex='0'/></vm:Table.Columns>
                     <vm:Table.Rows><vm:TableRow><vm:TableCell><vm:ActiveField Value='Ann'/></vm:TableCell></vm:TableRow><vm:TableRow><vm:TableCell><vm:ActiveField Value='Bob'/></vm:TableCell></vm:TableRow></vm:Table.Rows></vm:Table></StackPanel.Resources>"
                 + Decorated("field", "", "<comp:DecoratedFormFieldElementStateConverter/>")
                 + Decorated("table", "", "<table:DecoratedTableElementStateConverter/>")
                 + Decorated("row", "DataContext='{Binding Rows[1]}'", "<table:DecoratedTableRowElementStateConverter TableElementState='display'/>")
-                + Decorated("cell", "DataContext='{Binding Rows[0].Cells[0]}'", "<table:DecoratedTableCellElementStateConverter RowState='RowSelected'/>"));
+                + Decorated("cell", "DataContext='{Binding Rows[0].Cells[0]}'", "<table:DecoratedTableCellElementStateConverter RowState='RowSelected'/>")
+                + "<Border x:Name='late'><i:Interaction.Behaviors><comp:DecorationStylesBehavior Styles='{StaticResource styles}'><comp:DecorationStyleSetter x:Key='Mark' TargetProperty='Tag'/></comp:DecorationStylesBehavior></i:Interaction.Behaviors></Border>"
+                + "<Border x:Name='outer'><i:Interaction.Behaviors><comp:DecorationStylesBehavior Styles='{StaticResource styles}' ElementState='input:active'><comp:DecorationStyleSetter x:Key='Flag' TargetProperty='Tag' Selector='input:active'/></comp:DecorationStylesBehavior></i:Interaction.Behaviors><StackPanel x:Name='inners'>"
+                + "<Border x:Name='inner1'><i:Interaction.Behaviors><comp:DecorationStylesBehavior Styles='{StaticResource styles}' PreventOverwriting='True'><comp:DecorationStyleSetter x:Key='Flag' TargetProperty='Tag'/></comp:DecorationStylesBehavior></i:Interaction.Behaviors></Border>"
+                + "<Border x:Name='inner2'><i:Interaction.Behaviors><comp:DecorationStylesBehavior Styles='{StaticResource styles}' PreventOverwriting='True'><comp:DecorationStyleSetter x:Key='Flag' TargetProperty='Tag'/></comp:DecorationStylesBehavior></i:Interaction.Behaviors></Border></StackPanel></Border>");
             Func<string, FrameworkElement> named = n => (FrameworkElement)root.FindName(n);
             Func<string, DecorationStylesBehavior> behavior = n => (DecorationStylesBehavior)System.Windows.Interactivity.Interaction.GetBehaviors(named(n))[0];
             // The view models come after the view, once the behaviours have asked their resolvers.
@@ -183,6 +187,26 @@ namespace BELSATEC.Tests
             Assert.Equal("display:even", behavior("row").ElementState);
             Assert.Equal("striped", named("row").Tag);
             Assert.Equal("active", behavior("cell").ElementState);
+            // A resolver set after the first sync decorates by its state, and follows it.
+            FormField late = new FormField { IsEnabled = true };
+            behavior("late").StateResolver = new DecorationStylesStateResolver { Converter = new DecoratedFormFieldElementStateConverter(), ViewModel = late };
+            Assert.Equal("typing", named("late").Tag);
+            late.IsEnabled = false;
+            Assert.Equal("plain", named("late").Tag);
+            // A setter's selector of several keywords in any order; the fields that do not overwrite
+            // their ancestor's style take it once the ancestor's ends, and an unloaded one no longer.
+            Assert.Equal("on", named("outer").Tag);
+            behavior("inner1").ElementState = "display";
+            behavior("inner2").ElementState = "display";
+            Assert.Null(named("inner2").Tag);
+            behavior("outer").ElementState = "input";
+            Assert.Null(named("outer").Tag);
+            Assert.Equal("on", named("inner1").Tag);
+            Assert.Equal("on", named("inner2").Tag);
+            ((Panel)named("inners")).Children.Remove(named("inner1"));
+            named("inner1").Tag = "own";
+            behavior("outer").ElementState = "active:input";
+            Assert.Equal("own", named("inner1").Tag);
         }
 
         [Fact]
@@ -220,11 +244,15 @@ namespace BELSATEC.Tests
         [Fact]
         public void NumericFilterTabKeyAndDatePickersKeepTheirFieldsText()
         {
+            Func<string, int, string> radio = (n, i) => "<RadioButton x:Name='" + n + "' DataContext='{Binding Widget.Items[" + i + "]}'><i:Interaction.Behaviors><comp:ComputedProperty ViewModel='{Binding}' Value='{Binding GroupName, ElementName=" + n
+                + ", Mode=TwoWay}'><comp:ComputedProperty.Converter><comp:RadioButtonGroupNameConverter/></comp:ComputedProperty.Converter></comp:ComputedProperty></i:Interaction.Behaviors></RadioButton>";
             FrameworkElement root = Load(@"<comp:TextBox x:Name='count'><i:Interaction.Behaviors><comp:TextBoxNumericFilter x:Name='numeric' Value='5' IsEnabled='True'/></i:Interaction.Behaviors></comp:TextBox>
                 <comp:TextBox x:Name='notes'><i:Interaction.Triggers><i:EventTrigger EventName='KeyDown'><comp:TextBoxAcceptsKeyAction Key='Tab'/></i:EventTrigger></i:Interaction.Triggers></comp:TextBox>
                 <DatePicker x:Name='formatted'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='Dec 25/24'><vm:DateEdit Format='mmm dd/yy' Century='R'/></vm:ActiveField></DatePicker.DataContext></DatePicker>
                 <DatePicker x:Name='db'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='25.12." + (DateTime.Now.Year + 60) % 100 + @"'><vm:DateEdit DbDate='DMY4.' Century='C'/></vm:ActiveField></DatePicker.DataContext></DatePicker>
-                <DatePicker x:Name='year'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='25.12.2024'><vm:DateEdit Format='dd.mm.y' Century='R'/></vm:ActiveField></DatePicker.DataContext></DatePicker>");
+                <DatePicker x:Name='year'><i:Interaction.Behaviors><comp:DatePickerValueSync/></i:Interaction.Behaviors><DatePicker.DataContext><vm:ActiveField Value='25.12.2024'><vm:DateEdit Format='dd.mm.y' Century='R'/></vm:ActiveField></DatePicker.DataContext></DatePicker>
+                <StackPanel><StackPanel.DataContext><vm:FormField><vm:RadioGroup><vm:SelectableItem Value='s'/><vm:SelectableItem Value='m'/></vm:RadioGroup></vm:FormField></StackPanel.DataContext>"
+                + radio("small", 0) + radio("medium", 1) + "</StackPanel>");
             System.Windows.Controls.TextBox count = (System.Windows.Controls.TextBox)root.FindName("count");
             Assert.Equal("5", count.Text);
             count.Select(0, 1);
@@ -232,6 +260,15 @@ namespace BELSATEC.Tests
                 count.SelectedText = key;
             Assert.Equal("12", count.Text);
             Assert.Equal(12, ((TextBoxNumericFilter)root.FindName("numeric")).Value);
+            // Taken off the page, the box is no longer filtered.
+            ((Panel)root).Children.Remove(count);
+            count.Text = "7";
+            Assert.Equal(12, ((TextBoxNumericFilter)root.FindName("numeric")).Value);
+            // The buttons of a radio group check one at a time.
+            RadioButton small = (RadioButton)root.FindName("small");
+            small.IsChecked = true;
+            ((RadioButton)root.FindName("medium")).IsChecked = true;
+            Assert.False(small.IsChecked);
             System.Windows.Controls.TextBox notes = (System.Windows.Controls.TextBox)root.FindName("notes");
             KeyEventArgs tab = new KeyEventArgs(Key.Tab);
             notes.RaiseRoutedEvent(UIElement.KeyDownEvent, tab);
@@ -402,6 +439,11 @@ namespace BELSATEC.Tests
                 Assert.Contains("TextBox #code name=code Text=\"12-AB\"", host.LastPage);
                 Assert.Contains("TextBlock #kind Text=\"complete\"", host.LastPage);
                 Assert.Contains(_fixture.Server.Log, l => l.StartsWith("GET /files/dot.gif"));
+                // A key refused before the text overwrites nothing; the next one overwrites a digit.
+                int from = host.LineCount;
+                foreach (string command in new[] { "SelectionStart 0", "SelectedText x", "SelectedText 3" })
+                    host.Send("set code " + command);
+                host.WaitFor("TextBox #code name=code Text=\"32-AB\"", from);
             }
         }
     }

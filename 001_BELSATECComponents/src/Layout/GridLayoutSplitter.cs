@@ -17,8 +17,12 @@ namespace BELSATEC.Components.Layout
         public GridLayoutSplitter()
         {
             this.DefaultStyleKey = typeof(GridLayoutSplitter);
-            MouseEnter += (s, e) => { _isMouseOver = true; };
-            MouseLeave += (s, e) => { _isMouseOver = false; };
+            MouseEnter += (s, e) => { _isMouseOver = true; ChangeVisualState(true); };
+            MouseLeave += (s, e) => { _isMouseOver = false; ChangeVisualState(true); };
+            GotFocus += (s, e) => { ChangeVisualState(true); };
+            LostFocus += (s, e) => { ChangeVisualState(true); };
+            // The direction rests on the actual size, known only once laid out.
+            SizeChanged += (s, e) => { UpdateTemplateOrientation(); ChangeVisualState(false); };
             MouseLeftButtonDown += new MouseButtonEventHandler(GridLayoutSplitter_MouseLeftButtonDown);
         }
 

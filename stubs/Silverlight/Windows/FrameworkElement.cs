@@ -96,6 +96,17 @@ namespace System.Windows
 
         public event RoutedEventHandler Unloaded;
 
+        // Raised by Arrange when the size it gives differs from the last one.
+        public event SizeChangedEventHandler SizeChanged;
+
+        internal void RaiseSizeChanged()
+        {
+            if (SizeChanged != null)
+            {
+                SizeChanged(this, new SizeChangedEventArgs { OriginalSource = this });
+            }
+        }
+
         public BindingExpressionBase SetBinding(DependencyProperty dp, BindingBase binding)
         {
             return BindingOperations.SetBinding(this, dp, binding);

@@ -38,6 +38,12 @@ namespace System.Windows
         internal bool IsHandled { get; set; }
     }
 
+    public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
+
+    public class SizeChangedEventArgs : RoutedEventArgs
+    {
+    }
+
     public partial class UIElement : DependencyObject
     {
         public static readonly DependencyProperty VisibilityProperty = DependencyProperty.Register("Visibility", typeof(Visibility), typeof(UIElement), null);
@@ -200,7 +206,13 @@ namespace System.Windows
         public void Arrange(Rect finalRect)
         {
             VisualOffset = new Point(finalRect.X, finalRect.Y);
+            Size previous = RenderSize;
             RenderSize = Visibility == Visibility.Collapsed ? new Size() : ArrangeCore(new Size(finalRect.Width, finalRect.Height));
+
+            if (RenderSize != previous && this is FrameworkElement)
+            {
+                ((FrameworkElement)this).RaiseSizeChanged();
+            }
         }
 
         internal virtual Size MeasureCore(Size availableSize)

@@ -111,8 +111,8 @@ namespace BELSATEC.Components.Layout
         #region OrderedStackPanel fields
 
         /// <summary>
-        /// Cached sort of Children by Index; it is reset only when an Index changes, so adding or
-        /// removing children leaves it stale until then.
+        /// Cached sort of Children by Index; it is reset when an Index changes and at each measure,
+        /// which adding or removing children calls for.
         /// </summary>
         private UIElement[] _orderedChildren;
 
@@ -129,6 +129,7 @@ namespace BELSATEC.Components.Layout
             var isHorizontal = Orientation == Orientation.Horizontal;
             var panelSize = new Size(0, 0);
             _desiredSize = new Size(0, 0);
+            _orderedChildren = null;
 
             // The stacking axis is unbounded so each child reports its natural length, which is
             // what the extent and offsets are counted in.
@@ -215,7 +216,7 @@ namespace BELSATEC.Components.Layout
             var elementY = 0d;
             // Start frozen children are arranged first and are never offset, so elementX or
             // elementY ends at the start of the scroll area.
-            for (var i = 0; i < StartFrozenChildCount; i++)
+            for (var i = 0; i < StartFrozenChildCount && i < _orderedChildren.Length; i++)
             {
                 var rect = new Rect(
                     elementX,
@@ -233,9 +234,9 @@ namespace BELSATEC.Components.Layout
             var panelBottom = finalSize.Height;
             // When nothing can scroll, the end frozen children are laid out in normal order as
             // ordinary children instead of being pinned to the far edge.
-            var endFrozenChildCount = isHorizontal
+            var endFrozenChildCount = Math.Min(_orderedChildren.Length, isHorizontal
                 ? maxHorizontalOffset == 0 ? 0 : EndFrozenChildCount
-                : maxVerticalOffset == 0 ? 0 : EndFrozenChildCount;
+                : maxVerticalOffset == 0 ? 0 : EndFrozenChildCount);
 
             // End frozen children are arranged from the last one backwards, each placed against
             // the far edge, so panelRight or panelBottom ends at the end of the scroll area.

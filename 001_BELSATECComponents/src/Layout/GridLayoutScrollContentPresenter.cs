@@ -519,11 +519,11 @@ namespace BELSATEC.Components.Layout
         {
             (this._gridLayoutChild ?? (this._gridLayoutChild = GridLayoutChild.Create(this)))
                 .UpdateElementPolicy(width, height, new Size(0.0, 0.0));
-            // Storing the new extent does not invalidate measure. It takes effect on the next
-            // measure pass.
+            // A new extent changes the desired size, so it asks for a new measure.
             if (this._childExtentSize != extent)
             {
                 this._childExtentSize = extent;
+                InvalidateMeasure();
             }
         }
 

@@ -208,7 +208,7 @@ namespace BELSATEC.Components.Layout
 				{
 					if (policy.IsWidthEnabled)
 					{
-						var widthPolicy = policy.WidthPolicy; switch (widthPolicy)
+						var widthPolicy = SelectBasePolicy(policy.WidthPolicy); switch (widthPolicy)
 						{
 							case SizePolicy.Content:
 							case SizePolicy.Fixed:
@@ -223,7 +223,7 @@ namespace BELSATEC.Components.Layout
 					}
 					if (policy.IsHeightEnabled)
 					{
-						var heightPolicy = policy.HeightPolicy; switch (heightPolicy)
+						var heightPolicy = SelectBasePolicy(policy.HeightPolicy); switch (heightPolicy)
 						{
 							case SizePolicy.Content:
 							case SizePolicy.Fixed:

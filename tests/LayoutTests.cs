@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Threading;
+using BELSATEC.Components.Layout;
 using Xunit;
 
 namespace BELSATEC.Tests
@@ -65,6 +66,7 @@ namespace BELSATEC.Tests
                 host.Send("release");
                 Assert.Equal("0,0 74x15", Layout(host, "nameLabel"));
                 Assert.Equal("86,34 714x15", Layout(host, "notesPresenter"));
+                Assert.DoesNotContain("ErrorWindow", host.LastPage);
                 // Scrolling moves the middle children, the wheel scrolls the tall panel to its end.
                 host.Send("set ordered HorizontalOffset 10");
                 Assert.Equal("23,99 33x15", Layout(host, "b"));
@@ -77,7 +79,7 @@ namespace BELSATEC.Tests
         public void GridLayoutGivesAutoColumnsTheirContentAndSharesTheRestByStarsElseWithContainers()
         {
             FrameworkElement root = Lay(@"<StackPanel>
-                <layout:GridLayout HorizontalSpacing='0' VerticalSpacing='0'>
+                <layout:GridLayout x:Name='stars' HorizontalSpacing='0' VerticalSpacing='0'>
                     <layout:GridLayout.Items><layout:GridLayoutItem Column='0'/><layout:GridLayoutItem Column='1'/><layout:GridLayoutItem Column='2'/></layout:GridLayout.Items>
                     <TextBlock x:Name='auto' Text='Auto'/>
                     <layout:LayoutPresenter x:Name='one'><layout:LayoutPresenter.Policy><vm:LayoutPolicy WidthHint='1*'/></layout:LayoutPresenter.Policy><TextBlock Text='a'/></layout:LayoutPresenter>
@@ -88,6 +90,11 @@ namespace BELSATEC.Tests
                     <TextBlock x:Name='label' Text='Label'/>
                     <layout:GridLayout x:Name='inner' LayoutRule='Vertical'><TextBlock Text='x'/></layout:GridLayout>
                 </layout:GridLayout>
+                <layout:GridLayout>
+                    <layout:GridLayout.Items><layout:GridLayoutItem Row='0'/><layout:GridLayoutItem Row='1'/></layout:GridLayout.Items>
+                    <TextBlock Text='Above'/>
+                    <layout:GridLayoutSplitter x:Name='rowSplitter' Height='5'/>
+                </layout:GridLayout>
             </StackPanel>", 300, 100);
             Assert.Equal("0,0 27x15", Bounds(root, "auto"));
             // "N*" weighs as N characters: 1 and 2 characters share the 259 left over.
@@ -95,6 +102,32 @@ namespace BELSATEC.Tests
             Assert.Equal("138,0 162x15", Bounds(root, "two"));
             // Without stars the column of the nested grid (a Container) takes the room.
             Assert.Equal("33,15 267x15", Bounds(root, "inner"));
+            // A splitter wider than tall, laid out after its template, moves rows.
+            Assert.Equal(System.Windows.Input.Cursors.SizeNS, ((FrameworkElement)root.FindName("rowSplitter")).Cursor);
+            // Unloaded and loaded again (a tab switch), the panels lay out as before.
+            root.SetLive(false);
+            root.SetLive(true);
+            root.UpdateLayout(new Size(300, 100));
+            Assert.Equal("27,0 111x15", Bounds(root, "one"));
+            Assert.Equal("33,15 267x15", Bounds(root, "inner"));
+            // A star lowered to the other's weight shares the room equally; a column and a child
+            // added after the first layout are laid out.
+            GridLayout stars = (GridLayout)root.FindName("stars");
+            stars.RegisterElementSizePolicy((UIElement)root.FindName("two"), new GridLayoutLength(14, GridLayoutUnitType.Star), GridLayoutLength.Auto, new Size());
+            root.UpdateLayout(new Size(300, 100));
+            Assert.Equal("164,0 136x15", Bounds(root, "two"));
+            stars.Items.Add(new GridLayoutItem { Column = 3 });
+            stars.Children.Add(new System.Windows.Controls.TextBlock { Text = "New" });
+            root.UpdateLayout(new Size(300, 100));
+            Assert.Equal(new Size(20, 15), stars.Children[3].RenderSize);
+            // A child that takes less than its natural width in its slot (rounded down) ends the measure.
+            root = Lay(@"<StackPanel Orientation='Horizontal'><layout:GridLayout LayoutRule='Horizontal'><layout:LayoutPresenter x:Name='narrow'><layout:LayoutPresenter.Policy><vm:LayoutPolicy WidthHint='1*'/></layout:LayoutPresenter.Policy>
+                <TextBlock Text='a' Margin='0.3,0,0,0'/></layout:LayoutPresenter></layout:GridLayout></StackPanel>", 300, 100);
+            Assert.Equal("0,0 7x15", Bounds(root, "narrow"));
+            // A nested grid's new extent asks the scrolling presenter for a new measure.
+            UIElement.LayoutInvalidated = false;
+            new GridLayoutScrollContentPresenter().RegisterElementSizePolicy(null, GridLayoutLength.Auto, GridLayoutLength.Auto, new Size(20, 0));
+            Assert.True(UIElement.LayoutInvalidated);
         }
 
         [Fact]
@@ -110,6 +143,7 @@ namespace BELSATEC.Tests
                 <layout:UniformStackPanel Orientation='Horizontal' HorizontalAlignment='Left'>
                     <TextBlock x:Name='one' Text='One'/><TextBlock x:Name='three' Text='Three'/>
                 </layout:UniformStackPanel>
+                <layout:OrderedStackPanel Orientation='Horizontal' StartFrozenChildCount='3'><TextBlock x:Name='only' Text='Only'/></layout:OrderedStackPanel>
             </StackPanel>", 100, 100);
             Assert.Equal("0,0 33x15", Bounds(root, "first"));
             Assert.Equal("67,0 33x15", Bounds(root, "last"));
@@ -119,6 +153,14 @@ namespace BELSATEC.Tests
             Assert.Equal(new Rect(7, 0, 26, 15), ((System.Windows.Media.RectangleGeometry)((UIElement)root.FindName("c")).Clip).Rect);
             // Distribution First: every slot is as wide as the first child.
             Assert.Equal("20,15 20x15", Bounds(root, "three"));
+            // More frozen children asked for than there are: the one there is stays at the start.
+            Assert.Equal("0,30 27x15", Bounds(root, "only"));
+            // A child added after the first layout takes its place by Index, here the frozen end.
+            System.Windows.Controls.TextBlock added = new System.Windows.Controls.TextBlock { Text = "AAAAA" };
+            OrderedStackPanel.SetIndex(added, 10);
+            ((OrderedStackPanel)root.FindName("panel")).Children.Add(added);
+            root.UpdateLayout(new Size(100, 100));
+            Assert.Equal(new Point(67, 0), added.RootPosition);
         }
     }
 }

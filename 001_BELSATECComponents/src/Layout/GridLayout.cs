@@ -216,13 +216,16 @@ namespace BELSATEC.Components.Layout
     private void GridLayout_Unloaded(object sender, RoutedEventArgs e)
     {
       // Detaches items from their children and tells the enclosing layout to drop this panel's
-      // policy; the handler unsubscribes itself, so a reload is not handled again.
+      // policy, which is then reported again at the next measure; the handler unsubscribes
+      // itself, so a reload is not handled again.
       UnsetContent();
       if (_gridLayoutChild != null)
       {
         _gridLayoutChild.ClearElementPolicy();
         _gridLayoutChild = null;
       }
+
+      _layoutPolicyWidth = _layoutPolicyHeight = GridLayoutLength.Auto;
 
       Unloaded -= GridLayout_Unloaded;
     }
@@ -262,7 +265,7 @@ namespace BELSATEC.Components.Layout
         if (_areColumnsSpacedByUser != value)
         {
           _areColumnsSpacedByUser = value;
-          if (_gridLayoutChild != null)
+          if (_gridLayoutChild != null && _gridLayoutChild.Parent != null)
           {
             // Freezing is mirrored to the enclosing layout so both keep user-set lengths.
             _gridLayoutChild.Parent.AreColumnsFrozen = value;
@@ -287,7 +290,7 @@ namespace BELSATEC.Components.Layout
         if (_areRowsSpacedByUser != value)
         {
           _areRowsSpacedByUser = value;
-          if (_gridLayoutChild != null)
+          if (_gridLayoutChild != null && _gridLayoutChild.Parent != null)
           {
             _gridLayoutChild.Parent.AreRowsFrozen = value;
           }
@@ -519,7 +522,9 @@ namespace BELSATEC.Components.Layout
         object sender,
         NotifyCollectionChangedEventArgs e)
     {
-      // Any change to the items forces the content structure to be rebuilt at the next measure.
+      // Any change to the items forces the counts and the content structure to be rebuilt at the
+      // next measure.
+      _columnCount = _rowCount = 0;
       _contentFrozen = false;
     }
 
@@ -728,6 +733,8 @@ namespace BELSATEC.Components.Layout
         SetUpGridLines();
       }
 
+      // The new tracks hold no data until SetUpRCData fills them.
+      SizePoliciesDirty = true;
       _contentFrozen = true;
       _updatedItems.Clear();
     }
@@ -745,6 +752,9 @@ namespace BELSATEC.Components.Layout
         item.GridLayout = null;
         item.Element = null;
       }
+
+      // The next measure or policy registration sets the content up again.
+      _contentFrozen = false;
     }
 
     /// <summary>
@@ -1235,6 +1245,7 @@ namespace BELSATEC.Components.Layout
 
         col.DesiredLength = new GridLayoutLength(HorizontalSpacing, col.DesiredLength.GridLayoutUnitType);
         col.DesiredExtentLength = 0;
+        col.Weight = 1;
         col.BackedDesiredLength = double.NaN;
         col.StartSpacing = 0;
         col.EndSpacing = 0;
@@ -1249,6 +1260,7 @@ namespace BELSATEC.Components.Layout
 
         row.DesiredLength = new GridLayoutLength(VerticalSpacing, row.DesiredLength.GridLayoutUnitType);
         row.DesiredExtentLength = 0;
+        row.Weight = 1;
         row.BackedDesiredLength = double.NaN;
         row.StartSpacing = 0;
         row.EndSpacing = 0;
@@ -1705,6 +1717,14 @@ namespace BELSATEC.Components.Layout
     /// based on the given available size.</returns>
     protected override Size MeasureOverride(Size availableSize)
     {
+      // For row or column rules the items follow the children, so a child added or removed since
+      // they were built rebuilds them.
+      if (LayoutRule != Layout.LayoutRule.Grid && Items.Count(i => !i.IsEmpty) != Children.Count)
+      {
+        _columnCount = _rowCount = 0;
+        _contentFrozen = false;
+      }
+
       if (!_contentFrozen)
       {
         SetUpContent();
@@ -1716,9 +1736,10 @@ namespace BELSATEC.Components.Layout
       }
 
       // Measurement repeats until no child's desired size differs from the min size recorded by
-      // MeasureMinSize; each pass re-reads min sizes, re-dispatches space and re-measures children
-      // in their slots.
+      // MeasureMinSize, or from the size it took in its slot on the pass before; each pass
+      // re-reads min sizes, re-dispatches space and re-measures children in their slots.
       bool hasDesiredSizeChanged;
+      var slotSizes = new Dictionary<GridLayoutItem, Size>();
       do
       {
         MeasureMinSize();
@@ -1762,11 +1783,16 @@ namespace BELSATEC.Components.Layout
 
             item.Element.Measure(size);
             // A mismatch with the recorded min size means the child's size depends on the
-            // constraint, so another pass is needed with the new min size.
-            if (item.MinWidth != item.Element.DesiredSize.Width || item.MinHeight != item.Element.DesiredSize.Height)
+            // constraint, so another pass is needed with the new min size, unless the child took
+            // the same size on the pass before, which another pass would not change.
+            Size slotSize;
+            if ((item.MinWidth != item.Element.DesiredSize.Width || item.MinHeight != item.Element.DesiredSize.Height)
+              && !(slotSizes.TryGetValue(item, out slotSize) && slotSize == item.Element.DesiredSize))
             {
               hasDesiredSizeChanged = true;
             }
+
+            slotSizes[item] = item.Element.DesiredSize;
           }
         }
       }

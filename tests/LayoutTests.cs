@@ -111,15 +111,18 @@ namespace BELSATEC.Tests
             Assert.Equal("27,0 111x15", Bounds(root, "one"));
             Assert.Equal("33,15 267x15", Bounds(root, "inner"));
             // A star lowered to the other's weight shares the room equally; a column and a child
-            // added after the first layout are laid out.
+            // added after the first layout are laid out, as is a child added to a row rule.
             GridLayout stars = (GridLayout)root.FindName("stars");
             stars.RegisterElementSizePolicy((UIElement)root.FindName("two"), new GridLayoutLength(14, GridLayoutUnitType.Star), GridLayoutLength.Auto, new Size());
             root.UpdateLayout(new Size(300, 100));
             Assert.Equal("164,0 136x15", Bounds(root, "two"));
             stars.Items.Add(new GridLayoutItem { Column = 3 });
             stars.Children.Add(new System.Windows.Controls.TextBlock { Text = "New" });
+            GridLayout inner = (GridLayout)root.FindName("inner");
+            inner.Children.Add(new System.Windows.Controls.TextBlock { Text = "y" });
             root.UpdateLayout(new Size(300, 100));
             Assert.Equal(new Size(20, 15), stars.Children[3].RenderSize);
+            Assert.Equal(new Size(7, 15), inner.Children[1].RenderSize);
             // A child that takes less than its natural width in its slot (rounded down) ends the measure.
             root = Lay(@"<StackPanel Orientation='Horizontal'><layout:GridLayout LayoutRule='Horizontal'><layout:LayoutPresenter x:Name='narrow'><layout:LayoutPresenter.Policy><vm:LayoutPolicy WidthHint='1*'/></layout:LayoutPresenter.Policy>
                 <TextBlock Text='a' Margin='0.3,0,0,0'/></layout:LayoutPresenter></layout:GridLayout></StackPanel>", 300, 100);

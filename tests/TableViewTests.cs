@@ -1,8 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Interactivity;
+using System.Windows.Markup;
+using System.Windows.Threading;
+using BELSATEC.Components.DragDrop;
+using BELSATEC.Components.Table;
+using BELSATEC.ViewModels;
 using Xunit;
 
 namespace BELSATEC.Tests
 {
     /// <summary>A Table shown by the components ("tableview"): page size, scrolling, frozen columns, column drag, header menu, column chooser.</summary>
+    // The in-process test loads markup on this process's stand-in dispatcher, which the other in-process tests replace.
+    [Collection("In process")]
     public class TableViewTests : ServedComponentTests
     {
         public TableViewTests(ServerFixture fixture) : base(fixture)
@@ -46,6 +57,41 @@ namespace BELSATEC.Tests
                 Posted("hideZip");
                 Page(host, "Button #hZip Content=\"Zip\" \\[collapsed\\]");
             }
+        }
+
+        [Fact]
+        public void ColumnDragCountsFromTheHeadersEdgeAndTheChooserAppliesEachChoiceOnce()
+        {
+            Dispatcher.Install();
+            const string Markup = "<vm:Table xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:vm='clr-namespace:BELSATEC.ViewModels;assembly=BELSATEC.ViewModels'><vm:Table.Columns>"
+                + "<vm:TableColumn Header='Name' DisplayIndex='0' ActualWidth='60'/><vm:TableColumn Header='City' DisplayIndex='1' ActualWidth='60'/></vm:Table.Columns></vm:Table>";
+            Table table = (Table)XamlReader.Load(Markup);
+            // Headers 20 to the right of the drag surface's edge: 5 into City's left half inserts before it.
+            StackPanel surface = new StackPanel { Orientation = Orientation.Horizontal };
+            surface.Children.Add(new Border { Width = 20 });
+            surface.Children.Add(new Border { Width = 120, Height = 15 });
+            surface.SetLive(true);
+            surface.UpdateLayout(new Size(200, 15));
+            DragTarget target = new DragTarget { DragItem = table };
+            target.Attach(surface.Children[1]);
+            ColumnDragHandler handler = new ColumnDragHandler();
+            handler.Start(new DragSource { DragItem = table.Columns[0] });
+            handler.Enter(target);
+            DragEventArgs args = new DragEventArgs(surface, new MouseEventArgs { Position = new Point(85, 5) }) { DragOperation = new DragOperation() };
+            handler.Over(args, false);
+            Assert.Equal(80, args.DragOperation.InsertionBounds.X);
+            // The chooser given another table while enabled asks once to hide the column unchecked.
+            ChildWindow window = new ChildWindow();
+            TableMoreWindowViewModel chooser = new TableMoreWindowViewModel { IsEnabled = true };
+            Interaction.GetBehaviors(window).Add(chooser);
+            chooser.Table = (Table)XamlReader.Load(Markup);
+            chooser.Table = table;
+            int hidden = 0;
+            table.Columns[1].VisibilityChanged += (s, e) => hidden++;
+            System.Linq.Enumerable.Last(chooser.Columns).IsVisible = false;
+            window.Show();
+            chooser.OKCommand.Execute(null);
+            Assert.Equal(1, hidden);
         }
     }
 }

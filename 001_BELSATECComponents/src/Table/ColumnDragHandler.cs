@@ -76,11 +76,11 @@ namespace BELSATEC.Components.Table
                 if (table != null)
                 {
                     GeneralTransform gt = ((UIElement)_dragTarget.Element).TransformToVisual(args.SurfaceElement);
-                    gt.Transform(new Point(0, 0));
+                    Point origin = gt.Transform(new Point(0, 0));
 
                     // The current mouseposition
                     Point p = args.MouseEventArgs.GetPosition(args.SurfaceElement);
-                    double x = 0;
+                    double x = origin.X;
 
                     TableColumn[] columns = table.OrderedVisibleColumns;
                     // Walks the columns, adding widths until the pointer lies within one; x ends

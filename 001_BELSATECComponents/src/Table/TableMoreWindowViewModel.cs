@@ -37,8 +37,9 @@ namespace BELSATEC.Components.Table
             {
                 Columns = Table.Columns.Select(c => new TableMoreWindowColumn(this, c, TableColumnCanToggleVisibilityConverter.CanToggleVisibility(c))).ToArray();
                 EnsureOneColumnVisibleAtLeast();
-                // Detached in the else branch, so leaving the enabled state does not keep applying
-                // choices.
+                // Detached first, so a new table keeps a single handler, and in the else branch, so
+                // leaving the enabled state does not keep applying choices.
+                AssociatedObject.Closing -= Window_Closing;
                 AssociatedObject.Closing += Window_Closing;
             }
             else

@@ -24,10 +24,9 @@ namespace BELSATEC.Components
 		protected override void OnAttached()
 		{
 			base.OnAttached();
-			DatePicker datePicker = this.AssociatedObject;
 
 			// wait for the view model to be created
-			datePicker.FromDependencyProperty("DataContext").Take(1).Subscribe(_ => BindToViewModel());
+			this.AssociatedObject.FromDependencyProperty("DataContext").Take(1).Subscribe(_ => BindToViewModel());
 		}
 
 		private ActiveField _valueField;
@@ -53,7 +52,7 @@ namespace BELSATEC.Components
 			}
 			if (_valueField != null && _dateEdit != null)
 			{
-				this.AssociatedObject.SelectedDate = ConvertToText((String)_valueField.Value, _dateEdit);
+				this.AssociatedObject.SelectedDate = ConvertToDate((String)_valueField.Value, _dateEdit);
 				// The subscription ends on Unloaded, and each Loaded makes it again, first showing the
 				// value the field has then; _selfUpdate stops the echo of a value this behavior just
 				// wrote.
@@ -61,7 +60,7 @@ namespace BELSATEC.Components
 				Observable.FromEventPattern(this.AssociatedObject, "Loaded").Select(e => valueChanges.StartWith((EventPattern<EventArgs>)null)).StartWith(valueChanges).Switch().Subscribe(_ =>
 				{
 					if (_selfUpdate == false)
-						this.AssociatedObject.SelectedDate = ConvertToText((String)_valueField.Value, _dateEdit);
+						this.AssociatedObject.SelectedDate = ConvertToDate((String)_valueField.Value, _dateEdit);
 				});
 				this.AssociatedObject.CalendarClosed += DatePicker_CalendarClosed;
 			}
@@ -75,7 +74,7 @@ namespace BELSATEC.Components
 			this.AssociatedObject.Dispatcher.BeginInvoke(() =>
 			{
 				_selfUpdate = true;
-				_valueField.Value = ConvertFromText(this.AssociatedObject.SelectedDate, _dateEdit);
+				_valueField.Value = ConvertFromDate(this.AssociatedObject.SelectedDate, _dateEdit);
 				_selfUpdate = false;
 			});
 		}
@@ -85,7 +84,7 @@ namespace BELSATEC.Components
 		/// <summary>
 		/// Empty text gives no date; only the first Century character is used.
 		/// </summary>
-		private static DateTime? ConvertToText(String value, DateEdit dateEdit)
+		private static DateTime? ConvertToDate(String value, DateEdit dateEdit)
 		{
 			if (String.IsNullOrEmpty(value))
 				return null;
@@ -93,7 +92,7 @@ namespace BELSATEC.Components
 				return DbDateToDate(value, dateEdit.DbDate, dateEdit.Century[0]);
 			return FormatToDate(value, dateEdit.Format, dateEdit.Century[0]);
 		}
-		private static String ConvertFromText(DateTime? dt, DateEdit dateEdit)
+		private static String ConvertFromDate(DateTime? dt, DateEdit dateEdit)
 		{
 			if (dt == null)
 				return String.Empty;

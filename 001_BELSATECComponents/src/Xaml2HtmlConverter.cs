@@ -503,14 +503,14 @@ namespace BELSATEC.Components
 
         private void parseXamlHyperlink(ref StringBuilder sbHtml, ref XmlReader reader)
         {
-            string strHyperlinkStyle = reader.GetAttribute("TargetName");
+            string strHyperlinkTarget = reader.GetAttribute("TargetName");
             string strAddress = reader.GetAttribute("NavigateUri");
 
             string strHyperlinkAttributes = "";
 
-            if (strHyperlinkStyle != null)
+            if (strHyperlinkTarget != null)
             {
-                strHyperlinkAttributes += " target=\"" + HtmlEncode(strHyperlinkStyle) + "\"";
+                strHyperlinkAttributes += " target=\"" + HtmlEncode(strHyperlinkTarget) + "\"";
             }
             else
             {

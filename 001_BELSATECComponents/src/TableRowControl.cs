@@ -32,13 +32,13 @@ namespace BELSATEC.Components
         {
             // The subscription lives until the control unloads; without TakeUntil the row view
             // model would keep this control alive and updating.
-            var queryEnd = Observable.FromEventPattern(this, "Unloaded");
+            var unloaded = Observable.FromEventPattern(this, "Unloaded");
             if (_subscription != null)
                 _subscription.Dispose();
             // Any of these property changes can alter the state, so each one recomputes it,
             // treating the mouse as outside the row.
             _subscription = _row.FromNotifyPropertyChanged("IsCurrent", "Table.FocusSource.HasServerFocus", "IsSelected", "ContentVisibility", "Table.IsEnabled", "Table.IsEditable")
-                .TakeUntil(queryEnd)
+                .TakeUntil(unloaded)
                 .Subscribe(_ =>
                     UpdateProperties(false));
         }

@@ -109,8 +109,7 @@ namespace BELSATEC.Components
             Html2XamlConverter c = new Html2XamlConverter();
             RichTextBox me = d as RichTextBox;
             me.rawdata = e.NewValue as string;
-            String x = c.Convert(me.rawdata, ref me.convertOk);
-            me.Xaml = x;
+            me.Xaml = c.Convert(me.rawdata, ref me.convertOk);
         }
 
         /// <summary>
@@ -134,8 +133,7 @@ namespace BELSATEC.Components
             if (convertOk)
             {
                 Xaml2HtmlConverter c = new Xaml2HtmlConverter();
-                String x = c.Convert(this.Xaml);
-                return x;
+                return c.Convert(this.Xaml);
             }
             else
             {
@@ -226,35 +224,35 @@ namespace BELSATEC.Components
 
         public void increaseFontSize(object sender, RoutedEventArgs e)
         {
-            double i;
+            double fontSize;
             try
             {
                 // A mixed selection yields a value that does not parse as a number, and 8.25 is
                 // used as the starting size.
-                i = double.Parse((Selection.GetPropertyValue(Inline.FontSizeProperty)).ToString());
+                fontSize = double.Parse((Selection.GetPropertyValue(Inline.FontSizeProperty)).ToString());
             }
             catch (FormatException)
             {
-                i = 8.25;
+                fontSize = 8.25;
             }
-            i = getNextFontSize(i);
-            Selection.ApplyPropertyValue(Inline.FontSizeProperty, i);
+            fontSize = getNextFontSize(fontSize);
+            Selection.ApplyPropertyValue(Inline.FontSizeProperty, fontSize);
             Focus();
         }
 
         public void decreaseFontSize(object sender, RoutedEventArgs e)
         {
-            double i;
+            double fontSize;
             try
             {
-                i = double.Parse((Selection.GetPropertyValue(Inline.FontSizeProperty)).ToString());
+                fontSize = double.Parse((Selection.GetPropertyValue(Inline.FontSizeProperty)).ToString());
             }
             catch (FormatException)
             {
-                i = 8.25;
+                fontSize = 8.25;
             }
-            i = getPreviousFontSize(i);
-            Selection.ApplyPropertyValue(Inline.FontSizeProperty, i);
+            fontSize = getPreviousFontSize(fontSize);
+            Selection.ApplyPropertyValue(Inline.FontSizeProperty, fontSize);
             Focus();
         }
 

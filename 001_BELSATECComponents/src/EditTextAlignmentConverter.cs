@@ -49,15 +49,12 @@ namespace BELSATEC.Components
             {
                 property.ConvertedValue = ConvertToTextAlignment(valueField, edit);
 
-                IObservable<System.Reactive.EventPattern<EventArgs>> pp1 =
-                    valueField.FromNotifyPropertyChanged("FocusSource.HasServerFocus");
-
-                var pp = Observable.Merge(
-                    pp1,
+                var changes = Observable.Merge(
+                    valueField.FromNotifyPropertyChanged("FocusSource.HasServerFocus"),
                     edit.FromNotifyPropertyChanged("IsNumeric", "Justify"));
 
 				// The caller owns this subscription and must dispose it to stop updates.
-				return pp.Subscribe(__ => property.ConvertedValue = ConvertToTextAlignment(valueField, edit));
+				return changes.Subscribe(__ => property.ConvertedValue = ConvertToTextAlignment(valueField, edit));
             }
 
             // With no usable edit and field, SpinEdit gets right alignment and anything else gets

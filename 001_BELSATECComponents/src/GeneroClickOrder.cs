@@ -19,7 +19,7 @@ namespace BELSATEC.Components
       base.OnAttached();
 
       var isChecked = AssociatedObject.IsChecked;
-      var d = Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Click")
+      var clickHandling = Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Click")
 		              .Do(e => {
           						// A constant lets the bool? switch use true as a case label.
           						const bool on = true;
@@ -41,12 +41,12 @@ namespace BELSATEC.Components
 									  // Recorded so the next click starts from the state just set.
 									  isChecked = AssociatedObject.IsChecked;
 		              });
-      var d2 = Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Checked")
+      var stateChanges = Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Checked")
         .Merge(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Unchecked"))
         .Merge(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Indeterminate"))
 		      .Do(e => { AssociatedObject.Dispatcher.BeginInvoke(() => { isChecked = AssociatedObject.IsChecked; }); });
 
-      var clicks = d.Merge(d2).TakeUntil(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Unloaded"));
+      var clicks = clickHandling.Merge(stateChanges).TakeUntil(Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Unloaded"));
       // Unloading ends the clicks; each load starts them again from the box's state then. Kept so
       // that detaching ends them too.
       _subscription = Observable.FromEventPattern<RoutedEventArgs>(AssociatedObject, "Loaded")

@@ -90,7 +90,7 @@ namespace BELSATEC.Components
 
 		new public FrameworkElement AssociatedObject
 		{
-			get { return (FrameworkElement)base.AssociatedObject; }
+			get { return base.AssociatedObject; }
 		}
 
 		#endregion

@@ -73,8 +73,7 @@ namespace BELSATEC.Components
 
                 // The setter's Selector is added to the value's selector, and the combined list is
                 // sorted to match the sorted state. For example "b" and "a:c" give ["a","b","c"].
-                var orderedSelector = String.Format("{0}:{1}", value.Selector, selector).Split(new char[] { ':' });
-                return orderedSelector.OrderBy(v => v).ToArray();
+                return String.Format("{0}:{1}", value.Selector, selector).Split(new char[] { ':' }).OrderBy(v => v).ToArray();
             }
             else
                 return value.OrderedSelector;

@@ -403,8 +403,7 @@ namespace BELSATEC.Components
 
             // Sorting the keywords makes the result independent of the order they were written in:
             // "odd:a" becomes ["a","odd"], which is the form SelectorMatch expects.
-            var orderedState = state.Split(new char[] { ':' });
-            return orderedState.OrderBy(v => v).ToArray();
+            return state.Split(new char[] { ':' }).OrderBy(v => v).ToArray();
         }
 
         private void InvalidateOrderedElementState()

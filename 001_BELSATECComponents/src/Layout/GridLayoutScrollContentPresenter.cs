@@ -59,12 +59,11 @@ namespace BELSATEC.Components.Layout
                     Math.Max(availableSize.Height, child.DesiredSize.Height));
 
                 child.Measure(childRequestSize);
-                Size size = child.DesiredSize; // convenience variable
 
                 // The child's size plus the registered extent, capped at the available size. For
                 // example, a 300-wide child with a 20 extent in 250 available gives 250.
                 desiredSize = new Size(
-                    Math.Min(size.Width + _childExtentSize.Width, availableSize.Width),
+                    Math.Min(child.DesiredSize.Width + _childExtentSize.Width, availableSize.Width),
                     Math.Min(child.DesiredSize.Height + _childExtentSize.Height, availableSize.Height));
 
                 // Update viewport, extent, and offset information in one atomic operation.

@@ -208,7 +208,7 @@ namespace BELSATEC.Components.Layout
 				{
 					if (policy.IsWidthEnabled)
 					{
-						var widthPolicy = SelectBasePolicy(policy.WidthPolicy); switch (widthPolicy)
+						switch (SelectBasePolicy(policy.WidthPolicy))
 						{
 							case SizePolicy.Content:
 							case SizePolicy.Fixed:
@@ -223,7 +223,7 @@ namespace BELSATEC.Components.Layout
 					}
 					if (policy.IsHeightEnabled)
 					{
-						var heightPolicy = SelectBasePolicy(policy.HeightPolicy); switch (heightPolicy)
+						switch (SelectBasePolicy(policy.HeightPolicy))
 						{
 							case SizePolicy.Content:
 							case SizePolicy.Fixed:

@@ -75,7 +75,7 @@ namespace BELSATEC.Components.Table
                 BELSATEC.ViewModels.Table table = _dragTarget.DragItem as BELSATEC.ViewModels.Table;
                 if (table != null)
                 {
-                    GeneralTransform gt = ((UIElement)_dragTarget.Element).TransformToVisual(args.SurfaceElement);
+                    GeneralTransform gt = _dragTarget.Element.TransformToVisual(args.SurfaceElement);
                     Point origin = gt.Transform(new Point(0, 0));
 
                     // The current mouseposition

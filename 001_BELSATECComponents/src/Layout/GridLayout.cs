@@ -575,27 +575,27 @@ namespace BELSATEC.Components.Layout
     {
       var enumerator = _gridLines.Children.OfType<Line>().AsEnumerable().GetEnumerator();
       bool hasMoreToGo = enumerator.MoveNext();
-      double y = 0;
+      double x = 0;
       for (int j = 0; hasMoreToGo && j < _columnData.Length - 1; j++)
       {
-        // Despite its name, y holds the x position of each vertical line, as the running total of
-        // column lengths; x below does the same for rows.
-        y += System.Math.Max(0, _columnData[j].ActualLength);
-        enumerator.Current.X1 = y;
-        enumerator.Current.X2 = y;
+        // x is the position of each vertical line, the running total of column lengths; y below
+        // does the same for rows.
+        x += System.Math.Max(0, _columnData[j].ActualLength);
+        enumerator.Current.X1 = x;
+        enumerator.Current.X2 = x;
         enumerator.Current.Y1 = 0;
         enumerator.Current.Y2 = height;
         hasMoreToGo = enumerator.MoveNext();
       }
 
-      double x = 0;
+      double y = 0;
       for (int j = 0; hasMoreToGo && j < _rowData.Length - 1; j++)
       {
-        x += System.Math.Max(0, _rowData[j].ActualLength);
+        y += System.Math.Max(0, _rowData[j].ActualLength);
         enumerator.Current.X1 = 0;
         enumerator.Current.X2 = width;
-        enumerator.Current.Y1 = x;
-        enumerator.Current.Y2 = x;
+        enumerator.Current.Y1 = y;
+        enumerator.Current.Y2 = y;
         hasMoreToGo = enumerator.MoveNext();
       }
     }

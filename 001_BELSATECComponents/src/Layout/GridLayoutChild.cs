@@ -10,7 +10,7 @@ namespace BELSATEC.Components.Layout
         {
             GridLayoutChild gridLayoutChild = new GridLayoutChild();
             GridLayoutParent gridLayoutParent = null;
-            UIElement uIElement = element;
+            UIElement child = element;
             // Walks outward to the nearest GridLayoutParent ancestor. Child becomes the ancestor
             // just below it, so the parent sees its own direct child rather than the element
             // passed in.
@@ -20,10 +20,10 @@ namespace BELSATEC.Components.Layout
                 if (null != gridLayoutParent)
                 {
                     gridLayoutChild.Parent = gridLayoutParent;
-                    gridLayoutChild.Child = uIElement;
+                    gridLayoutChild.Child = child;
                     break;
                 }
-                uIElement = el;
+                child = el;
             }
             // If no ancestor is a GridLayoutParent, Parent stays null and every call below does
             // nothing.

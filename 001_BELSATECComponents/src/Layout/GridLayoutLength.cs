@@ -71,9 +71,9 @@ namespace BELSATEC.Components.Layout
             return false;
         }
 
-        public bool Equals(GridLayoutLength GridLayoutLength)
+        public bool Equals(GridLayoutLength gridLayoutLength)
         {
-            return (this == GridLayoutLength);
+            return (this == gridLayoutLength);
         }
 
         public override int GetHashCode()

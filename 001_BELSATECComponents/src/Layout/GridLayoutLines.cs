@@ -34,12 +34,12 @@ namespace BELSATEC.Components.Layout
         {
             // Assumes the property is only registered on GridLayoutLines. The cast is not
             // null-checked.
-            var MyLines = d as GridLayoutLines;
+            var gridLayoutLines = d as GridLayoutLines;
             // Before the template is applied there is no canvas. SetLineContainer applies the
             // value later.
-            if (MyLines._lines != null)
+            if (gridLayoutLines._lines != null)
             {
-                MyLines._lines.Visibility = (bool)e.NewValue 
+                gridLayoutLines._lines.Visibility = (bool)e.NewValue 
                     ? Visibility.Visible : Visibility.Collapsed;
             }
         }

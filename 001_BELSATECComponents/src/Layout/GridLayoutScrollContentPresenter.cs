@@ -195,14 +195,14 @@ namespace BELSATEC.Components.Layout
         {
             // Measured against the viewport's edges: the child starts above the top and ends above
             // the bottom.
-            bool fOffScreen = LessThan(topChild, topView) && LessThan(bottomChild, bottomView);
+            bool fOffTop = LessThan(topChild, topView) && LessThan(bottomChild, bottomView);
             bool fOffBottom = GreaterThan(bottomChild, bottomView) && GreaterThan(topChild, topView);
             // Compares the child's length with the viewport's length along one axis.
             bool fBiggerThanViewport = (bottomChild - topChild) > (bottomView - topView);
 
             // If the child is off the screen then we need to adjust the region.
 
-            if (fOffScreen && !fBiggerThanViewport)
+            if (fOffTop && !fBiggerThanViewport)
             {
                 return topChild;
             }
@@ -214,7 +214,7 @@ namespace BELSATEC.Components.Layout
             }
 
             // Already fully inside, or covering the viewport on both ends: no scroll is needed.
-            if (!fOffScreen && !fOffBottom)
+            if (!fOffTop && !fOffBottom)
             {
                 return topView;
             }
@@ -450,11 +450,11 @@ namespace BELSATEC.Components.Layout
 
             // Returns true when the computed offset is unchanged, which matches how
             // VerifyScrollData uses the result.
-            bool offsetChanged = AreClose(this._ComputedOffset, p);
+            bool offsetUnchanged = AreClose(this._ComputedOffset, p);
 
             this._ComputedOffset = p;
 
-            return offsetChanged;
+            return offsetUnchanged;
         }
 
         /// <summary>

@@ -49,13 +49,13 @@ namespace BELSATEC.Components.Layout
                 }
                 if (null != _gridLayout)
                 {
-                    Point zeroPoint = e.GetPosition(null);
+                    Point currentPoint = e.GetPosition(null);
                     // Only the axis being resized carries a delta. The other axis stays 0.
                     Point offsetPoint = new Point
                         ( (this._currentGridResizeDirection == GridResizeDirection.Columns) ?
-                            zeroPoint.X - _originalPoint.X : 0
+                            currentPoint.X - _originalPoint.X : 0
                         , (this._currentGridResizeDirection == GridResizeDirection.Rows) ?
-                            zeroPoint.Y - _originalPoint.Y : 0
+                            currentPoint.Y - _originalPoint.Y : 0
                         );
                     Point thisPoint = e.GetPosition(this);
                     // The splitter moves only when the pointer is on the same side of its origin
@@ -67,7 +67,7 @@ namespace BELSATEC.Components.Layout
                     }
                     // Updated on every move, so each MoveChild receives an incremental delta
                     // rather than a total.
-                    _originalPoint = zeroPoint;
+                    _originalPoint = currentPoint;
                 }
             }
         }

@@ -163,12 +163,12 @@ namespace BELSATEC.Components.Layout
                 if (_orderedChildren == null)
                     _orderedChildren = Children.OrderBy(e => GetIndex(e)).ToArray();
 
-                var panelWidth = 0d;
+                var panelLength = 0d;
 
                 if (MinimumVisibleChildCount == 0)
                 {
                     // One extra child must be visible always to make it possible to scroll through panel
-                    panelWidth = 10 +
+                    panelLength = 10 +
                       _orderedChildren.Take(StartFrozenChildCount).Sum(c =>
                           isHorizontal
                               ? c.DesiredSize.Width
@@ -182,14 +182,14 @@ namespace BELSATEC.Components.Layout
                 {
                     // Asks for only the first N ordered children, so the parent can give the panel
                     // less than everything and the rest scrolls.
-                    panelWidth = _orderedChildren.Take(MinimumVisibleChildCount).Sum(c =>
+                    panelLength = _orderedChildren.Take(MinimumVisibleChildCount).Sum(c =>
                         isHorizontal
                             ? c.DesiredSize.Width
                             : c.DesiredSize.Height);
                 }
 
-                panelSize.Width = isHorizontal ? panelWidth : panelSize.Width;
-                panelSize.Height = !isHorizontal ? panelWidth : panelSize.Height;
+                panelSize.Width = isHorizontal ? panelLength : panelSize.Width;
+                panelSize.Height = !isHorizontal ? panelLength : panelSize.Height;
             }
 
             // Extent is the part that does not fit into the requested size: with content of 500

@@ -82,12 +82,12 @@ namespace BELSATEC.Components.Layout
             // child gets the same slot.
             var childSize = new Size((vertical) ? finalSize.Width : this.ChildWidth, (!vertical) ? finalSize.Height : this.ChildHeight);
             var offset = (double)0;
-            var spacing = (vertical) ? this.ChildHeight : this.ChildWidth;
+            var slotLength = (vertical) ? this.ChildHeight : this.ChildWidth;
             for (int i = 0; i < this.Children.Count; ++i)
             {
                 var child = this.Children[i];
                 child.Arrange(new Rect(new Point((vertical) ? 0 : offset, (!vertical) ? 0 : offset), childSize));
-                offset += spacing + this.Spacing;
+                offset += slotLength + this.Spacing;
             }
 
             return finalSize;

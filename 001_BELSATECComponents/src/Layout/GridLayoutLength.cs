@@ -13,8 +13,8 @@ namespace BELSATEC.Components.Layout
         private static readonly GridLayoutLength s_container;
         static GridLayoutLength()
         {
-            GridLayoutLength.s_auto = new GridLayoutLength(1.0, GridLayoutUnitType.Auto);
-            GridLayoutLength.s_container = new GridLayoutLength(1.0, GridLayoutUnitType.Container);
+            GridLayoutLength.s_auto = new GridLayoutLength(Default, GridLayoutUnitType.Auto);
+            GridLayoutLength.s_container = new GridLayoutLength(Default, GridLayoutUnitType.Container);
         }
 
         public GridLayoutLength(double pixels)
@@ -44,7 +44,7 @@ namespace BELSATEC.Components.Layout
                 }
                 // Auto and Container always store 1.0. Because of this, two Auto lengths built
                 // from different inputs compare equal.
-                this._unitValue = (type == GridLayoutUnitType.Auto || type == GridLayoutUnitType.Container) ? 1.0 : value;
+                this._unitValue = (type == GridLayoutUnitType.Auto || type == GridLayoutUnitType.Container) ? Default : value;
                 this._unitType = type;
             }
         }

@@ -15,14 +15,14 @@ namespace BELSATEC.Components.DragDrop
         /// Runs the drag on the nearest enabled surface around the source that takes its
         /// DragType; without one nothing happens.
         /// </summary>
-        internal static void BeginDrag(DragSource dragSource, Point moveDelta, MouseEventArgs firstMoveArgs)
+        internal static void BeginDrag(DragSource dragSource, Point mouseDownPosition, MouseEventArgs firstMoveArgs)
         {
             var surface = dragSource.Element.GetAncestors()
                 .SelectMany(a => Interaction.GetBehaviors(a).OfType<DragSurface>())
                 .FirstOrDefault(s => s.IsEnabled && s.DragType == dragSource.DragType);
 
             if (surface != null)
-                surface.Drag(dragSource, moveDelta, firstMoveArgs);
+                surface.Drag(dragSource, mouseDownPosition, firstMoveArgs);
         }
 
         /// <summary>

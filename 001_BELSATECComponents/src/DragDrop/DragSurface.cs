@@ -38,7 +38,7 @@ namespace BELSATEC.Components.DragDrop
         /// hover and drop to the handler, then closes the popups and clears DragSource when the
         /// drag ends.
         /// </summary>
-        public void Drag(DragSource dragSource, Point moveDelta, MouseEventArgs firstMoveArgs)
+        public void Drag(DragSource dragSource, Point mouseDownPosition, MouseEventArgs firstMoveArgs)
         {
             // Are all necessary properties hooked up?
             if (DragContentPopup == null || DragInsertionIndicatorPopup == null) return;
@@ -53,15 +53,15 @@ namespace BELSATEC.Components.DragDrop
             var orgMove = firstMoveArgs.GetPosition(AssociatedObject);
 
             GeneralTransform trans = dragSource.Element.TransformToVisual(AssociatedObject);
-            Point startUp = trans.Transform(new Point(0, 0));
+            Point sourceOrigin = trans.Transform(new Point(0, 0));
 
             // The popup starts at the source's top-left in surface coordinates plus the press
             // offset; an axis the orientation excludes stays at 0.
             DragContentPopup.HorizontalOffset = (Orientation == DragOrientation.Both || Orientation == DragOrientation.Horizontal)
-                                                    ? startUp.X + moveDelta.X
+                                                    ? sourceOrigin.X + mouseDownPosition.X
                                                     : 0;
             DragContentPopup.VerticalOffset = (Orientation == DragOrientation.Both || Orientation == DragOrientation.Vertical)
-                                                  ? startUp.Y + moveDelta.Y
+                                                  ? sourceOrigin.Y + mouseDownPosition.Y
                                                   : 0;
 
             DragEventArgs lastDragEventArgs = null;
@@ -191,16 +191,16 @@ namespace BELSATEC.Components.DragDrop
             var overallPoint = e.GetPosition(Application.Current.RootVisual);
             var pos = AssociatedObject.TransformToVisual(Application.Current.RootVisual).Transform(new Point(0, 0));
 
-            var offset = new Rect(pos, new Size(AssociatedObject.ActualWidth, AssociatedObject.ActualHeight));
+            var bounds = new Rect(pos, new Size(AssociatedObject.ActualWidth, AssociatedObject.ActualHeight));
 
-            double vertOffset = (Orientation == DragOrientation.Vertical) ? offset.Width/2 : 3;
-            double horOffset = (Orientation == DragOrientation.Horizontal) ? offset.Height/2 : 3;
+            double vertOffset = (Orientation == DragOrientation.Vertical) ? bounds.Width/2 : 3;
+            double horOffset = (Orientation == DragOrientation.Horizontal) ? bounds.Height/2 : 3;
 
             // For example, vertical orientation on a 200 px wide surface at left 0 puts X at 100
             // whatever the pointer X is.
             var middlePoint = new Point(
-                overallPoint.X < offset.Left + vertOffset ? offset.Left + vertOffset : overallPoint.X > offset.Right - vertOffset ? offset.Right - vertOffset : overallPoint.X, 
-                overallPoint.Y < offset.Top + horOffset ? offset.Top + horOffset : overallPoint.Y > offset.Bottom - horOffset ? offset.Bottom - horOffset : overallPoint.Y);
+                overallPoint.X < bounds.Left + vertOffset ? bounds.Left + vertOffset : overallPoint.X > bounds.Right - vertOffset ? bounds.Right - vertOffset : overallPoint.X, 
+                overallPoint.Y < bounds.Top + horOffset ? bounds.Top + horOffset : overallPoint.Y > bounds.Bottom - horOffset ? bounds.Bottom - horOffset : overallPoint.Y);
 
             IEnumerable<UIElement> elements = VisualTreeHelper.FindElementsInHostCoordinates(middlePoint, AssociatedObject);
 

@@ -46,14 +46,14 @@ namespace BELSATEC.Components.Table
         {
             // A collapsed column may always be shown again; hiding a visible one also needs
             // another column to stay visible.
-            return column.Table != null && CanToggleVisibility(column) && (column.Visibility == Visibility.Collapsed || IsOneColumnVisibleAtLeast(column));
+            return column.Table != null && CanToggleVisibility(column) && (column.Visibility == Visibility.Collapsed || LeavesOneColumnVisibleAtLeast(column));
         }
 
         /// <summary>
-        /// Despite the name, returns false when hiding this column would leave nothing visible,
-        /// either in the whole table or in the unfrozen band.
+        /// Returns false when hiding this column would leave nothing visible, either in the whole
+        /// table or in the unfrozen band.
         /// </summary>
-        private static bool IsOneColumnVisibleAtLeast(TableColumn column)
+        private static bool LeavesOneColumnVisibleAtLeast(TableColumn column)
         {
             if (column.Table.OrderedVisibleColumns.Length == 1)
             {

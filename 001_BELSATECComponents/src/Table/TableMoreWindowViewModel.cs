@@ -72,10 +72,10 @@ namespace BELSATEC.Components.Table
                     // Counted by display order: skipping the left frozen count and taking the
                     // middle span gives the unfrozen band. Example: 10 columns, 2 left and 3 right
                     // frozen gives display positions 2 to 6.
-                    var leftUnfrozenVisibleColumns = Columns.OrderBy(c => c.Column.DisplayIndex).Skip(Table.LeftFrozenColumnCount).Take(Table.OrderedColumns.Length - (Table.LeftFrozenColumnCount + Table.RightFrozenColumnCount)).Where(c => c.IsVisible);
-                    if (leftUnfrozenVisibleColumns.Count() == 1)
+                    var unfrozenVisibleColumns = Columns.OrderBy(c => c.Column.DisplayIndex).Skip(Table.LeftFrozenColumnCount).Take(Table.OrderedColumns.Length - (Table.LeftFrozenColumnCount + Table.RightFrozenColumnCount)).Where(c => c.IsVisible);
+                    if (unfrozenVisibleColumns.Count() == 1)
                     {
-                        _lastVisibleColumn = leftUnfrozenVisibleColumns.First();
+                        _lastVisibleColumn = unfrozenVisibleColumns.First();
                         _lastVisibleColumn.IsEnabled = false;
                     }
                     else if (_lastVisibleColumn != null)

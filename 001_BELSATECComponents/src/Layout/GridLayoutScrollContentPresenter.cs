@@ -29,7 +29,7 @@ namespace BELSATEC.Components.Layout
         /// <summary>
         /// WheelUnit scrolled with one notch of wheel.
         /// </summary>
-        private const double /* READONLY */ WheelUnit = 16 * 3;
+        private const double /* READONLY */ WheelUnit = ScrollUnit * 3;
 
         /// <summary>
         /// Epsilon used for comparison.

@@ -305,16 +305,16 @@ namespace BELSATEC.Components.Layout
 			return width;
 		}
 
-		private void ResolveLayoutPolicyHints(UIElement element, LayoutPolicy sp)
+		private void ResolveLayoutPolicyHints(UIElement element, LayoutPolicy policy)
 		{
-			if (!String.IsNullOrEmpty(sp.WidthHint) && sp.WidthHint != "Auto")
+			if (!String.IsNullOrEmpty(policy.WidthHint) && policy.WidthHint != "Auto")
 			{
 				double hintSize = 0;
 				var hasStar = false; int sizeInt = 0;
 				var type = GridLayoutUnitType.Pixel;
 
 				var isPixel = true;
-				MatchLayoutSizePattern(sp.WidthHint, ref sizeInt, ref isPixel, ref hasStar);
+				MatchLayoutSizePattern(policy.WidthHint, ref sizeInt, ref isPixel, ref hasStar);
 				if (isPixel)
 					hintSize = Convert.ToDouble(sizeInt, CultureInfo.InvariantCulture);
 
@@ -332,11 +332,11 @@ namespace BELSATEC.Components.Layout
 						fontSize = control.FontSize;
 						fontFamily = control.FontFamily;
 					}
-					if (!String.IsNullOrEmpty(sp.WidthSampleHint))
+					if (!String.IsNullOrEmpty(policy.WidthSampleHint))
 					{
 						// Scales the width of the sample text to the requested character count: a
 						// 10-character sample measuring 80 gives 160 for a hint of 20.
-						hintSize = Math.Round(WidthOf(sp.WidthSampleHint, fontSize, fontFamily)) * ((double)sizeInt / sp.WidthSampleHint.Length);
+						hintSize = Math.Round(WidthOf(policy.WidthSampleHint, fontSize, fontFamily)) * ((double)sizeInt / policy.WidthSampleHint.Length);
 					}
 					else
 					{
@@ -351,12 +351,12 @@ namespace BELSATEC.Components.Layout
 				_layoutPolicyWidth = new GridLayoutLength(hintSize, type);
 			}
 
-			if (!String.IsNullOrEmpty(sp.HeightHint) && sp.HeightHint != "Auto")
+			if (!String.IsNullOrEmpty(policy.HeightHint) && policy.HeightHint != "Auto")
 			{
 				double hintSize = 0;
 				var hasStar = false; int sizeInt = 0; GridLayoutUnitType type = GridLayoutUnitType.Pixel;
 				var isPixel = true;
-				MatchLayoutSizePattern(sp.HeightHint, ref sizeInt, ref isPixel, ref hasStar);
+				MatchLayoutSizePattern(policy.HeightHint, ref sizeInt, ref isPixel, ref hasStar);
 				if (isPixel)
 					hintSize = Convert.ToDouble(sizeInt, CultureInfo.InvariantCulture);
 
@@ -414,8 +414,8 @@ namespace BELSATEC.Components.Layout
 		public const string IsPolicyEnabledPropertyName = "IsPolicyEnabled";
 		static void OnIsPolicyEnabledPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var wp = (LayoutPresenter)d;
-			wp.InvalidateMeasure();
+			var presenter = (LayoutPresenter)d;
+			presenter.InvalidateMeasure();
 		}
 
 		public static readonly DependencyProperty RegisterWithParentProperty = DependencyProperty.Register("RegisterWithParent", typeof(bool), typeof(LayoutPresenter), new PropertyMetadata(true));
@@ -435,8 +435,8 @@ namespace BELSATEC.Components.Layout
 		public const string PolicyPropertyName = "Policy";
 		static void OnPolicyPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var wp = (LayoutPresenter) d;
-			wp.PolicyChanged(e.OldValue as LayoutPolicy, e.NewValue as LayoutPolicy);
+			var presenter = (LayoutPresenter) d;
+			presenter.PolicyChanged(e.OldValue as LayoutPolicy, e.NewValue as LayoutPolicy);
 		}
 
 		#endregion

@@ -29,7 +29,7 @@ namespace BELSATEC.Components.Layout
         /// <summary>
         /// WheelUnit scrolled with one notch of wheel.
         /// </summary>
-        private const double /* READONLY */ WheelUnit = 16 * 3;
+        private const double /* READONLY */ WheelUnit = ScrollUnit * 3;
 
         /// <summary>
         /// Epsilon used for comparison.
@@ -59,12 +59,11 @@ namespace BELSATEC.Components.Layout
                     Math.Max(availableSize.Height, child.DesiredSize.Height));
 
                 child.Measure(childRequestSize);
-                Size size = child.DesiredSize; // convenience variable
 
                 // The child's size plus the registered extent, capped at the available size. For
                 // example, a 300-wide child with a 20 extent in 250 available gives 250.
                 desiredSize = new Size(
-                    Math.Min(size.Width + _childExtentSize.Width, availableSize.Width),
+                    Math.Min(child.DesiredSize.Width + _childExtentSize.Width, availableSize.Width),
                     Math.Min(child.DesiredSize.Height + _childExtentSize.Height, availableSize.Height));
 
                 // Update viewport, extent, and offset information in one atomic operation.
@@ -196,14 +195,14 @@ namespace BELSATEC.Components.Layout
         {
             // Measured against the viewport's edges: the child starts above the top and ends above
             // the bottom.
-            bool fOffScreen = LessThan(topChild, topView) && LessThan(bottomChild, bottomView);
+            bool fOffTop = LessThan(topChild, topView) && LessThan(bottomChild, bottomView);
             bool fOffBottom = GreaterThan(bottomChild, bottomView) && GreaterThan(topChild, topView);
             // Compares the child's length with the viewport's length along one axis.
             bool fBiggerThanViewport = (bottomChild - topChild) > (bottomView - topView);
 
             // If the child is off the screen then we need to adjust the region.
 
-            if (fOffScreen && !fBiggerThanViewport)
+            if (fOffTop && !fBiggerThanViewport)
             {
                 return topChild;
             }
@@ -215,7 +214,7 @@ namespace BELSATEC.Components.Layout
             }
 
             // Already fully inside, or covering the viewport on both ends: no scroll is needed.
-            if (!fOffScreen && !fOffBottom)
+            if (!fOffTop && !fOffBottom)
             {
                 return topView;
             }
@@ -451,11 +450,11 @@ namespace BELSATEC.Components.Layout
 
             // Returns true when the computed offset is unchanged, which matches how
             // VerifyScrollData uses the result.
-            bool offsetChanged = AreClose(this._ComputedOffset, p);
+            bool offsetUnchanged = AreClose(this._ComputedOffset, p);
 
             this._ComputedOffset = p;
 
-            return offsetChanged;
+            return offsetUnchanged;
         }
 
         /// <summary>

@@ -317,10 +317,10 @@ namespace BELSATEC.ViewModels
                 // The scan runs over all ordered columns, hidden ones included, because the frozen
                 // count is a count of display positions rather than of visible columns. A count
                 // larger than the number of columns covers them all.
-                TableColumn[] visibleColumns = OrderedColumns;
+                TableColumn[] orderedColumns = OrderedColumns;
                 int i;
-                for (i = Math.Min(LeftFrozenColumnCount, visibleColumns.Length) - 1; i >= 0 && visibleColumns[i].Visibility != Visibility.Visible; i--) ;
-                return i >= 0 ? visibleColumns[i] : null;
+                for (i = Math.Min(LeftFrozenColumnCount, orderedColumns.Length) - 1; i >= 0 && orderedColumns[i].Visibility != Visibility.Visible; i--) ;
+                return i >= 0 ? orderedColumns[i] : null;
             }
             return null;
         }
@@ -370,10 +370,10 @@ namespace BELSATEC.ViewModels
         {
             if (AllowFrozenColumns && RightFrozenColumnCount > 0)
             {
-                TableColumn[] visibleColumns = OrderedColumns;
+                TableColumn[] orderedColumns = OrderedColumns;
                 int i;
-                for (i = Math.Max(visibleColumns.Length - RightFrozenColumnCount, 0); i < visibleColumns.Length && visibleColumns[i].Visibility != Visibility.Visible; i++) ;
-                return i < visibleColumns.Length ? visibleColumns[i] : null;
+                for (i = Math.Max(orderedColumns.Length - RightFrozenColumnCount, 0); i < orderedColumns.Length && orderedColumns[i].Visibility != Visibility.Visible; i++) ;
+                return i < orderedColumns.Length ? orderedColumns[i] : null;
             }
             return null;
         }
@@ -1365,10 +1365,10 @@ namespace BELSATEC.ViewModels
                         break;
                     case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
                         {
-                            TableColumn column1 = e.NewItems[0] as TableColumn;
-                            column1.Table = _table;
-                            TableColumn column2 = e.OldItems[0] as TableColumn;
-                            column2.Table = null;
+                            TableColumn newColumn = e.NewItems[0] as TableColumn;
+                            newColumn.Table = _table;
+                            TableColumn oldColumn = e.OldItems[0] as TableColumn;
+                            oldColumn.Table = null;
                         }
                         break;
                     case System.Collections.Specialized.NotifyCollectionChangedAction.Move:

@@ -100,7 +100,7 @@ namespace BELSATEC.ViewModels.ServerActions
         /// </summary>
         private string Escape(string str)
         {
-            StringBuilder _builder = new StringBuilder(str.Length * 2);
+            StringBuilder builder = new StringBuilder(str.Length * 2);
             foreach (char c in str)
             {
                 switch (c)
@@ -108,13 +108,13 @@ namespace BELSATEC.ViewModels.ServerActions
                     case '/':
                     case '\\':
                     case '|':
-                        _builder.Append('\\');
+                        builder.Append('\\');
                         break;
                 }
-                _builder.Append(c);
+                builder.Append(c);
             }
 
-            return _builder.ToString();
+            return builder.ToString();
         }
     }
 }

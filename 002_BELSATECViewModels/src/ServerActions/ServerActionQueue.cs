@@ -143,7 +143,7 @@ namespace BELSATEC.ViewModels.ServerActions
                     // Only the next validation reply is taken, matched to this batch.
                     Observable.FromEventPattern<Server.ValidatedServerActionsArgs>(Server.Current, "ValidatedServerActions")
                         .Take(1)
-                        .Subscribe((args2) =>
+                        .Subscribe((validatedArgs) =>
                         {
                              foreach (ServerActionOrder action in _toValidateActions)
                             {
@@ -151,7 +151,7 @@ namespace BELSATEC.ViewModels.ServerActions
                             }
                             // The server's count is how many orders from the start were accepted;
                             // e.g. 5 sent, count 3 leaves the last 2 to undo.
-                            _toValidateActions.RemoveRange(0, Math.Min(_toValidateActions.Count, args2.EventArgs.Count));
+                            _toValidateActions.RemoveRange(0, Math.Min(_toValidateActions.Count, validatedArgs.EventArgs.Count));
                             if (_toValidateActions.Count > 0)
                             {
                                  // Undoing starts at once, which stops new posts and event-driven

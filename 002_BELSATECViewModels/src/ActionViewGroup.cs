@@ -85,8 +85,8 @@ namespace BELSATEC.ViewModels
             NavigationCommand = new ActionCommand<EventArgs>(args =>
                                 {
                                     // Handle 'key navigation' support
-                                    var tragetKeyEventArgs = args as KeyEventArgs;
-                                    if (tragetKeyEventArgs != null)
+                                    var targetKeyEventArgs = args as KeyEventArgs;
+                                    if (targetKeyEventArgs != null)
                                     {
                                         var items = Items.ToList();
                                         var currentItem = Items.FirstOrDefault(i => (i.FocusSource != null) && i.FocusSource.HasServerFocus);
@@ -94,7 +94,7 @@ namespace BELSATEC.ViewModels
                                         var currentIndex = (currentItem != null) ? items.IndexOf(currentItem) : -1;
 
                                         var handled = true;
-                                        switch (tragetKeyEventArgs.Key)
+                                        switch (targetKeyEventArgs.Key)
                                         {
                                             case Key.Home:
                                                 // Home on the first item, or on an empty list,
@@ -128,7 +128,7 @@ namespace BELSATEC.ViewModels
                                         // the key still counts as handled.
                                         if ((currentIndex != -1) && (Items[currentIndex].FocusSource != null))
                                             Items[currentIndex].FocusSource.HasServerFocus = true;
-                                        tragetKeyEventArgs.Handled = handled;
+                                        targetKeyEventArgs.Handled = handled;
                                         return;
                                     }
 

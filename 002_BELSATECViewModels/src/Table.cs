@@ -1303,8 +1303,7 @@ namespace BELSATEC.ViewModels
                     {
                         if (colEnum.MoveNext())
                         {
-                            var column = colEnum.Current;
-                            column.ActualWidth = colSetting.Width;
+                            colEnum.Current.ActualWidth = colSetting.Width;
                         }
                     }
                 }

@@ -63,7 +63,7 @@ namespace BELSATEC.ViewModels
                 { "index", c.DisplayIndex }
             }));
 
-            var table = new JsonObject
+            return new JsonObject
             {
                 { "validationKey", settings.ValidationKey },
                 { "sortColumn", settings.SortedColumnIndex },
@@ -72,8 +72,6 @@ namespace BELSATEC.ViewModels
                 { "rightFrozenColumns", settings.RightFrozenColumnCount },
                 { "columns", columns }
             };
-
-            return table;
         }
 
         static TableSettings Deserialize(JsonValue value, string key)
@@ -230,8 +228,7 @@ namespace BELSATEC.ViewModels
             {
                 if (stream != null)
                 {
-                    var value = JsonObject.Load(stream);
-                    return Deserialize(value, key);
+                    return Deserialize(JsonObject.Load(stream), key);
                 }
             }
             return null;

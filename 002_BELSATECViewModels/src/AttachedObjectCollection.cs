@@ -31,8 +31,8 @@ namespace BELSATEC.ViewModels
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
                     E oldItem = (E)e.OldItems[0];
                     oldItem.Detach();
-                    E replacedItem = (E)e.NewItems[0];
-                    replacedItem.Attach(AssociatedObject);
+                    E replacingItem = (E)e.NewItems[0];
+                    replacingItem.Attach(AssociatedObject);
 
                     break;
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:

@@ -171,9 +171,9 @@ namespace BELSATEC.ViewModels
         /// </summary>
         public static string ConvertToAbsoluteUri(string uri)
         {
-            var absoluteUri = new Uri(uri, UriKind.RelativeOrAbsolute);
+            var parsedUri = new Uri(uri, UriKind.RelativeOrAbsolute);
 
-            if (!absoluteUri.IsAbsoluteUri)
+            if (!parsedUri.IsAbsoluteUri)
             {
                 var newUri = Server.Current.AbsoluteURIToHost(uri);
                 // A relative address that the server cannot resolve raises an exception rather

@@ -93,10 +93,10 @@ namespace BELSATEC
             // Get the element with keyboard focus if the parent window is active
             // this is the converse of the Object.OriginalSource property, which stores the original element that raised the event which might have 
             // been re-routed to a different element in the element tree.
-            object obj = FocusManager.GetFocusedElement();
+            object focusedElement = FocusManager.GetFocusedElement();
             // Clicking the bar reports the element with keyboard focus at that moment, which may
             // differ from the last GotFocus source; "<null>" shows when nothing holds focus.
-            _developmentBarData.FocusHolder =  obj == null ? "<null>" : obj.ToString();
+            _developmentBarData.FocusHolder =  focusedElement == null ? "<null>" : focusedElement.ToString();
         }
 
         /// <summary>
@@ -133,28 +133,28 @@ namespace BELSATEC
         private void Page_KeyUp(object sender, KeyEventArgs e)
         {
             // prepare the modifier string
-            StringBuilder str = new StringBuilder();
+            StringBuilder modifiers = new StringBuilder();
             if((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
             {
-                str.Append("Ctrl-");
+                modifiers.Append("Ctrl-");
             }
             if ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
             {
-                str.Append("Shift-");
+                modifiers.Append("Shift-");
             }
             if ((Keyboard.Modifiers & ModifierKeys.Alt) == ModifierKeys.Alt)
             {
-                str.Append("Alt-");
+                modifiers.Append("Alt-");
             }
             if ((Keyboard.Modifiers & ModifierKeys.Windows) == ModifierKeys.Windows)
             {
-                str.Append("Windows-");
+                modifiers.Append("Windows-");
             }
 
             // show key information
             string keyStr = Convert.ToString(e.Key);
 
-            _developmentBarData.KeyboardInfo = String.Format("KeyUp: {0}{1}", str, keyStr);
+            _developmentBarData.KeyboardInfo = String.Format("KeyUp: {0}{1}", modifiers, keyStr);
         }
 
         /// <summary>
@@ -164,28 +164,28 @@ namespace BELSATEC
         private void Page_KeyDown(object sender, KeyEventArgs e)
         {
             // prepare the modifier string
-            StringBuilder str = new StringBuilder();
+            StringBuilder modifiers = new StringBuilder();
             if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
             {
-                str.Append("Ctrl-");
+                modifiers.Append("Ctrl-");
             }
             if ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
             {
-                str.Append("Shift-");
+                modifiers.Append("Shift-");
             }
             if ((Keyboard.Modifiers & ModifierKeys.Alt) == ModifierKeys.Alt)
             {
-                str.Append("Alt-");
+                modifiers.Append("Alt-");
             }
             if ((Keyboard.Modifiers & ModifierKeys.Windows) == ModifierKeys.Windows)
             {
-                str.Append("Windows-");
+                modifiers.Append("Windows-");
             }
 
             // show key information
             string keyStr = Convert.ToString(e.Key);
 
-            _developmentBarData.KeyboardInfo = String.Format("KeyDown: {0}{1}", str, keyStr);
+            _developmentBarData.KeyboardInfo = String.Format("KeyDown: {0}{1}", modifiers, keyStr);
         }
 
         /// <summary>

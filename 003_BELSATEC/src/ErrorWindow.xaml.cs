@@ -104,7 +104,7 @@ namespace BELSATEC
 
 		internal void ShowNetworkError(int status, String statusText)
 		{
-			this.ErrorType.Text = Convert.ToString("Network Error");
+			this.ErrorType.Text = "Network Error";
 			this.ErrorSubType.ItemsSource = new System.Collections.Generic.List<string>()
 			{
 				String.Format("{0} - {1}", status, statusText)

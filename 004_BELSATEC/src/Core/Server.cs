@@ -322,25 +322,25 @@ namespace BELSATEC.Core
 
 		private void HandleXamlParseException(XamlParseException ex, String s)
 		{
-			String info = String.Empty;
+			String front = String.Empty;
 			String error = String.Empty;
 			String back = String.Empty;
 
 			// Line and position are 1-based; without them only the exception messages are shown.
 			if (ex.LineNumber > 0 && ex.LinePosition > 0)
 			{
-				String[] tmp = s.Split('\n');
-				String xml = tmp[ex.LineNumber - 1];
+				String[] lines = s.Split('\n');
+				String xml = lines[ex.LineNumber - 1];
 				// Cuts the failing line down to the enclosing tag: from the '<' before the error
 				// position to the '>' after it.
-				Int32 endPos = xml.LastIndexOf('<', ex.LinePosition - 1);
-				endPos = endPos == -1 ? 0 : endPos;
-				Int32 tagStartPos = xml.IndexOf('>', ex.LinePosition - 1);
-				tagStartPos = tagStartPos == -1 ? xml.Length - 1 : tagStartPos;
-				error = xml.Substring(endPos, tagStartPos - endPos + 1);
+				Int32 tagStartPos = xml.LastIndexOf('<', ex.LinePosition - 1);
+				tagStartPos = tagStartPos == -1 ? 0 : tagStartPos;
+				Int32 tagEndPos = xml.IndexOf('>', ex.LinePosition - 1);
+				tagEndPos = tagEndPos == -1 ? xml.Length - 1 : tagEndPos;
+				error = xml.Substring(tagStartPos, tagEndPos - tagStartPos + 1);
 				// Error position relative to the cut-out tag; a preceding '=' means the fault lies
 				// in an attribute value.
-				Int32 errorPos = ex.LinePosition - 1 - endPos;
+				Int32 errorPos = ex.LinePosition - 1 - tagStartPos;
 				if (errorPos > 2 && error[errorPos - 1] == '=')
 				{
 					Int32 attrStartPos = error.LastIndexOf(' ', errorPos - 1);
@@ -351,12 +351,12 @@ namespace BELSATEC.Core
 					valueEndPos = valueEndPos == -1 ? error.Length - 1 : valueEndPos;
 					// Splits the tag into the text before the attribute, the attribute with its
 					// quoted value, and the rest.
-					info = error.Substring(0, attrStartPos + 1);
+					front = error.Substring(0, attrStartPos + 1);
 					back = error.Substring(valueEndPos + 1);
 					error = error.Substring(attrStartPos + 1, valueEndPos - attrStartPos);
 				}
 			}
-			(Application.Current as ErrorHandler).ShowXamlError(BuildExceptionMessageList(ex), info, error, back, ex.InnerException != null ? ex.InnerException.StackTrace : String.Empty);
+			(Application.Current as ErrorHandler).ShowXamlError(BuildExceptionMessageList(ex), front, error, back, ex.InnerException != null ? ex.InnerException.StackTrace : String.Empty);
 		}
 
 		public List<String> BuildExceptionMessageList(Exception ex)
@@ -500,14 +500,14 @@ namespace BELSATEC.Core
 			return true;
 		}
 
-		private void SendData(String e, String v)
+		private void SendData(String key, String value)
 		{
-			SendData(MakeURLEncodedKeyValuePair(e, v));
+			SendData(MakeURLEncodedKeyValuePair(key, value));
 		}
 
-		private void SendData(String e, Double v)
+		private void SendData(String key, Double value)
 		{
-			SendData(e, Convert.ToString(v));
+			SendData(key, Convert.ToString(value));
 		}
 
 		public event EventHandler<DataSentArgs> DataSent;

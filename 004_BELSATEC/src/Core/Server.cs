@@ -583,7 +583,7 @@ namespace BELSATEC.Core
 						}
 						catch (Exception)
 						{
-							SendData(fc.XDID, -4d); // Frontcall failed
+							SendData(fc.XDID, (Int32)FrontCallResult.FunctionCallFailed); // Frontcall failed
 						}
 					else
 					{
@@ -683,7 +683,7 @@ namespace BELSATEC.Core
 
 			public void AddData(String d)
 			{
-				AddData(d, (String)null);
+				AddData(d, null);
 			}
 
 			public void AddData(String d, String v)

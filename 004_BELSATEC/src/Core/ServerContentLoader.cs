@@ -798,7 +798,7 @@ namespace BELSATEC.Core
 					CleanDescendantIds(child, ElementById[child]);
 				}
 			}
-			DependencyObject dependencyObject = element.Object != null ? element.Object : null;
+			DependencyObject dependencyObject = element.Object;
 			if (dependencyObject != null)
 			{
 				object detachingEventWrapper = dependencyObject.GetValue(DetachedEventProperty);
@@ -854,7 +854,7 @@ namespace BELSATEC.Core
 			// Every attribute that starts with "{" but is not StaticResource, x:Null, Binding or
 			// TemplateBinding gets a "{}" prefix, so XamlReader reads it as literal text rather
 			// than a markup extension. For example "{Foo}" becomes "{}{Foo}".
-			foreach (XAttribute attribute in x.DescendantsAndSelf().SelectMany(e => e.Attributes(), (e,a) => new { e, a2=a}).Where(a => _XamlNSExtension.IsMatch(a.a2.Value)).Select(a => a.a2))
+			foreach (XAttribute attribute in x.DescendantsAndSelf().SelectMany(e => e.Attributes(), (e,a) => new { e, attribute=a}).Where(pair => _XamlNSExtension.IsMatch(pair.attribute.Value)).Select(pair => pair.attribute))
 			{
 				attribute.Value = string.Format("{{}}{0}", attribute.Value);
 			}
@@ -947,9 +947,9 @@ namespace BELSATEC.Core
 		{
 			// Counts down as responses arrive. postAction runs once, after the last response,
 			// whether or not each download succeeded. With no external parts it runs right away.
-			int externalPartsLoadedCount = Deployment.Current.ExternalParts.Count;
+			int pendingExternalPartsCount = Deployment.Current.ExternalParts.Count;
 			
-			if (externalPartsLoadedCount == 0)
+			if (pendingExternalPartsCount == 0)
 			{
 				postAction();
 				
@@ -970,7 +970,7 @@ namespace BELSATEC.Core
 						_loadedAssemblies.Add(assemblyName, assembly);
 					}
 					
-					if (--externalPartsLoadedCount == 0)
+					if (--pendingExternalPartsCount == 0)
 					{
 						postAction();
 					}

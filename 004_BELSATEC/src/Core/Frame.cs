@@ -89,11 +89,11 @@ namespace BELSATEC.Core
         /// </summary>
         private static void OnIdPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            string tag = (string)e.NewValue;
+            string id = (string)e.NewValue;
 
-            if (!string.IsNullOrEmpty(tag))
+            if (!string.IsNullOrEmpty(id))
             {
-                ServerContentLoader.Current.RegisterIdentifiedObject(tag, d);
+                ServerContentLoader.Current.RegisterIdentifiedObject(id, d);
             }
         }
 

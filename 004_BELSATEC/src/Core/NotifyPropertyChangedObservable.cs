@@ -192,11 +192,11 @@ namespace BELSATEC.Core
         {
             var childDic = _SubPathBindings[child];
             var parentDic = childDic[propertyPath];
-            var destsDic = parentDic[parent];
-            destsDic.Item2.Remove(o);
-            if (destsDic.Item2.Count == 0)
+            var subPathBinding = parentDic[parent];
+            subPathBinding.Item2.Remove(o);
+            if (subPathBinding.Item2.Count == 0)
             {
-                destsDic.Item1.Dispose();
+                subPathBinding.Item1.Dispose();
                 parentDic.Remove(parent);
                 if (parentDic.Count == 0)
                 {
@@ -226,14 +226,14 @@ namespace BELSATEC.Core
         static void OnNext(EventPattern<EventArgs> args)
         {
             var senderObject = args.Sender as INotifyPropertyChanged;
-            var d0 = _Bindings[senderObject];
+            var level0 = _Bindings[senderObject];
             // Assumes the source raises ExtentedPropertyChangedEventArgs; plain
             // PropertyChangedEventArgs gives null here, and the PropertyName read below throws.
             var eventArgs = args.EventArgs as ExtentedPropertyChangedEventArgs;
-            Dictionary<string, HashSet<IObserver<EventPattern<EventArgs>>>> d1;
-            if (d0.Item2.TryGetValue(eventArgs.PropertyName, out d1))
+            Dictionary<string, HashSet<IObserver<EventPattern<EventArgs>>>> level1;
+            if (level0.Item2.TryGetValue(eventArgs.PropertyName, out level1))
             {
-                foreach (var pair in d1)
+                foreach (var pair in level1)
                 {
                     // An empty key marks a direct subscription to this property, so the event is
                     // forwarded as is.
@@ -308,8 +308,8 @@ namespace BELSATEC.Core
                 childDics.Add(propertyPath, parentDic = new Dictionary<INotifyPropertyChanged, Tuple<IDisposable, HashSet<IObserver<EventPattern<EventArgs>>>>>());
             }
 
-            Tuple<IDisposable, HashSet<IObserver<EventPattern<EventArgs>>>> destsDics;
-            if (!parentDic.TryGetValue(parent, out destsDics))
+            Tuple<IDisposable, HashSet<IObserver<EventPattern<EventArgs>>>> subPathBinding;
+            if (!parentDic.TryGetValue(parent, out subPathBinding))
             {
                 HashSet<IObserver<EventPattern<EventArgs>>> parentObservers = new HashSet<IObserver<EventPattern<EventArgs>>>();
                 observerAcc(parentObservers);
@@ -322,11 +322,11 @@ namespace BELSATEC.Core
                         NotifyNext(parentObservers, parent, args.EventArgs);
                     });
 
-                parentDic.Add(parent, destsDics = Tuple.Create(holder, parentObservers));
+                parentDic.Add(parent, subPathBinding = Tuple.Create(holder, parentObservers));
             }
             else
             {
-                observerAcc(destsDics.Item2);
+                observerAcc(subPathBinding.Item2);
             }
         }
 

@@ -24,8 +24,8 @@ namespace BELSATEC.Core
       {
         var child = VisualTreeHelper.GetChild(root, i);
         yield return child;
-        foreach (var descendants in WalkVisuals(child))
-          yield return descendants;
+        foreach (var descendant in WalkVisuals(child))
+          yield return descendant;
       }
     }
 
@@ -35,8 +35,8 @@ namespace BELSATEC.Core
     /// </summary>
     public static DependencyObject GetChildElementByType(this DependencyObject root, Type type)
     {
-      foreach (var descendants in WalkVisuals(root))
-        if (descendants.GetType() == type) return descendants;
+      foreach (var descendant in WalkVisuals(root))
+        if (descendant.GetType() == type) return descendant;
       return null;
     }
 
@@ -158,7 +158,7 @@ namespace BELSATEC.Core
     /// </summary>
     public static IObservable<EventPattern<EventArgs>> FromPropertyChanged<T>(this INotifyPropertyChanged target, Expression<Func<T>> property)
     {
-      var body = ((LambdaExpression)property).Body as MemberExpression;
+      var body = property.Body as MemberExpression;
       if (body == null) throw new ArgumentException("The specified expression does not reference a property.", "property");
 
       return target.FromPropertyChanged(body.Member.Name);

@@ -253,8 +253,7 @@ namespace BELSATEC.Core
         {
           if (_storedApplicationCookies == null)
             _storedApplicationCookies = new HashSet<PersistentCookie>(new CookieComparer());
-          var pc = new PersistentCookie(URI, c);
-          _storedApplicationCookies.Add(pc);
+          _storedApplicationCookies.Add(new PersistentCookie(URI, c));
           storageNeedsUpdate = true;
         }
 

@@ -43,9 +43,13 @@ namespace BELSATEC.Tests
                 host.Send("click remove");
                 host.Send("click remove");
                 host.Send("click end");
-                host.WaitFor("invoke: closeHostWindow");
-                Assert.Contains("#line1", host.LastPage);
-                Assert.DoesNotContain("#line2", host.LastPage);
+                int from = host.WaitFor("invoke: closeHostWindow");
+                // The page printed after the reply may follow the invoke line.
+                host.Send("tree");
+                host.WaitFor("--- end ---", from);
+                string page = host.LastPage;
+                Assert.Contains("#line1", page);
+                Assert.DoesNotContain("#line2", page);
                 // Clicks made while a post is out go together in the next one.
                 Assert.Equal("name/Bob|add|remove|remove|end", string.Join("|", _fixture.Server.Log.Where(l => l.StartsWith("POST /app/ua/r l=")).Select(l => l.Split(' ')[2].Substring(2))));
             }
